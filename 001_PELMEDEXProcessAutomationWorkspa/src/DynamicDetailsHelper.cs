@@ -518,7 +518,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             if (detailsManifest.Count == 0)
             {
-                return Workspace.Properties.Resources.Workspace_Dynamic_Details_Empty;
+                return Properties.Resources.Workspace_Dynamic_Details_Empty;
             }
 
             string returnString = string.Empty;
@@ -529,11 +529,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                 if (dataType != null)
                 {
-                    string valueMessage = (detailsManifest[detailsItemIndex] as DetailsItem).ShowName ? string.Format(Workspace.Properties.Resources.Workspace_Dynamic_Details_Entry_Name, dataType.GetLabelWithFallback()) : string.Format(Workspace.Properties.Resources.Workspace_Dynamic_Details_Entry_NoName, dataType.GetLabelWithFallback());
+                    string valueMessage = (detailsManifest[detailsItemIndex] as DetailsItem).ShowName ? string.Format(Properties.Resources.Workspace_Dynamic_Details_Entry_Name, dataType.GetLabelWithFallback()) : string.Format(Properties.Resources.Workspace_Dynamic_Details_Entry_NoName, dataType.GetLabelWithFallback());
 
                     if (detailsItemIndex != 0)
                     {
-                        returnString = string.Format(Workspace.Properties.Resources.Workspace_Dynamic_Details_Entry_Format, returnString, valueMessage);
+                        returnString = string.Format(Properties.Resources.Workspace_Dynamic_Details_Entry_Format, returnString, valueMessage);
                     }
                     else
                     {
@@ -560,7 +560,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if (detailsManifest.Count == 0)
             {
                 // Quoted so the result is a string literal inside the expression language.
-                return string.Format("\"{0}\"", Workspace.Properties.Resources.Workspace_Dynamic_Details_Empty);
+                return string.Format("\"{0}\"", Properties.Resources.Workspace_Dynamic_Details_Empty);
             }
 
             string returnStringExpression = string.Empty;
@@ -576,11 +576,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 {
                     // The format receives the expression built so far, the empty-check of all
                     // earlier items, this item's path name and its formatted value.
-                    returnStringExpression = string.Format(Workspace.Properties.Resources.CAREFUL_TRANSLATION_ASK_HELP_Workflow_Dynamic_Details_Expression_Entry_Format,returnStringExpression, EmptyCheckerBuilder.ToString(), dataType.PathName, BuildItemDetails(detailsManifest[detailsItemIndex] as DetailsItem, dataType));
+                    returnStringExpression = string.Format(Properties.Resources.CAREFUL_TRANSLATION_ASK_HELP_Workflow_Dynamic_Details_Expression_Entry_Format,returnStringExpression, EmptyCheckerBuilder.ToString(), dataType.PathName, BuildItemDetails(detailsManifest[detailsItemIndex] as DetailsItem, dataType));
                 }
                 else
                 {
-                    returnStringExpression = string.Format(Workspace.Properties.Resources.CAREFUL_TRANSLATION_ASK_HELP_Workflow_Dynamic_Details_Expression_Entry_Format_First_Item, BuildItemDetails(detailsManifest[detailsItemIndex] as DetailsItem, dataType));
+                    returnStringExpression = string.Format(Properties.Resources.CAREFUL_TRANSLATION_ASK_HELP_Workflow_Dynamic_Details_Expression_Entry_Format_First_Item, BuildItemDetails(detailsManifest[detailsItemIndex] as DetailsItem, dataType));
                 }
                 BuildIsExpressionDataEmptyCheck(ref EmptyCheckerBuilder, dataType);
                
@@ -651,7 +651,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 if (validationResults != null)
                 {
-                    validationResults.AddValidationError(Workspace.Properties.Resources.DynamicDetails_NoValueSource);
+                    validationResults.AddValidationError(Properties.Resources.DynamicDetails_NoValueSource);
                 }
             }
             else
@@ -659,7 +659,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 returnValue = stringValueSource.Validate(null);
                 if (!returnValue && validationResults != null)
                 {
-                    validationResults.AddValidationError(Workspace.Properties.Resources.DynamicDetails_ExpressionInError);
+                    validationResults.AddValidationError(Properties.Resources.DynamicDetails_ExpressionInError);
                 }
             }
 

@@ -79,13 +79,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 			    // other owner gets the message that names the user.
 			    if(String.Compare(existingItem.LockedUser,ProcessAutomationEnvironment.GetInstance().Session.UserId,true) == 0)
 				{
-                    this.warningMessage.Text = String.Format(Workspace.Properties.Resources.Import_Checkout_Current_User, existingItem.DisplayName);
+                    this.warningMessage.Text = String.Format(Properties.Resources.Import_Checkout_Current_User, existingItem.DisplayName);
 				}
 				else
 				{
                     // LockedUser fills both {1} and {2}, so the resource string may refer to the
                     // user twice.
-                    this.warningMessage.Text = String.Format(Workspace.Properties.Resources.Import_Checkout_Other_User, existingItem.DisplayName, existingItem.LockedUser, existingItem.LockedUser);
+                    this.warningMessage.Text = String.Format(Properties.Resources.Import_Checkout_Other_User, existingItem.DisplayName, existingItem.LockedUser, existingItem.LockedUser);
 				}
 			}
 		}

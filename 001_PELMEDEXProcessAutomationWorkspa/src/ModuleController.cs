@@ -171,7 +171,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         private void RegisterToolboxSidebar()
         {
             var s = _ContentSpaceService.RegisteredSidebars.Register(
-				_RegisteredModule, _RegisteredCategory, MySidebars.Toolbox, Workspace.Properties.Resources.View_Toolbox_Title,
+				_RegisteredModule, _RegisteredCategory, MySidebars.Toolbox, Properties.Resources.View_Toolbox_Title,
 				string.Empty, PELMEDEX.Client.Resources.ProcessAutomation.Workspace.Toolbox.Icon);
             s.Views.Register(_RegisteredModule, MySidebarViews.Toolbox);
         }

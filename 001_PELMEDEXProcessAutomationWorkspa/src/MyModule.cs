@@ -51,4 +51,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         public static readonly string Outline = "ProcessAutomation.SidebarViews.Outline";
         public static readonly string Search = "ProcessAutomation.SidebarViews.Search";
     }
+
+    /// <summary>
+    /// Tool bar ids.
+    /// </summary>
+    class MyToolbar
+    {
+        public static readonly string IPAToolbar = "ProcessAutomation.Toolbars.IPA";
+    }
 }

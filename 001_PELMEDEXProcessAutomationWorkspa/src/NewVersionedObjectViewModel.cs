@@ -23,7 +23,7 @@ using PELMEDEX.IceLib;
 using PELMEDEX.ProcessAutomation.Base;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.Core;
-using PELMEDEX.ProcessAutomation.Core.ClipboardOperations;
+using static PELMEDEX.ProcessAutomation.Core.ClipboardOperations;
 using PELMEDEX.ProcessAutomation.DataTypes;
 using PELMEDEX.ProcessAutomation.Help;
 using PELMEDEX.ProcessAutomation.Interface;
@@ -530,7 +530,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 OnPropertyChanged(PropertyNames.Name);
                 // Forces WPF to re-evaluate command states, since the OK button depends on name
                 // validity.
-                CommandManager.InvalidateRequerySuggested();
+                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }
         }
 
@@ -577,7 +577,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 _pms.PutProfileValue(ProfileLocation.User, "ProcessAutomation.New", "DefaultTemplate", templateId, PutProfileOption.None);
 
                 OnPropertyChanged(PropertyNames.SelectedTemplate);
-                CommandManager.InvalidateRequerySuggested();
+                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }
         }
 
@@ -874,7 +874,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if (IsNameValidDelegate == null && _parentList != null) 
             {
                 var rt = default(NameValidationError);
-                _parentList.IsValidName(Name, ref rt, ref error);
+                _parentList.IsValidName(Name, out rt, out error);
             }
 
             if (String.IsNullOrEmpty(error) && IsNameValidDelegate != null)

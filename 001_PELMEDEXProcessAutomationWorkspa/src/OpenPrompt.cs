@@ -90,7 +90,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
         private void ConnectionStateChanged(object sender, ConnectionStateChangedEventArgs e)
         {
-            if (e.State == ConnectionState.Down)
+            if (e.State == PELMEDEX.IceLib.Connection.ConnectionState.Down)
             {
                 Close();
             }

@@ -26,7 +26,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
     /// <summary>
     /// The main Workspace, sort of a manager for all of the objects.
     /// </summary>
-    public sealed partial class Workspace : IWorkspace, IXmlSerializable, IWeakEventListener, IWorkspaceOps
+    public sealed partial class Workspace : IWorkspace, IXmlSerializable, PELMEDEX.WeakEvents.IWeakEventListener, IWorkspaceOps
     {
         ////////////////////////////////////////
 
