@@ -1,12 +1,17 @@
 // Stand-in for the process designer framework's design-time core classes (PELMEDEX.ProcessAutomation.Core):
 // revisioned definitions, XML persistence of designable objects, the clipboard and the object tree view.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.Serialization;
 using PELMEDEX.Cafe.Interface.Commands;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.DataTypes.Controls;
@@ -46,7 +51,9 @@ namespace PELMEDEX.ProcessAutomation.Core
         public abstract void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu);
     }
 
-    /// <summary>XML persistence of designable objects.</summary>
+    /// <summary>XML persistence of designable objects, driven by their DoXml attributes: DoXmlName names the
+    /// element, DoXmlAttribute maps a property to an attribute, DoXmlOtherChildren maps a collection property
+    /// to a child element whose children are the collection's items. IXmlSerializable objects write themselves.</summary>
     public static class DoXmlHelper
     {
         public static string DefaultNamespace
@@ -58,17 +65,43 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static byte[] Serialize(object obj)
         {
-            throw new NotImplementedException();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                {
+                    WriteElement(writer, obj, DefaultNamespace);
+                }
+                return stream.ToArray();
+            }
         }
 
         public static object Deserialize(Type type, Stream stream)
         {
-            throw new NotImplementedException();
+            using (XmlTextReader reader = GetXmlTextReader(stream))
+            {
+                reader.MoveToContent();
+                return ReadElement(reader, type);
+            }
         }
 
-        public static object Deserialize(Type type, byte[] data, bool cleanIds, string rootName)
+        /// <summary>Reads the object inside the root element rootName; with newIds its objects get new ids.</summary>
+        public static object Deserialize(Type type, byte[] data, bool newIds, string rootName)
         {
-            throw new NotImplementedException();
+            using (XmlTextReader reader = GetXmlTextReader(new MemoryStream(data)))
+            {
+                reader.MoveToContent();
+                if (!String.IsNullOrEmpty(rootName) && reader.LocalName == rootName)
+                {
+                    reader.Read();
+                    reader.MoveToContent();
+                }
+                object result = ReadElement(reader, type);
+                if (newIds)
+                {
+                    AssignNewIds(result as IDesignableObject);
+                }
+                return result;
+            }
         }
 
         public static XmlTextReader GetXmlTextReader(Stream stream)
@@ -86,14 +119,224 @@ namespace PELMEDEX.ProcessAutomation.Core
             ReadXml(reader, target, DefaultNamespace);
         }
 
+        /// <summary>Reads the target's attributes and children from the element the reader is on, and moves past it.</summary>
         public static void ReadXml(XmlReader reader, object target, string xmlNamespace)
         {
-            throw new NotImplementedException();
+            reader.MoveToContent();
+            Type type = target.GetType();
+            foreach (DoXmlAttributeAttribute attribute in type.GetCustomAttributes(typeof(DoXmlAttributeAttribute), true))
+            {
+                string text = reader.GetAttribute(attribute.XmlName);
+                PropertyInfo property = type.GetProperty(attribute.PropertyName, Flags);
+                if (text != null && property != null && property.GetSetMethod(true) != null)
+                {
+                    property.SetValue(target, Parse(text, property.PropertyType), null);
+                }
+            }
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+            reader.Read();
+            while (reader.MoveToContent() == XmlNodeType.Element)
+            {
+                DoXmlOtherChildrenAttribute children = null;
+                foreach (DoXmlOtherChildrenAttribute candidate in type.GetCustomAttributes(typeof(DoXmlOtherChildrenAttribute), true))
+                {
+                    if (candidate.XmlName == reader.LocalName)
+                    {
+                        children = candidate;
+                    }
+                }
+                if (children == null)
+                {
+                    reader.Skip();
+                    continue;
+                }
+                object collection = type.GetProperty(children.PropertyName, Flags).GetValue(target, null);
+                if (reader.IsEmptyElement)
+                {
+                    reader.Read();
+                    continue;
+                }
+                reader.Read();
+                while (reader.MoveToContent() == XmlNodeType.Element)
+                {
+                    Type itemType = FindType(reader.LocalName);
+                    if (itemType == null)
+                    {
+                        reader.Skip();
+                        continue;
+                    }
+                    AddItem(collection, ReadElement(reader, itemType));
+                }
+                reader.ReadEndElement();
+            }
+            reader.ReadEndElement();
         }
 
+        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element.</summary>
         public static void WriteXml(XmlWriter writer, object source, bool contentOnly, string xmlNamespace, object context)
         {
-            throw new NotImplementedException();
+            Type type = source.GetType();
+            if (!contentOnly)
+            {
+                writer.WriteStartElement(ElementName(type), xmlNamespace ?? String.Empty);
+            }
+            foreach (DoXmlAttributeAttribute attribute in type.GetCustomAttributes(typeof(DoXmlAttributeAttribute), true))
+            {
+                PropertyInfo property = type.GetProperty(attribute.PropertyName, Flags);
+                object value = property == null ? null : property.GetValue(source, null);
+                if (value != null)
+                {
+                    writer.WriteAttributeString(attribute.XmlName, Format(value));
+                }
+            }
+            foreach (DoXmlOtherChildrenAttribute children in type.GetCustomAttributes(typeof(DoXmlOtherChildrenAttribute), true))
+            {
+                IEnumerable collection = type.GetProperty(children.PropertyName, Flags).GetValue(source, null) as IEnumerable;
+                writer.WriteStartElement(children.XmlName, xmlNamespace ?? String.Empty);
+                if (collection != null)
+                {
+                    foreach (object item in collection)
+                    {
+                        WriteElement(writer, item, xmlNamespace);
+                    }
+                }
+                writer.WriteEndElement();
+            }
+            if (!contentOnly)
+            {
+                writer.WriteEndElement();
+            }
+        }
+
+        private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private static void WriteElement(XmlWriter writer, object item, string xmlNamespace)
+        {
+            IXmlSerializable serializable = item as IXmlSerializable;
+            if (serializable == null)
+            {
+                WriteXml(writer, item, false, xmlNamespace, null);
+                return;
+            }
+            writer.WriteStartElement(ElementName(item.GetType()), xmlNamespace ?? String.Empty);
+            serializable.WriteXml(writer);
+            writer.WriteEndElement();
+        }
+
+        private static object ReadElement(XmlReader reader, Type type)
+        {
+            object item = Activator.CreateInstance(type, true);
+            IXmlSerializable serializable = item as IXmlSerializable;
+            if (serializable != null)
+            {
+                serializable.ReadXml(reader);
+            }
+            else
+            {
+                ReadXml(reader, item);
+            }
+            return item;
+        }
+
+        private static string ElementName(Type type)
+        {
+            DoXmlNameAttribute name = (DoXmlNameAttribute)Attribute.GetCustomAttribute(type, typeof(DoXmlNameAttribute), true);
+            return name == null ? type.Name : name.Name;
+        }
+
+        /// <summary>The class named by a DoXmlName in the loaded assemblies.</summary>
+        private static Type FindType(string elementName)
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || assembly.GlobalAssemblyCache)
+                {
+                    continue;
+                }
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types;
+                }
+                foreach (Type type in types)
+                {
+                    if (type != null && type.IsClass && !type.IsAbstract)
+                    {
+                        DoXmlNameAttribute name = (DoXmlNameAttribute)Attribute.GetCustomAttribute(type, typeof(DoXmlNameAttribute), false);
+                        if (name != null && name.Name == elementName)
+                        {
+                            return type;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Adds through the most specific one-argument Add the collection declares.</summary>
+        private static void AddItem(object collection, object item)
+        {
+            for (Type type = collection.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    ParameterInfo[] parameters = method.GetParameters();
+                    if (method.Name == "Add" && parameters.Length == 1 && parameters[0].ParameterType.IsInstanceOfType(item))
+                    {
+                        method.Invoke(collection, new[] { item });
+                        return;
+                    }
+                }
+            }
+            throw new InvalidOperationException("No Add for " + item.GetType().Name + " on " + collection.GetType().Name);
+        }
+
+        private static string Format(object value)
+        {
+            IFormattable formattable = value as IFormattable;
+            return formattable == null || value is Enum ? value.ToString() : formattable.ToString(null, CultureInfo.InvariantCulture);
+        }
+
+        private static object Parse(string text, Type type)
+        {
+            if (type == typeof(string))
+            {
+                return text;
+            }
+            if (type == typeof(Version))
+            {
+                return new Version(text);
+            }
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, text);
+            }
+            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+
+        private static void AssignNewIds(IDesignableObject designableObject)
+        {
+            if (designableObject == null)
+            {
+                return;
+            }
+            designableObject.Id = Guid.NewGuid().ToString();
+            IDesignableObjectList children;
+            if (designableObject.TryGetChildren(out children))
+            {
+                foreach (IDesignableObject child in children)
+                {
+                    AssignNewIds(child);
+                }
+            }
         }
     }
 

@@ -1,0 +1,502 @@
+// Stand-in for the designer module that the workspace hosts (loaded by name at run time): a revisioned
+// Process definition (category Process, flow category Flow) with one newable sub-object, the work item;
+// their designable objects (a process holds one list of work items) and the module class.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using PELMEDEX.Cafe.Interface.Commands;
+using PELMEDEX.Cafe.Interface.Services;
+using PELMEDEX.ProcessAutomation.Base;
+using PELMEDEX.ProcessAutomation.Base.Services;
+using PELMEDEX.ProcessAutomation.ConfigLayer;
+using PELMEDEX.ProcessAutomation.Core;
+using PELMEDEX.ProcessAutomation.Interface;
+using PELMEDEX.ProcessAutomation.Workspace;
+using PELMEDEX.ResourcesCommon;
+
+namespace PELMEDEX.ProcessAutomation.Workflow.Main
+{
+    public class WorkflowModule : IProcessAutomationModule
+    {
+        public static IProcessAutomationService Service { get; private set; }
+
+        public void Load(IProcessAutomationService service)
+        {
+            Service = service;
+        }
+    }
+
+    /// <summary>The base of the designable objects: id, name, parent list, property change events.</summary>
+    public abstract class DesignableObject : IDesignableObject
+    {
+        private string _id = Guid.NewGuid().ToString();
+        private string _name = String.Empty;
+        private string _description = String.Empty;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Id
+        {
+            get { return _id; }
+            set { SetField(ref _id, value, "Id"); }
+        }
+
+        public string Name
+        {
+            get { return _name; }
+            set { SetField(ref _name, value, "Name"); }
+        }
+
+        public string Description
+        {
+            get { return _description; }
+            set { SetField(ref _description, value, "Description"); }
+        }
+
+        public abstract IDesignableObjectDefinition Definition { get; }
+
+        public IDesignableObjectList Parent { get; set; }
+
+        public virtual IRevisionedDesignableObject TopParent
+        {
+            get { return Parent == null ? null : Parent.TopParent; }
+        }
+
+        public DesignableObjectMode Mode { get; private set; }
+        public bool IsDisposed { get; private set; }
+        public bool IsDisposing { get; private set; }
+
+        public void InitializeDesignTime()
+        {
+            Mode = DesignableObjectMode.Design;
+        }
+
+        public bool TryGetAncestorWithInterface<T>(bool includeSelf, out T ancestor) where T : class
+        {
+            IDesignableObject current = includeSelf ? this : (Parent == null ? null : Parent.Parent);
+            while (current != null && !(current is T))
+            {
+                current = current.Parent == null ? null : current.Parent.Parent;
+            }
+            ancestor = current as T;
+            return ancestor != null;
+        }
+
+        public virtual bool TryGetChildren(out IDesignableObjectList children)
+        {
+            children = null;
+            return false;
+        }
+
+        public virtual void Dispose()
+        {
+            IsDisposing = true;
+            IsDisposed = true;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        protected void SetField<T>(ref T field, T value, string propertyName)
+        {
+            if (!EqualityComparer<T>.Default.Equals(field, value))
+            {
+                field = value;
+                PropertyChangedEventHandler handler = PropertyChanged;
+                if (handler != null)
+                {
+                    handler(this, new PropertyChangedEventArgs(propertyName));
+                }
+            }
+        }
+    }
+
+    /// <summary>A step of a process.</summary>
+    [DoXmlName("WorkItem")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    [DoXmlAttribute("Description", "description")]
+    public class WorkItem : DesignableObject
+    {
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return WorkItemDefinition.Instance; }
+        }
+    }
+
+    /// <summary>A flow: a revisioned object with one list of work items.</summary>
+    [DoXmlName("Process")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    [DoXmlAttribute("Description", "description")]
+    [DoXmlAttribute("Revision", "revision")]
+    [DoXmlOtherChildren("WorkItems", "WorkItems")]
+    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    {
+        private readonly BaseDesignableObjectList _workItems;
+        private readonly ICRequirements _requirements = new ICRequirements(null);
+        private Version _revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
+        private Image _customImage;
+
+        public Process()
+        {
+            _workItems = new BaseDesignableObjectList(this);
+        }
+
+        public BaseDesignableObjectList WorkItems
+        {
+            get { return _workItems; }
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return ProcessDefinition.Instance; }
+        }
+
+        IRevisionedDesignableObjectDefinition IRevisionedDesignableObject.Definition
+        {
+            get { return ProcessDefinition.Instance; }
+        }
+
+        public override IRevisionedDesignableObject TopParent
+        {
+            get { return this; }
+        }
+
+        public Version Revision
+        {
+            get { return _revision; }
+            set { SetField(ref _revision, value, "Revision"); }
+        }
+
+        public Image CustomImage
+        {
+            get { return _customImage; }
+            set { SetField(ref _customImage, value, "CustomImage"); }
+        }
+
+        public bool HasWarning
+        {
+            get { return false; }
+        }
+
+        /// <summary>Valid when every work item has a name.</summary>
+        public bool IsValid
+        {
+            get { return ValidationException == null; }
+        }
+
+        public ValidationException ValidationException
+        {
+            get
+            {
+                List<string> errors = _workItems.Where(item => String.IsNullOrEmpty(item.Name)).Select(item => "A work item has no name.").ToList();
+                return errors.Count == 0 ? null : new ValidationException(errors);
+            }
+        }
+
+        public IICRequirements ICRequirements
+        {
+            get { return _requirements; }
+        }
+
+        public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
+        {
+            get { return this; }
+        }
+
+        public IRevisionedMetaData MetaData
+        {
+            get { return this; }
+        }
+
+        string IRevisionedMetaData.ProcessXmlFormat
+        {
+            get { return SupportedVersions.Processes.LatestVersion.ToString(); }
+        }
+
+        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
+        {
+            get { return null; }
+        }
+
+        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
+        {
+            get { return null; }
+        }
+
+        /// <summary>A work item is used when another work item's description names it.</summary>
+        public bool IsUsed(IDesignableObject designableObject)
+        {
+            return _workItems.OfType<WorkItem>().Any(item => item != designableObject && item.Description.Contains(designableObject.Name));
+        }
+
+        public override bool TryGetChildren(out IDesignableObjectList children)
+        {
+            children = _workItems;
+            return true;
+        }
+
+        public ReadOnlyCollection<IDesignableObjectListContainer> ObjectListContainers
+        {
+            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { WorkItemDefinition.Instance }); }
+        }
+
+        public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
+        {
+            return list == _workItems ? WorkItemDefinition.Instance : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
+        {
+            return definition == WorkItemDefinition.Instance ? _workItems : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(string containerName)
+        {
+            return containerName == WorkItemDefinition.Instance.ContainerName ? _workItems : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObject designableObject)
+        {
+            return designableObject is WorkItem ? _workItems : null;
+        }
+
+        public void AddSubDesignableObjectToContainer(IDesignableObject designableObject)
+        {
+            _workItems.Add(designableObject);
+        }
+
+        public override void Dispose()
+        {
+            foreach (IDesignableObject item in _workItems.ToList())
+            {
+                item.Dispose();
+            }
+            base.Dispose();
+        }
+    }
+
+    /// <summary>The work item definition: created through the name-and-description dialog.</summary>
+    public class WorkItemDefinition : INavPaneDesignableObjectDefinition, IDesignableObjectListContainer
+    {
+        public static readonly WorkItemDefinition Instance = new WorkItemDefinition();
+
+        public string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.WorkItem"; }
+        }
+
+        public string DisplayTypeName
+        {
+            get { return "Work Item"; }
+        }
+
+        public string NewShortcut
+        {
+            get { return "Ctrl+Shift+W"; }
+        }
+
+        public string ContainerName
+        {
+            get { return "WorkItems"; }
+        }
+
+        IDesignableObjectDefinition IDesignableObjectListContainer.Definition
+        {
+            get { return this; }
+        }
+
+        public Type SourceType
+        {
+            get { return typeof(WorkItem); }
+        }
+
+        public IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Image16); }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            using (NewDesignableObjectDialog dialog = new NewDesignableObjectDialog(this, objectList))
+            {
+                if (dialog.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow) != DialogResult.OK)
+                {
+                    return null;
+                }
+                return new WorkItem { Name = dialog.DisplayName, Description = dialog.Description };
+            }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            int number = 1;
+            NameValidationError error;
+            string message;
+            while (objectList != null && !objectList.IsValidName(DisplayTypeName + " " + number, out error, out message))
+            {
+                number++;
+            }
+            return new WorkItem { Name = DisplayTypeName + " " + number };
+        }
+
+        public IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+        }
+    }
+
+    /// <summary>The Process definition: flows of the Flow category, with work items.</summary>
+    [DesignableObjectCategory(DesignableObjectCategories.Process)]
+    public class ProcessDefinition : RevisionedDesignableObjectDefinition, IRevisionedDesignableObjectDefinition
+    {
+        private static ProcessDefinition _instance;
+
+        public ProcessDefinition()
+        {
+            _instance = this;
+        }
+
+        public static ProcessDefinition Instance
+        {
+            get { return _instance ?? (_instance = new ProcessDefinition()); }
+        }
+
+        public override string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.Process"; }
+        }
+
+        public override string DisplayTypeName
+        {
+            get { return "Process"; }
+        }
+
+        public string DisplayTypeDescription
+        {
+            get { return "A process flow"; }
+        }
+
+        public string AddShortcut
+        {
+            get { return "Ctrl+Shift+A"; }
+        }
+
+        public string NewShortcut
+        {
+            get { return "Ctrl+Shift+N"; }
+        }
+
+        public override FlowItemCategory Category
+        {
+            get { return FlowItemCategory.Flow; }
+        }
+
+        public FlowItemCategory TemplateCategory
+        {
+            get { return FlowItemCategory.Template; }
+        }
+
+        public override Type SourceType
+        {
+            get { return typeof(Process); }
+        }
+
+        public override IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Application.Image16); }
+        }
+
+        public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
+        {
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[] { WorkItemDefinition.Instance }); }
+        }
+
+        /// <summary>The designer's own command: validate the active flow.</summary>
+        public ICommandItem[] AddCommands(ICommandManagerService commandManager)
+        {
+            ICommandItem validate = commandManager.Commands.Create(Id + ".Validate", "&Validate Process", "Checks the active process", null);
+            validate.Execute += delegate
+            {
+                IProcessAutomationService service = WorkflowModule.Service;
+                IRevisionedDesignableObject process = service == null || service.Workspace.ActiveWorkspaceMember == null
+                    ? null : service.Workspace.ActiveWorkspaceMember.RevisionedDesignableObject;
+                if (process != null)
+                {
+                    MessageBoxHelper.SafeShowInfoMessageBox(process.IsValid ? process.Name + " is valid." : process.ValidationException.Message,
+                        ProcessAutomationEnvironment.NativeParentWindow);
+                }
+            };
+            return new[] { validate };
+        }
+
+        /// <summary>The base name followed by the first number no flow of the server has.</summary>
+        public string GenerateUniqueName(string baseName)
+        {
+            IFlowCache flowCache = ServicesManager.Get<IFlowCache>(false);
+            for (int number = 1; ; number++)
+            {
+                string name = baseName + " " + number;
+                if (flowCache == null || flowCache.GetFlowItemByName(Category, name) == null)
+                {
+                    return name;
+                }
+            }
+        }
+
+        public string GenerateUniqueCloneName(string name)
+        {
+            return GenerateUniqueName(name + " Copy");
+        }
+
+        /// <summary>A flow name is required and must not be taken by another flow.</summary>
+        public bool IsValidName(string name, out NameValidationError error, out string errorMessage)
+        {
+            error = NameValidationError.None;
+            errorMessage = null;
+            IFlowCache flowCache = ServicesManager.Get<IFlowCache>(false);
+            if (String.IsNullOrEmpty(name) || name.Trim().Length == 0)
+            {
+                error = NameValidationError.Empty;
+                errorMessage = "A name is required.";
+            }
+            else if (flowCache != null && flowCache.GetFlowItemByName(Category, name) != null)
+            {
+                error = NameValidationError.Duplicate;
+                errorMessage = "A flow named " + name + " already exists.";
+            }
+            return error == NameValidationError.None;
+        }
+
+        public override IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return new Process { Name = GenerateUniqueName(DisplayTypeName) };
+        }
+
+        public override IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public override void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+            parentMenu.Items.CreateMenuItem(commandManager.Commands[Id + ".Validate"], SitePosition.After(), SiteSeparator.None);
+        }
+    }
+}
