@@ -250,6 +250,8 @@ namespace PELMEDEX.ProcessAutomation.ConfigLayer
                     if (item == null && before != null)
                     {
                         before.IsDeleted = true;
+                        before.LastChangedUser = _manager.UserId;
+                        before.LastChangedComputer = _manager.MachineName;
                         removed.Add(before);
                         properties[before] = new ReadOnlyCollection<FlowItemProperty>(new[] { FlowItemProperty.IsDeleted });
                     }
