@@ -20,13 +20,9 @@ namespace PELMEDEX.Windows.Controls
 
         private UIElement _dropDown;
 
-        static SplitButton()
-        {
-            StyleProperty.OverrideMetadata(typeof(SplitButton), new FrameworkPropertyMetadata(Styles.Instance[typeof(SplitButton)]));
-        }
-
         public SplitButton()
         {
+            Style = (Style)Styles.Instance[typeof(SplitButton)];
             DropDownMenu = new ContextMenu();
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for PELMEDEX.Windows.Controls.Dialog.DialogWindow and CommonWpfResources: a WPF dialog
 // window that shows its content above a progress line and a button row made from its
-// DialogWindowViewModelBase data context (its default Style in Themes/Styles.xaml), and closes when the view
+// DialogWindowViewModelBase data context (its style in Themes/Styles.xaml), and closes when the view
 // model asks.
 using System;
 using System.Windows;
@@ -18,13 +18,9 @@ namespace PELMEDEX.Windows.Controls.Dialog
         private Button _helpButton;
         private bool _closed;
 
-        static DialogWindow()
-        {
-            StyleProperty.OverrideMetadata(typeof(DialogWindow), new FrameworkPropertyMetadata(Styles.Instance[typeof(DialogWindow)]));
-        }
-
         public DialogWindow()
         {
+            Style = (Style)Styles.Instance[typeof(DialogWindow)];
             DataContextChanged += OnDataContextChanged;
         }
 

@@ -1,6 +1,6 @@
-// Stand-in for the look of PELMEDEX.Windows.Controls: the style dictionary, loaded once. The controls
-// take their style from it as their default Style (no theme dictionary, so no WPF attribute on the
-// assembly, which keeps it loadable where WPF is missing).
+// Stand-in for the look of PELMEDEX.Windows.Controls: the style dictionary, loaded with the first
+// control. Each control sets its style from it when made (a Style set in XAML replaces it). There is
+// no theme dictionary, as its WPF attribute on the assembly would upset loading where WPF is missing.
 namespace PELMEDEX.Windows.Controls.Themes
 {
     internal partial class Styles
