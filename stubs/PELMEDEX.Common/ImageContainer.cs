@@ -38,6 +38,11 @@ namespace PELMEDEX.ResourcesCommon
         private readonly object _lock;
         private object _bitmapSource;
 
+        public WpfBitmap(Image image)
+            : this(image, new object())
+        {
+        }
+
         internal WpfBitmap(Image image, object imageLock)
         {
             _image = image;
