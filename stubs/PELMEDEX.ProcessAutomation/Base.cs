@@ -239,7 +239,7 @@ namespace PELMEDEX.ProcessAutomation.Base
     public static class RevisionedDesignableObject
     {
         /// <summary>The version rules of revisioned objects: a new flow starts at 1.0.0.0; a checked-out
-        /// flow works on the next revision (its working copy) of the version it was taken from.</summary>
+        /// flow works on the next whole version of the version it was taken from.</summary>
         public static class Versions
         {
             public static Version GetRevisionForNewFlow()
@@ -249,7 +249,7 @@ namespace PELMEDEX.ProcessAutomation.Base
 
             public static Version GetRevisionForCheckedOutFlow(Version version)
             {
-                return new Version(version.Major, version.Minor, version.Build < 0 ? 0 : version.Build, Math.Max(version.Revision, 0) + 1);
+                return new Version(version.Major + 1, 0, 0, 0);
             }
         }
     }

@@ -343,12 +343,14 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
         }
 
-        /// <summary>The server uses the newer version scheme: a setting of the stand-in server (pasv2 in its data folder).</summary>
+        /// <summary>The server uses the newer version scheme: the setting pasv2="true" on the root of the
+        /// stand-in server's flowcatalog.xml.</summary>
         public bool IsPASv2
         {
             get
             {
-                return System.IO.File.Exists(PELMEDEX.IceLib.StandIn.Server.PathOf("pasv2"));
+                System.Xml.XmlDocument catalog = PELMEDEX.IceLib.StandIn.Server.LoadXml("flowcatalog.xml");
+                return catalog != null && catalog.DocumentElement.GetAttribute("pasv2") == "true";
             }
         }
 
@@ -403,7 +405,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             IStatusReportingService service = ServicesManager.Get<IStatusReportingService>(false);
             if (service != null)
             {
-                service.ShowMessage(message, image, toolTip);
+                service.StatusText = message;
             }
         }
 
@@ -412,7 +414,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             IStatusReportingService service = ServicesManager.Get<IStatusReportingService>(false);
             if (service != null)
             {
-                service.ShowProgress(correlationId, message, value, maximum);
+                service.StatusText = String.Format(CultureInfo.CurrentCulture, "{0} ({1}/{2})", message, value, maximum);
             }
         }
 
@@ -421,7 +423,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             IStatusReportingService service = ServicesManager.Get<IStatusReportingService>(false);
             if (service != null)
             {
-                service.StopProgress(correlationId);
+                service.StatusText = String.Empty;
             }
         }
     }
@@ -512,7 +514,7 @@ namespace PELMEDEX.ProcessAutomation.Core
                 {
                     if (task.RunOnUiThread)
                     {
-                        UISyncContextResolver.Send(task.Work, null);
+                        UISyncContextResolver.Send(new SendOrPostCallback(task.Work), null);
                     }
                     else
                     {

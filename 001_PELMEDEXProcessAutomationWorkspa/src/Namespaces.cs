@@ -1,0 +1,8 @@
+// Sub-namespaces of this module that Workspace.4.cs imports; they hold no types in this part of the module.
+namespace PELMEDEX.ProcessAutomation.Workspace.Commands
+{
+}
+
+namespace PELMEDEX.ProcessAutomation.Workspace.Designer.FlowItemDesigner.UserInterfaceUtilities.Commands
+{
+}
