@@ -1001,7 +1001,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 provider.ItemDoubleClicked += OnItemDoubleClicked;
                 provider.ContextMenuOpen += OnContextMenuOpen;
                 provider.ContextMenuClosed += OnContextMenuClosed;
-                provider.SelectionChanged += OnNavTreeSelectionChanged;
+                provider.SelectedItemChanged += OnNavTreeSelectionChanged;
             }
             return pane;
         }
@@ -1014,7 +1014,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 provider.ItemDoubleClicked -= OnItemDoubleClicked;
                 provider.ContextMenuOpen -= OnContextMenuOpen;
                 provider.ContextMenuClosed -= OnContextMenuClosed;
-                provider.SelectionChanged -= OnNavTreeSelectionChanged;
+                provider.SelectedItemChanged -= OnNavTreeSelectionChanged;
             }
         }
 

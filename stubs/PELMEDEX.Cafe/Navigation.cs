@@ -31,7 +31,7 @@ namespace PELMEDEX.Cafe.Interface.Navigation
         INavItem FindNavItem(string id);
 
         /// <summary>Adds a pane that shows a tree (its provider is an INavPaneTreeProvider).</summary>
-        INavBarGroupPane AddTreePane(string id, string title);
+        INavBarGroupPane AddNew(object tag, string id, string title, string description, Icon icon);
 
         void Remove(string paneId);
     }
@@ -54,20 +54,24 @@ namespace PELMEDEX.Cafe.Interface.Navigation
     public interface INavTreeItem : INavItem
     {
         new string Title { get; set; }
+        string Description { get; set; }
         Image Image { get; set; }
+        Icon Icon { get; set; }
         bool Selected { get; set; }
         bool Expanded { get; set; }
         INavTreeItemCollection Items { get; }
         INavTreeItem Parent { get; }
         INavBarGroupPane Pane { get; }
         bool IsExpanded();
+        void Expand();
     }
 
     public interface INavTreeItemCollection
     {
         IList<INavTreeItem> Items { get; }
         int Count { get; }
-        INavTreeItem AddNew(string id, string title, Image image, object tag);
+        INavTreeItem AddNew(object tag, string id, string title, string description, Icon icon);
+        void Sort(IComparer<INavTreeItem> comparer);
         void Remove(string id);
         IList<INavTreeItem> GetAllDescendants();
     }

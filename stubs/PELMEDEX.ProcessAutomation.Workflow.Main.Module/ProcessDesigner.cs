@@ -320,7 +320,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IImageContainer ImageContainer
         {
-            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Image16); }
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Icon.ToBitmap()); }
         }
 
         public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
@@ -415,7 +415,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public override IImageContainer ImageContainer
         {
-            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Application.Image16); }
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Application.Icon.ToBitmap()); }
         }
 
         public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions

@@ -525,7 +525,8 @@ namespace PELMEDEX.ProcessAutomation.Interface
 
     public enum SaveAllResult
     {
-        Saved,
+        Success,
+        Failure,
         Cancelled
     }
 

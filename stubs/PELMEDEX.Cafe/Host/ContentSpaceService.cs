@@ -48,6 +48,15 @@ namespace PELMEDEX.Cafe.Host
             return this[id] != null;
         }
 
+        /// <summary>Changes the order of the items.</summary>
+        internal void Reorder(Action<List<T>> reorder)
+        {
+            lock (_items)
+            {
+                reorder(_items);
+            }
+        }
+
         public IList<T> Snapshot()
         {
             lock (_items)

@@ -150,7 +150,7 @@ namespace PELMEDEX.Cafe.Host
             return null;
         }
 
-        public INavBarGroupPane AddTreePane(string id, string title)
+        public INavBarGroupPane AddNew(object tag, string id, string title, string description, Icon icon)
         {
             NavBarGroupPane pane = _panes.Add(new NavBarGroupPane(this, id, title));
             _bar.OnChanged();
@@ -347,6 +347,8 @@ namespace PELMEDEX.Cafe.Host
     public sealed class NavTreeItem : INavTreeItem
     {
         private string _title;
+        private string _description;
+        private Icon _icon;
         private Image _image;
         private object _tag;
         private bool _expanded;
@@ -415,9 +417,30 @@ namespace PELMEDEX.Cafe.Host
             get { return Items; }
         }
 
+        public string Description
+        {
+            get { return _description; }
+            set { Set(ref _description, value); }
+        }
+
+        public Icon Icon
+        {
+            get { return _icon; }
+            set
+            {
+                _icon = value;
+                Image = value == null ? null : value.ToBitmap();
+            }
+        }
+
         public bool IsExpanded()
         {
             return _expanded;
+        }
+
+        public void Expand()
+        {
+            Expanded = true;
         }
 
         /// <summary>The view expanded or collapsed the item itself.</summary>
@@ -460,11 +483,18 @@ namespace PELMEDEX.Cafe.Host
             get { return Snapshot().Count; }
         }
 
-        public INavTreeItem AddNew(string id, string title, Image image, object tag)
+        public INavTreeItem AddNew(object tag, string id, string title, string description, Icon icon)
         {
-            NavTreeItem item = Add(new NavTreeItem(_pane, _parent, id, title, image, tag));
+            NavTreeItem item = Add(new NavTreeItem(_pane, _parent, id, title, icon == null ? null : icon.ToBitmap(), tag));
+            item.Description = description;
             _pane.OnChanged();
             return item;
+        }
+
+        public void Sort(IComparer<INavTreeItem> comparer)
+        {
+            Reorder(items => items.Sort(comparer.Compare));
+            _pane.OnChanged();
         }
 
         /// <summary>Removes the item with its children; a selected one among them is unselected.</summary>
