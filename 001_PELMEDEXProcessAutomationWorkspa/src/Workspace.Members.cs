@@ -7,6 +7,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Forms;
 using PELMEDEX.Cafe.Interface.Navigation;
+using PELMEDEX.Cafe.Interface.Navigation.Events;
 using PELMEDEX.ProcessAutomation.Base;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.Core;
@@ -915,8 +916,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                         var workspaceMember = (WorkspaceMember)member;
                         INavTreeItemCollection items = GetOrAddPane(definition).GetProvider<INavPaneTreeProvider>().Items;
-                        INavTreeItem item = items.AddNew(member, member.Id, member.Name, workspaceMember.Tooltip, workspaceMember.Icon);
-                        items.Sort(new DesignableObjectComparer());
+                        INavTreeItem item = items.AddNew(member.Id, member.Name, workspaceMember.Icon.ToBitmap(), member);
 
                         if (!PropertyChangedWeakEventManager.IsListening(workspaceMember, this))
                         {
@@ -931,10 +931,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             AddNewableSubObjectsToNavTree(item.Items, revisionedDesignableObject.Definition, revisionedDesignableObject, revisionedDesignableObject);
                         }
 
-                        if (member.IsExpanded)
-                        {
-                            item.Expand();
-                        }
+                        item.Expanded = member.IsExpanded;
                         memberItem = item;
                     }
                     catch (Exception ex)
@@ -967,20 +964,19 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     continue;
                 }
 
-                INavTreeItem listItem = items.AddNew(subList, GetNavItemIdFromObjectWithTopParent(subList, topParent), subDefinition.DisplayTypeName, null, subDefinition.ImageContainer.Icon);
+                INavTreeItem listItem = items.AddNew(GetNavItemIdFromObjectWithTopParent(subList, topParent), subDefinition.DisplayTypeName, subDefinition.ImageContainer.Image16, subList);
                 ListChangedWeakEventManager.AddListener(subList, this);
 
                 foreach (IDesignableObject designableObject in subList)
                 {
                     AddDesignableObjectToNavTree(listItem.Items, designableObject, topParent);
                 }
-                listItem.Items.Sort(new DesignableObjectComparer());
             }
         }
 
         private void AddDesignableObjectToNavTree(INavTreeItemCollection items, IDesignableObject designableObject, IRevisionedDesignableObject topParent)
         {
-            INavTreeItem item = items.AddNew(designableObject, GetNavItemIdFromObjectWithTopParent(designableObject, topParent), designableObject.Name, null, designableObject.Definition.ImageContainer.Icon);
+            INavTreeItem item = items.AddNew(GetNavItemIdFromObjectWithTopParent(designableObject, topParent), designableObject.Name, designableObject.Definition.ImageContainer.Image16, designableObject);
             PropertyChangedWeakEventManager.AddListener(designableObject, this);
 
             AddNewableSubObjectsToNavTree(item.Items, designableObject.Definition as INavPaneDesignableObjectDefinitionWithNewableSubObjects, designableObject as IProvideDesignableObjectListContainers, topParent);
@@ -995,13 +991,14 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             INavBarGroupPane pane = _group.Panes.FirstOrDefault(p => p.Id == definition.Id);
             if (pane == null)
             {
-                pane = _group.AddNew(definition, definition.Id, definition.DisplayTypeName, definition.DisplayTypeDescription, definition.ImageContainer.Icon);
+                pane = _group.AddTreePane(definition.Id, definition.DisplayTypeName);
 
                 INavPaneTreeProvider provider = pane.GetProvider<INavPaneTreeProvider>();
                 provider.ItemDoubleClicked += OnItemDoubleClicked;
                 provider.ContextMenuOpen += OnContextMenuOpen;
                 provider.ContextMenuClosed += OnContextMenuClosed;
-                provider.SelectionChanged += OnNavTreeSelectionChanged;
+                provider.SelectedItemChanged += OnNavTreeSelectionChanged;
+                provider.Renaming += OnNavTreeItemRenaming;
             }
             return pane;
         }
@@ -1014,7 +1011,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 provider.ItemDoubleClicked -= OnItemDoubleClicked;
                 provider.ContextMenuOpen -= OnContextMenuOpen;
                 provider.ContextMenuClosed -= OnContextMenuClosed;
-                provider.SelectionChanged -= OnNavTreeSelectionChanged;
+                provider.SelectedItemChanged -= OnNavTreeSelectionChanged;
+                provider.Renaming -= OnNavTreeItemRenaming;
             }
         }
 
@@ -1057,18 +1055,56 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             return null;
         }
 
-        private static void SortSiblings(INavTreeItem navTreeItem)
-        {
-            INavTreeItemCollection siblings = navTreeItem.Parent != null ? navTreeItem.Parent.Items : navTreeItem.Pane.GetProvider<INavPaneTreeProvider>().Items;
-            siblings.Sort(new DesignableObjectComparer());
-        }
-
         private void OnNavTreeSelectionChanged(object sender, EventArgs e)
         {
             var provider = sender as INavPaneTreeProvider;
             if (provider != null)
             {
                 ChangeActiveObject(provider.GetSelectedItem());
+            }
+        }
+
+        /// <summary>
+        /// Ends the in-place rename of a row (the Rename command): a valid name goes to the
+        /// member or object; an invalid one is refused with its message.
+        /// </summary>
+        private void OnNavTreeItemRenaming(object sender, NavItemRenameEventArgs<INavTreeItem> e)
+        {
+            var member = e.Data.Tag as IWorkspaceMember;
+            var designableObject = e.Data.Tag as IDesignableObject;
+
+            NameValidationError error = NameValidationError.None;
+            string errorMessage = null;
+            if (member != null)
+            {
+                IRevisionedDesignableObjectDefinition definition = Pas.DesignableObjectService.GetRevisionedDefinitionByFlowItemCategory(member.Category);
+                if (e.NewTitle != member.Name && definition != null)
+                {
+                    definition.IsValidName(e.NewTitle, out error, out errorMessage);
+                }
+            }
+            else if (designableObject != null && designableObject.Parent != null && e.NewTitle != designableObject.Name)
+            {
+                designableObject.Parent.IsValidName(e.NewTitle, out error, out errorMessage);
+            }
+
+            if (error != NameValidationError.None || (member == null && designableObject == null))
+            {
+                e.Cancel = true;
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    MessageBoxHelper.SafeShowErrorMessageBox(errorMessage, ProcessAutomationEnvironment.NativeParentWindow);
+                }
+                return;
+            }
+
+            if (member != null)
+            {
+                member.Name = e.NewTitle;
+            }
+            else
+            {
+                designableObject.Name = e.NewTitle;
             }
         }
 
@@ -1107,13 +1143,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         AddDesignableObjectToNavTree(listItem.Items, designableObject, list.TopParent);
                     }
                 }
-                listItem.Items.Sort(new DesignableObjectComparer());
             }, null);
         }
 
         /// <summary>
-        /// Keeps the member's row (title, icon, tooltip) and, for the active member, the command
-        /// states in line with the member.
+        /// Keeps the member's row (title, icon) and, for the active member, the command states in
+        /// line with the member.
         /// </summary>
         private void MemberPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -1132,13 +1167,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         case WorkspaceMember.PropertyNames.Name:
                             navTreeItem.Title = member.Name;
-                            SortSiblings(navTreeItem);
                             break;
                         case WorkspaceMember.PropertyNames.Icon:
-                            navTreeItem.Icon = member.Icon;
-                            break;
-                        case WorkspaceMember.PropertyNames.Tooltip:
-                            navTreeItem.Description = member.Tooltip;
+                            navTreeItem.Image = member.Icon.ToBitmap();
                             break;
                     }
                 }
@@ -1168,7 +1199,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (navTreeItem != null)
                 {
                     navTreeItem.Title = designableObject.Name;
-                    SortSiblings(navTreeItem);
                 }
             }, null);
         }
