@@ -7,6 +7,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Forms;
 using PELMEDEX.Cafe.Interface.Navigation;
+using PELMEDEX.Cafe.Interface.Navigation.Events;
 using PELMEDEX.ProcessAutomation.Base;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.Core;
@@ -931,10 +932,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             AddNewableSubObjectsToNavTree(item.Items, revisionedDesignableObject.Definition, revisionedDesignableObject, revisionedDesignableObject);
                         }
 
-                        if (member.IsExpanded)
-                        {
-                            item.Expand();
-                        }
+                        item.Expanded = member.IsExpanded;
                         memberItem = item;
                     }
                     catch (Exception ex)
@@ -1002,6 +1000,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 provider.ContextMenuOpen += OnContextMenuOpen;
                 provider.ContextMenuClosed += OnContextMenuClosed;
                 provider.SelectedItemChanged += OnNavTreeSelectionChanged;
+                provider.Renaming += OnNavTreeItemRenaming;
             }
             return pane;
         }
@@ -1015,6 +1014,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 provider.ContextMenuOpen -= OnContextMenuOpen;
                 provider.ContextMenuClosed -= OnContextMenuClosed;
                 provider.SelectedItemChanged -= OnNavTreeSelectionChanged;
+                provider.Renaming -= OnNavTreeItemRenaming;
             }
         }
 
@@ -1069,6 +1069,50 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if (provider != null)
             {
                 ChangeActiveObject(provider.GetSelectedItem());
+            }
+        }
+
+        /// <summary>
+        /// Ends the in-place rename of a row (the Rename command): a valid name goes to the
+        /// member or object; an invalid one is refused with its message.
+        /// </summary>
+        private void OnNavTreeItemRenaming(object sender, NavItemRenameEventArgs<INavTreeItem> e)
+        {
+            var member = e.Data.Tag as IWorkspaceMember;
+            var designableObject = e.Data.Tag as IDesignableObject;
+
+            NameValidationError error = NameValidationError.None;
+            string errorMessage = null;
+            if (member != null)
+            {
+                IRevisionedDesignableObjectDefinition definition = Pas.DesignableObjectService.GetRevisionedDefinitionByFlowItemCategory(member.Category);
+                if (e.NewTitle != member.Name && definition != null)
+                {
+                    definition.IsValidName(e.NewTitle, out error, out errorMessage);
+                }
+            }
+            else if (designableObject != null && designableObject.Parent != null && e.NewTitle != designableObject.Name)
+            {
+                designableObject.Parent.IsValidName(e.NewTitle, out error, out errorMessage);
+            }
+
+            if (error != NameValidationError.None || (member == null && designableObject == null))
+            {
+                e.Cancel = true;
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    MessageBoxHelper.SafeShowErrorMessageBox(errorMessage, ProcessAutomationEnvironment.NativeParentWindow);
+                }
+                return;
+            }
+
+            if (member != null)
+            {
+                member.Name = e.NewTitle;
+            }
+            else
+            {
+                designableObject.Name = e.NewTitle;
             }
         }
 
@@ -1168,7 +1212,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (navTreeItem != null)
                 {
                     navTreeItem.Title = designableObject.Name;
-                    SortSiblings(navTreeItem);
                 }
             }, null);
         }
