@@ -448,8 +448,8 @@ namespace PELMEDEX.ThinFax.Config
 				
 				// With no language packs the warning is shown, and the dialog grows by the button
 				// panel's height to make room, with the panel moved to the old bottom.
-				_buttonPanel.Location = new System.Drawing.Point(0, Size.Height);
-				ClientSize = new System.Drawing.Size(Size.Width, Size.Height + _buttonPanel.Height);
+				_buttonPanel.Location = new System.Drawing.Point(0, ClientSize.Height);
+				ClientSize = new System.Drawing.Size(ClientSize.Width, ClientSize.Height + _buttonPanel.Height);
 			}
 			else
 			{

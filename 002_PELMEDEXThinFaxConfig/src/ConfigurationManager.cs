@@ -57,7 +57,6 @@ namespace PELMEDEX.ThinFax.Config
 	#endregion private fields
 
     #region constructors
-    private static ConfigurationManager _Instance = new ConfigurationManager();
     private ConfigurationManager()
     {
 	    // The sync event starts signalled, so waiters do not block before the first connection.
@@ -947,6 +946,7 @@ namespace PELMEDEX.ThinFax.Config
 		private readonly static string PRIMARY_FAX = "phonePrimaryFax";
 		private readonly static string DEPARTMENT_NAME = "departmentName";
 		private readonly static string BUSINESS_PHONE = "phoneBusiness1";
+    private static ConfigurationManager _Instance = new ConfigurationManager();
 		
 		#endregion
 		
