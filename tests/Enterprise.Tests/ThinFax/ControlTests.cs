@@ -12,17 +12,17 @@ namespace Enterprise.Tests.ThinFax
     {
         private sealed class PaintedColorComboBox : ColorComboBox
         {
-            public void Paint(DrawItemEventArgs e) { OnDrawItem(e); }
+            public void Draw(DrawItemEventArgs e) { OnDrawItem(e); }
         }
 
         private sealed class PaintedEdgePanel : EdgePanel
         {
-            public void Paint(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
+            public void Draw(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
         }
 
         private sealed class PaintedDividerPanel : DividerPanel
         {
-            public void Paint(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
+            public void Draw(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
         }
 
         [Theory]
@@ -78,7 +78,7 @@ namespace Enterprise.Tests.ThinFax
             using (Graphics g = Graphics.FromImage(row))
             {
                 box.Items.Add("ff0000ff");
-                box.Paint(new DrawItemEventArgs(g, SystemFonts.DefaultFont, new Rectangle(0, 0, 100, 17), 0, DrawItemState.None, Color.Black, Color.White));
+                box.Draw(new DrawItemEventArgs(g, SystemFonts.DefaultFont, new Rectangle(0, 0, 100, 17), 0, DrawItemState.None, Color.Black, Color.White));
 
                 int blue = Color.Blue.ToArgb();
                 Assert.Equal(blue, row.GetPixel(10, 8).ToArgb());
@@ -100,7 +100,7 @@ namespace Enterprise.Tests.ThinFax
             using (Bitmap image = new Bitmap(100, 40))
             using (Graphics g = Graphics.FromImage(image))
             {
-                panel.Paint(g);
+                panel.Draw(g);
                 Assert.Equal(inside, panel.Region.IsVisible(x, y));
                 Assert.True(panel.Region.IsVisible(50, 20));
             }
@@ -120,7 +120,7 @@ namespace Enterprise.Tests.ThinFax
                 Assert.Equal(Border3DStyle.Etched, panel.Border3DStyle);
                 panel.BorderSide = side;
                 g.Clear(Color.Magenta);
-                panel.Paint(g);
+                panel.Draw(g);
 
                 Func<int, bool> drawn = y => Enumerable.Range(5, 50).Any(x => image.GetPixel(x, y).ToArgb() != Color.Magenta.ToArgb());
                 Assert.Equal((side & Border3DSide.Top) != 0, drawn(0));
