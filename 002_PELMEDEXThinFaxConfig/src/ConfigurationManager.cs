@@ -946,7 +946,7 @@ namespace PELMEDEX.ThinFax.Config
 		private readonly static string PRIMARY_FAX = "phonePrimaryFax";
 		private readonly static string DEPARTMENT_NAME = "departmentName";
 		private readonly static string BUSINESS_PHONE = "phoneBusiness1";
-    private static ConfigurationManager _Instance = new ConfigurationManager();
+		private static ConfigurationManager _Instance = new ConfigurationManager(); // after the names above, which the constructor reads
 		
 		#endregion
 		
