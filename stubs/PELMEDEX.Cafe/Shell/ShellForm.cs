@@ -29,12 +29,14 @@ namespace PELMEDEX.Cafe.Shell
 
         private readonly CafeHost _host;
         private readonly MenuStrip _menu = new MenuStrip();
-        private readonly FlowLayoutPanel _toolBars = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+        private readonly Panel _toolBars = new Panel { Dock = DockStyle.Top, Height = 0 };
         private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
         private readonly TabControl _explorer = new TabControl { Dock = DockStyle.Fill };
         private readonly TabControl _sidebars = new TabControl { Dock = DockStyle.Fill };
         private readonly ToolStrip _groups = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
         private readonly TabControl _views = new TabControl { Dock = DockStyle.Fill };
+        private readonly SplitContainer _main = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
+        private readonly SplitContainer _work = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
         private readonly object _lock = new object();
         private Areas _pending;
         private bool _posted;
@@ -47,17 +49,15 @@ namespace PELMEDEX.Cafe.Shell
             Text = "Cafe";
             Size = new Size(1100, 750);
 
-            SplitContainer work = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 300 };
-            work.Panel1.Controls.Add(_sidebars);
-            work.Panel2.Controls.Add(_views);
-            work.Panel2.Controls.Add(_groups);
-            SplitContainer main = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
-            main.Panel1.Controls.Add(_explorer);
-            main.Panel2.Controls.Add(work);
+            _work.Panel1.Controls.Add(_sidebars);
+            _work.Panel2.Controls.Add(_views);
+            _work.Panel2.Controls.Add(_groups);
+            _main.Panel1.Controls.Add(_explorer);
+            _main.Panel2.Controls.Add(_work);
             StatusStrip status = new StatusStrip();
             status.Items.Add(_statusText);
 
-            Controls.Add(main);
+            Controls.Add(_main);
             Controls.Add(_toolBars);
             Controls.Add(_menu);
             Controls.Add(status);
@@ -110,6 +110,8 @@ namespace PELMEDEX.Cafe.Shell
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            _main.SplitterDistance = 280;
+            _work.SplitterDistance = 260;
             Schedule(Areas.All);
         }
 
@@ -226,13 +228,18 @@ namespace PELMEDEX.Cafe.Shell
             AddMenuItems(_menu.Items, _host.CommandManager.MenuBar.SiteItems.Snapshot(), null, false);
 
             _toolBars.SuspendLayout();
-            _toolBars.Controls.Clear();
-            foreach (SiteToolBar toolBar in _host.CommandManager.ToolBar.Snapshot())
+            foreach (Control old in _toolBars.Controls.Cast<Control>().ToList())
+            {
+                old.Dispose();
+            }
+            int height = 0;
+            foreach (SiteToolBar toolBar in _host.CommandManager.ToolBar.Snapshot().Reverse())
             {
                 ToolStrip strip = BuildToolStrip(toolBar);
-                strip.Dock = DockStyle.None;
                 _toolBars.Controls.Add(strip);
+                height += strip.Height;
             }
+            _toolBars.Height = height;
             _toolBars.ResumeLayout();
         }
 
