@@ -144,12 +144,10 @@ namespace PELMEDEX.Cafe.Interface.Application
         IRegisteredModuleCollection RegisteredModules { get; }
     }
 
-    /// <summary>The host's status bar: a message, and the progress of pieces of work known by a correlation id.</summary>
+    /// <summary>The text of the host's status bar.</summary>
     public interface IStatusReportingService
     {
-        void ShowMessage(string message, Image image, string toolTip);
-        void ShowProgress(string correlationId, string message, int value, int maximum);
-        void StopProgress(string correlationId);
+        string StatusText { get; set; }
     }
 
     /// <summary>The host's help, stood in: the topic is written to the trace and the console.</summary>

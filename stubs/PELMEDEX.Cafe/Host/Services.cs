@@ -2,7 +2,6 @@
 // profile values live in the file that the setting PELMEDEX_CAFE_PROFILE (an environment variable)
 // names, by default PELMEDEX/Cafe/profile.xml under the user's local application data.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -124,92 +123,23 @@ namespace PELMEDEX.Cafe.Host
 
     public sealed class StatusReportingService : IStatusReportingService
     {
-        private readonly object _lock = new object();
-        private readonly List<Progress> _progress = new List<Progress>();
-        private string _message = String.Empty;
-        private Image _image;
-        private string _toolTip;
+        private volatile string _statusText = String.Empty;
 
-        /// <summary>Raised when the message or a progress changes; possibly on another thread than the shell's.</summary>
-        public event EventHandler Changed;
+        /// <summary>Raised when the text changes; possibly on another thread than the shell's.</summary>
+        public event EventHandler StatusTextChanged;
 
-        public string Message
+        public string StatusText
         {
-            get { lock (_lock) { return _message; } }
-        }
-
-        public Image Image
-        {
-            get { lock (_lock) { return _image; } }
-        }
-
-        public string ToolTip
-        {
-            get { lock (_lock) { return _toolTip; } }
-        }
-
-        /// <summary>The progress shown last that is not stopped; null when there is none.</summary>
-        public Progress CurrentProgress
-        {
-            get { lock (_lock) { return _progress.LastOrDefault(); } }
-        }
-
-        public void ShowMessage(string message, Image image, string toolTip)
-        {
-            lock (_lock)
+            get { return _statusText; }
+            set
             {
-                _message = message ?? String.Empty;
-                _image = image;
-                _toolTip = toolTip;
+                _statusText = value ?? String.Empty;
+                EventHandler handler = StatusTextChanged;
+                if (handler != null)
+                {
+                    handler(this, EventArgs.Empty);
+                }
             }
-            OnChanged();
-        }
-
-        public void ShowProgress(string correlationId, string message, int value, int maximum)
-        {
-            lock (_lock)
-            {
-                _progress.RemoveAll(progress => progress.CorrelationId == correlationId);
-                _progress.Add(new Progress(correlationId, message, value, maximum));
-            }
-            OnChanged();
-        }
-
-        public void StopProgress(string correlationId)
-        {
-            lock (_lock)
-            {
-                _progress.RemoveAll(progress => progress.CorrelationId == correlationId);
-            }
-            OnChanged();
-        }
-
-        private void OnChanged()
-        {
-            EventHandler handler = Changed;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
-
-        public sealed class Progress
-        {
-            internal Progress(string correlationId, string message, int value, int maximum)
-            {
-                CorrelationId = correlationId;
-                Message = message;
-                Value = value;
-                Maximum = maximum;
-            }
-
-            public string CorrelationId { get; private set; }
-
-            public string Message { get; private set; }
-
-            public int Value { get; private set; }
-
-            public int Maximum { get; private set; }
         }
     }
 

@@ -30,9 +30,7 @@ namespace PELMEDEX.Cafe.Shell
         private readonly CafeHost _host;
         private readonly MenuStrip _menu = new MenuStrip();
         private readonly Panel _toolBars = new Panel { Dock = DockStyle.Top, Height = 0 };
-        private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft, ImageAlign = ContentAlignment.MiddleLeft };
-        private readonly ToolStripStatusLabel _progressText = new ToolStripStatusLabel();
-        private readonly ToolStripProgressBar _progressBar = new ToolStripProgressBar();
+        private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
         private readonly TabControl _explorer = new TabControl { Dock = DockStyle.Fill };
         private readonly TabControl _sidebars = new TabControl { Dock = DockStyle.Fill };
         private readonly ToolStrip _groups = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
@@ -57,7 +55,7 @@ namespace PELMEDEX.Cafe.Shell
             _main.Panel1.Controls.Add(_explorer);
             _main.Panel2.Controls.Add(_work);
             StatusStrip status = new StatusStrip();
-            status.Items.AddRange(new ToolStripItem[] { _statusText, _progressText, _progressBar });
+            status.Items.Add(_statusText);
 
             Controls.Add(_main);
             Controls.Add(_toolBars);
@@ -75,7 +73,7 @@ namespace PELMEDEX.Cafe.Shell
             _host.Navigation.Changed += OnNavigationChanged;
             _host.Navigation.RenamingStarted += OnRenamingStarted;
             _host.ContentSpace.Changed += OnContentChanged;
-            _host.StatusReporting.Changed += OnStatusChanged;
+            _host.StatusReporting.StatusTextChanged += OnStatusChanged;
         }
 
         #region Host events
@@ -132,7 +130,7 @@ namespace PELMEDEX.Cafe.Shell
             _host.Navigation.Changed -= OnNavigationChanged;
             _host.Navigation.RenamingStarted -= OnRenamingStarted;
             _host.ContentSpace.Changed -= OnContentChanged;
-            _host.StatusReporting.Changed -= OnStatusChanged;
+            _host.StatusReporting.StatusTextChanged -= OnStatusChanged;
             base.OnFormClosed(e);
         }
 
@@ -167,7 +165,7 @@ namespace PELMEDEX.Cafe.Shell
                 }
                 if ((areas & Areas.Status) != 0)
                 {
-                    BuildStatus();
+                    _statusText.Text = _host.StatusReporting.StatusText;
                 }
             }
             finally
@@ -221,22 +219,6 @@ namespace PELMEDEX.Cafe.Shell
         }
 
         #endregion
-
-        private void BuildStatus()
-        {
-            StatusReportingService status = _host.StatusReporting;
-            _statusText.Text = status.Message;
-            _statusText.Image = status.Image;
-            _statusText.ToolTipText = status.ToolTip;
-            StatusReportingService.Progress progress = status.CurrentProgress;
-            _progressText.Visible = _progressBar.Visible = progress != null;
-            if (progress != null)
-            {
-                _progressText.Text = progress.Message;
-                _progressBar.Maximum = Math.Max(progress.Maximum, 0);
-                _progressBar.Value = Math.Min(Math.Max(progress.Value, 0), _progressBar.Maximum);
-            }
-        }
 
         #region Menus and tool bars
 
