@@ -300,21 +300,41 @@ namespace PELMEDEX.ProcessAutomation.Base.Services
             modules = modules ?? new List<IProcessAutomationModule>();
             foreach (Assembly assembly in _assemblies)
             {
-                foreach (Type type in assembly.GetExportedTypes())
+                foreach (Type type in LoadableTypes(assembly))
                 {
-                    if (type.IsAbstract || type.IsInterface || type.GetConstructor(Type.EmptyTypes) == null)
+                    try
                     {
-                        continue;
+                        if (!type.IsPublic || type.IsAbstract || type.IsInterface || type.GetConstructor(Type.EmptyTypes) == null)
+                        {
+                            continue;
+                        }
+                        if (typeof(IProcessAutomationModule).IsAssignableFrom(type))
+                        {
+                            modules.Add((IProcessAutomationModule)Activator.CreateInstance(type));
+                        }
+                        else if (typeof(IDesignableObjectDefinition).IsAssignableFrom(type) && !_definitions.Any(definition => definition.GetType() == type))
+                        {
+                            _definitions.Add((IDesignableObjectDefinition)Activator.CreateInstance(type));
+                        }
                     }
-                    if (typeof(IProcessAutomationModule).IsAssignableFrom(type))
+                    catch (TypeLoadException)
                     {
-                        modules.Add((IProcessAutomationModule)Activator.CreateInstance(type));
-                    }
-                    else if (typeof(IDesignableObjectDefinition).IsAssignableFrom(type) && GetDefinitionById(type.FullName) == null)
-                    {
-                        _definitions.Add((IDesignableObjectDefinition)Activator.CreateInstance(type));
+                        // A class built on a library that is missing here (WPF under Mono) is no module or definition.
                     }
                 }
+            }
+        }
+
+        /// <summary>The assembly's types; those built on a library that is missing here (WPF under Mono) are left out.</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(type => type != null);
             }
         }
 

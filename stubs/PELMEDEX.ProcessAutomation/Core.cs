@@ -354,13 +354,13 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
         }
 
+        /// <summary>Readies the environment; the session may still be unset.</summary>
         public void Initialize()
         {
-            if (_session == null)
-            {
-                throw new InvalidOperationException("The environment has no session.");
-            }
+            IsInitialized = true;
         }
+
+        public bool IsInitialized { get; private set; }
 
         public bool TryGetSession(out Session session)
         {

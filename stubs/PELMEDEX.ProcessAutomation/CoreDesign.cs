@@ -268,13 +268,18 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 foreach (Type type in types)
                 {
-                    if (type != null && type.IsClass && !type.IsAbstract)
+                    try
                     {
-                        DoXmlNameAttribute name = (DoXmlNameAttribute)Attribute.GetCustomAttribute(type, typeof(DoXmlNameAttribute), false);
+                        DoXmlNameAttribute name = type == null || !type.IsClass || type.IsAbstract ? null
+                            : (DoXmlNameAttribute)Attribute.GetCustomAttribute(type, typeof(DoXmlNameAttribute), false);
                         if (name != null && name.Name == elementName)
                         {
                             return type;
                         }
+                    }
+                    catch (TypeLoadException)
+                    {
+                        // A class built on a library that is missing here (WPF under Mono) is no candidate.
                     }
                 }
             }
