@@ -229,27 +229,12 @@ namespace PELMEDEX.Cafe.Host
 
     public sealed class RegisteredCategory : IRegisteredCategory
     {
-        internal RegisteredCategory(ICafeModule module, string id, string title, string description, Icon icon, object parameter)
+        internal RegisteredCategory(string id)
         {
-            Module = module;
             Id = id;
-            Title = title;
-            Description = description;
-            Icon = icon;
-            Parameter = parameter;
         }
 
-        public ICafeModule Module { get; private set; }
-
         public string Id { get; private set; }
-
-        public string Title { get; private set; }
-
-        public string Description { get; private set; }
-
-        public Icon Icon { get; private set; }
-
-        public object Parameter { get; private set; }
     }
 
     public sealed class RegisteredCategoryCollection : Registry<RegisteredCategory>, IRegisteredCategoryCollection
@@ -266,26 +251,19 @@ namespace PELMEDEX.Cafe.Host
 
         public IRegisteredCategory Register(ICafeModule module, string id, string title, string description, Icon icon, object parameter)
         {
-            return Add(new RegisteredCategory(module, id, title, description, icon, parameter));
+            return Add(new RegisteredCategory(id));
         }
     }
 
     public sealed class RegisteredContentGroup : IRegisteredContentGroup
     {
-        internal RegisteredContentGroup(ICafeModule module, IRegisteredCategory category, string id, string title, string description, Icon icon, object parameter)
+        internal RegisteredContentGroup(string id, string title, string description, Icon icon)
         {
-            Module = module;
-            Category = category;
             Id = id;
             Title = title;
             Description = description;
             Icon = icon;
-            Parameter = parameter;
         }
-
-        public ICafeModule Module { get; private set; }
-
-        public IRegisteredCategory Category { get; private set; }
 
         public string Id { get; private set; }
 
@@ -294,8 +272,6 @@ namespace PELMEDEX.Cafe.Host
         public string Description { get; private set; }
 
         public Icon Icon { get; private set; }
-
-        public object Parameter { get; private set; }
     }
 
     public sealed class RegisteredContentGroupCollection : Registry<RegisteredContentGroup>, IRegisteredContentGroupCollection
@@ -307,34 +283,28 @@ namespace PELMEDEX.Cafe.Host
 
         public IRegisteredContentGroup Register(ICafeModule module, IRegisteredCategory category, string id, string title, string description, Icon icon, object parameter)
         {
-            return Add(new RegisteredContentGroup(module, category, id, title, description, icon, parameter));
+            return Add(new RegisteredContentGroup(id, title, description, icon));
         }
     }
 
     public sealed class RegisteredSidebar : IRegisteredSidebar
     {
-        internal RegisteredSidebar(ICafeModule module, IRegisteredCategory category, string id, string title, string description, Icon icon)
+        internal RegisteredSidebar(ICafeModule module, string id, string title, string description)
         {
             Module = module;
-            Category = category;
             Id = id;
             Title = title;
             Description = description;
-            Icon = icon;
             Views = new RegisteredSidebarViewCollection();
         }
 
         public ICafeModule Module { get; private set; }
-
-        public IRegisteredCategory Category { get; private set; }
 
         public string Id { get; private set; }
 
         public string Title { get; private set; }
 
         public string Description { get; private set; }
-
-        public Icon Icon { get; private set; }
 
         public RegisteredSidebarViewCollection Views { get; private set; }
 
@@ -358,24 +328,18 @@ namespace PELMEDEX.Cafe.Host
 
         public IRegisteredSidebar Register(ICafeModule module, IRegisteredCategory category, string id, string title, string description, Icon icon)
         {
-            return Add(new RegisteredSidebar(module, category, id, title, description, icon));
+            return Add(new RegisteredSidebar(module, id, title, description));
         }
     }
 
     public sealed class RegisteredSidebarView : IRegisteredSidebarView
     {
-        internal RegisteredSidebarView(ICafeModule module, string id, object parameter)
+        internal RegisteredSidebarView(string id)
         {
-            Module = module;
             Id = id;
-            Parameter = parameter;
         }
 
-        public ICafeModule Module { get; private set; }
-
         public string Id { get; private set; }
-
-        public object Parameter { get; private set; }
 
         public override string ToString()
         {
@@ -413,7 +377,7 @@ namespace PELMEDEX.Cafe.Host
 
         public IRegisteredSidebarView Register(ICafeModule module, string id, object parameter)
         {
-            return Add(new RegisteredSidebarView(module, id, parameter));
+            return Add(new RegisteredSidebarView(id));
         }
     }
 
@@ -423,24 +387,17 @@ namespace PELMEDEX.Cafe.Host
         private readonly List<IContentGroupBehavior> _behaviors = new List<IContentGroupBehavior>();
         private ContentView _activeView;
 
-        internal ContentGroup(ContentSpaceService space, IRegisteredContentGroup registered, ContentGroupType type, string id, string title, string description, Icon icon, object parameter)
+        internal ContentGroup(ContentSpaceService space, string id, string title, string description, Icon icon)
         {
             _space = space;
-            Registered = registered;
-            Type = type;
             Id = id;
             Title = title;
             Description = description;
             Icon = icon;
-            Parameter = parameter;
             Views = new ContentViewCollection(this);
             Sidebars = new ContentSidebarCollection();
             DefaultSidebars = new DefaultSidebarCollection(this);
         }
-
-        public IRegisteredContentGroup Registered { get; private set; }
-
-        public ContentGroupType Type { get; private set; }
 
         public string Id { get; private set; }
 
@@ -449,8 +406,6 @@ namespace PELMEDEX.Cafe.Host
         public string Description { get; private set; }
 
         public Icon Icon { get; private set; }
-
-        public object Parameter { get; private set; }
 
         public ContentViewCollection Views { get; private set; }
 
@@ -567,7 +522,7 @@ namespace PELMEDEX.Cafe.Host
 
         public IContentGroup AddNew(IRegisteredContentGroup registeredGroup, ContentGroupType type, string id, string title, string description, Icon icon, object parameter)
         {
-            ContentGroup group = Add(new ContentGroup(_space, registeredGroup, type, id, title, description, icon, parameter));
+            ContentGroup group = Add(new ContentGroup(_space, id, title, description, icon));
             _space.OnChanged();
             return group;
         }
@@ -584,14 +539,12 @@ namespace PELMEDEX.Cafe.Host
     {
         private readonly object _view;
 
-        internal ContentView(ContentGroup group, string id, string title, string description, Icon icon, object parameter, object view)
+        internal ContentView(ContentGroup group, string id, string title, string description, object view)
         {
             Group = group;
             Id = id;
             Title = title;
             Description = description;
-            Icon = icon;
-            Parameter = parameter;
             _view = view;
         }
 
@@ -608,10 +561,6 @@ namespace PELMEDEX.Cafe.Host
         public string Title { get; set; }
 
         public string Description { get; set; }
-
-        public Icon Icon { get; private set; }
-
-        public object Parameter { get; private set; }
 
         public int HelpTopic { get; set; }
 
@@ -681,7 +630,7 @@ namespace PELMEDEX.Cafe.Host
 
         public IContentView AddNew<T>(string id, string title, string description, Icon icon, object parameter, T view) where T : class
         {
-            ContentView contentView = Add(new ContentView(_group, id, title, description, icon, parameter, view));
+            ContentView contentView = Add(new ContentView(_group, id, title, description, view));
             _group.Space.OnChanged();
             return contentView;
         }
@@ -754,20 +703,14 @@ namespace PELMEDEX.Cafe.Host
         private readonly SidebarViewCollection _owner;
         private readonly object _view;
 
-        internal SidebarView(SidebarViewCollection owner, IRegisteredSidebarView registered, string id, object parameter, object view)
+        internal SidebarView(SidebarViewCollection owner, string id, object view)
         {
             _owner = owner;
-            Registered = registered;
             Id = id;
-            Parameter = parameter;
             _view = view;
         }
 
-        public IRegisteredSidebarView Registered { get; private set; }
-
         public string Id { get; private set; }
-
-        public object Parameter { get; private set; }
 
         public object View
         {
@@ -836,7 +779,7 @@ namespace PELMEDEX.Cafe.Host
 
         public ISidebarView AddNew<T>(IRegisteredSidebarView registeredView, string id, object parameter, T view) where T : class
         {
-            SidebarView sidebarView = Add(new SidebarView(this, registeredView, id, parameter, view));
+            SidebarView sidebarView = Add(new SidebarView(this, id, view));
             Space.OnChanged();
             return sidebarView;
         }

@@ -42,6 +42,7 @@ namespace PELMEDEX.Cafe.Shell
         private bool _posted;
         private bool _building;
         private TreeView _editingTree;
+        private ContentGroup _shownGroup;
 
         public ShellForm(CafeHost host)
         {
@@ -376,7 +377,7 @@ namespace PELMEDEX.Cafe.Shell
 
         private TreeView BuildTree(NavPaneTreeProvider provider)
         {
-            TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, Tag = provider, ImageList = new ImageList() };
+            TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ShowNodeToolTips = true, Tag = provider, ImageList = new ImageList() };
             tree.ImageList.Images.Add(new Bitmap(16, 16));
             AddNodes(tree, tree.Nodes, provider.Items.Snapshot());
             tree.AfterSelect += (sender, e) =>
@@ -418,7 +419,7 @@ namespace PELMEDEX.Cafe.Shell
                     tree.ImageList.Images.Add(item.Image);
                     image = tree.ImageList.Images.Count - 1;
                 }
-                TreeNode node = new TreeNode(item.Title, image, image) { Tag = item };
+                TreeNode node = new TreeNode(item.Title, image, image) { Tag = item, ToolTipText = item.Description };
                 nodes.Add(node);
                 AddNodes(tree, node.Nodes, item.Items.Snapshot());
                 if (item.Expanded)
@@ -545,6 +546,15 @@ namespace PELMEDEX.Cafe.Shell
             if (active == null)
             {
                 return;
+            }
+            if (active != _shownGroup)
+            {
+                _shownGroup = active;
+                SidebarLayout layout = active.Sidebars.Snapshot().Select(sidebar => sidebar.Layout).FirstOrDefault();
+                if (layout != null && layout.Size < _work.Width)
+                {
+                    _work.SplitterDistance = layout.Size;
+                }
             }
             foreach (ContentView view in active.Views.Snapshot())
             {
