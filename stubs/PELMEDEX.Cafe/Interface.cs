@@ -158,7 +158,7 @@ namespace PELMEDEX.Cafe.Interface.Application
         {
             foreach (FieldInfo field in helpIdType.GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                if (field.IsLiteral && Convert.ToInt64(field.GetRawConstantValue()) == topicId)
+                if (field.IsLiteral && (field.FieldType == typeof(int) || field.FieldType.IsEnum) && Convert.ToInt64(field.GetRawConstantValue()) == topicId)
                 {
                     Write("Help topic {} ({}) of {}", field.Name, topicId, helpIdType.FullName);
                     return true;

@@ -215,6 +215,14 @@ namespace PELMEDEX.Cafe.Host
             }
         }
 
+        public IList<CommandItem> Snapshot()
+        {
+            lock (_items)
+            {
+                return new List<CommandItem>(_items.Values);
+            }
+        }
+
         public ICommandItem Create(string id, string text, string description)
         {
             return Create(id, text, description, null, null);

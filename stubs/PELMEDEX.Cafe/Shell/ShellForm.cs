@@ -135,6 +135,33 @@ namespace PELMEDEX.Cafe.Shell
             base.OnFormClosed(e);
         }
 
+        /// <summary>Runs the available command whose shortcut the keys are.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            KeysConverter converter = new KeysConverter();
+            foreach (CommandItem command in _host.CommandManager.Commands.Snapshot())
+            {
+                if (!String.IsNullOrEmpty(command.Shortcut) && command.IsAvailable && ShortcutKeys(converter, command.Shortcut) == keyData)
+                {
+                    Execute(command, null);
+                    return true;
+                }
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        private static Keys ShortcutKeys(KeysConverter converter, string shortcut)
+        {
+            try
+            {
+                return (Keys)converter.ConvertFromInvariantString(shortcut);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
+            {
+                return Keys.None;
+            }
+        }
+
         /// <summary>Builds everything that is pending now, on the calling (UI) thread.</summary>
         public void Flush()
         {
