@@ -89,17 +89,20 @@ namespace PELMEDEX.Cafe.Host
             }
             return item;
         }
+    }
 
-        /// <summary>The view object as T, or else its data context (the view model of a view) as T.</summary>
-        internal static TView ViewAs<TView>(object view) where TView : class
+    internal static class Views
+    {
+        /// <summary>The view object as T, or else its data context (the view model of a view) as T; read by reflection, so no view type is loaded.</summary>
+        internal static T As<T>(object view) where T : class
         {
-            TView result = view as TView;
+            T result = view as T;
             if (result == null && view != null)
             {
                 PropertyInfo dataContext = view.GetType().GetProperty("DataContext", BindingFlags.Public | BindingFlags.Instance);
                 if (dataContext != null && dataContext.GetIndexParameters().Length == 0)
                 {
-                    result = dataContext.GetValue(view, null) as TView;
+                    result = dataContext.GetValue(view, null) as T;
                 }
             }
             return result;
@@ -589,7 +592,7 @@ namespace PELMEDEX.Cafe.Host
 
         public T GetView<T>() where T : class
         {
-            return Registry<ContentView>.ViewAs<T>(_view);
+            return Views.As<T>(_view);
         }
 
         internal void Raise(ContentViewEvent which)
@@ -740,7 +743,7 @@ namespace PELMEDEX.Cafe.Host
 
         public T GetView<T>() where T : class
         {
-            return Registry<SidebarView>.ViewAs<T>(_view);
+            return Views.As<T>(_view);
         }
     }
 
