@@ -42,6 +42,7 @@ namespace PELMEDEX.Cafe.Shell
         private bool _posted;
         private bool _building;
         private TreeView _editingTree;
+        private ContentGroup _shownGroup;
 
         public ShellForm(CafeHost host)
         {
@@ -132,6 +133,33 @@ namespace PELMEDEX.Cafe.Shell
             _host.ContentSpace.Changed -= OnContentChanged;
             _host.StatusReporting.StatusTextChanged -= OnStatusChanged;
             base.OnFormClosed(e);
+        }
+
+        /// <summary>Runs the available command whose shortcut the keys are.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            KeysConverter converter = new KeysConverter();
+            foreach (CommandItem command in _host.CommandManager.Commands.Snapshot())
+            {
+                if (!String.IsNullOrEmpty(command.Shortcut) && command.IsAvailable && ShortcutKeys(converter, command.Shortcut) == keyData)
+                {
+                    Execute(command, null);
+                    return true;
+                }
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        private static Keys ShortcutKeys(KeysConverter converter, string shortcut)
+        {
+            try
+            {
+                return (Keys)converter.ConvertFromInvariantString(shortcut);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
+            {
+                return Keys.None;
+            }
         }
 
         /// <summary>Builds everything that is pending now, on the calling (UI) thread.</summary>
@@ -376,7 +404,7 @@ namespace PELMEDEX.Cafe.Shell
 
         private TreeView BuildTree(NavPaneTreeProvider provider)
         {
-            TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, Tag = provider, ImageList = new ImageList() };
+            TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ShowNodeToolTips = true, Tag = provider, ImageList = new ImageList() };
             tree.ImageList.Images.Add(new Bitmap(16, 16));
             AddNodes(tree, tree.Nodes, provider.Items.Snapshot());
             tree.AfterSelect += (sender, e) =>
@@ -418,7 +446,7 @@ namespace PELMEDEX.Cafe.Shell
                     tree.ImageList.Images.Add(item.Image);
                     image = tree.ImageList.Images.Count - 1;
                 }
-                TreeNode node = new TreeNode(item.Title, image, image) { Tag = item };
+                TreeNode node = new TreeNode(item.Title, image, image) { Tag = item, ToolTipText = item.Description };
                 nodes.Add(node);
                 AddNodes(tree, node.Nodes, item.Items.Snapshot());
                 if (item.Expanded)
@@ -545,6 +573,15 @@ namespace PELMEDEX.Cafe.Shell
             if (active == null)
             {
                 return;
+            }
+            if (active != _shownGroup)
+            {
+                _shownGroup = active;
+                SidebarLayout layout = active.Sidebars.Snapshot().Select(sidebar => sidebar.Layout).FirstOrDefault();
+                if (layout != null && layout.Size < _work.Width)
+                {
+                    _work.SplitterDistance = layout.Size;
+                }
             }
             foreach (ContentView view in active.Views.Snapshot())
             {
