@@ -283,8 +283,8 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
-    /// <summary>The work item definition: created through the name-and-description dialog.</summary>
-    public class WorkItemDefinition : INavPaneDesignableObjectDefinition, IDesignableObjectListContainer
+    /// <summary>The work item definition: created through the name-and-description dialog; it has no newable sub-objects.</summary>
+    public class WorkItemDefinition : INavPaneDesignableObjectDefinitionWithNewableSubObjects, IDesignableObjectListContainer
     {
         public static readonly WorkItemDefinition Instance = new WorkItemDefinition();
 
@@ -306,6 +306,11 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public string ContainerName
         {
             get { return "WorkItems"; }
+        }
+
+        public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
+        {
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[0]); }
         }
 
         IDesignableObjectDefinition IDesignableObjectListContainer.Definition
