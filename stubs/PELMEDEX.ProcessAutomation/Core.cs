@@ -534,39 +534,35 @@ namespace PELMEDEX.ProcessAutomation.Core
         DisplayFieldsAndProperties
     }
 
-    /// <summary>The UI thread's synchronisation context (Windows Forms).</summary>
+    /// <summary>The UI thread: callbacks run there through a control created on it (Windows Forms).</summary>
     public static class UISyncContextResolver
     {
-        private static SynchronizationContext _context;
-        private static Thread _uiThread;
+        private static Control _control;
 
         internal static CultureInfo UiCulture { get; private set; }
 
         public static bool IsInitialized
         {
-            get { return _context != null; }
+            get { return _control != null; }
         }
 
-        /// <summary>Takes the calling thread, the UI thread, and its Windows Forms context.</summary>
+        /// <summary>Takes the calling thread as the UI thread.</summary>
         public static void Initialize()
         {
-            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
-            {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            }
-            _context = SynchronizationContext.Current;
-            _uiThread = Thread.CurrentThread;
+            Control control = new Control();
+            control.CreateControl();
             UiCulture = Thread.CurrentThread.CurrentUICulture;
+            _control = control;
         }
 
         public static void Post(SendOrPostCallback callback, object state)
         {
-            if (_context == null)
+            if (_control == null)
             {
                 callback(state);
                 return;
             }
-            _context.Post(callback, state);
+            _control.BeginInvoke(callback, state);
         }
 
         public static void Send(SendOrPostCallback callback, object state)
@@ -577,13 +573,13 @@ namespace PELMEDEX.ProcessAutomation.Core
         /// <summary>Runs the callback on the UI thread and waits for it; directly when already there.</summary>
         public static void Send(SendOrPostCallback callback, object state, bool rethrow)
         {
-            if (_context == null || Thread.CurrentThread == _uiThread)
+            if (_control == null || !_control.InvokeRequired)
             {
                 callback(state);
                 return;
             }
             Exception error = null;
-            _context.Send(param =>
+            _control.Invoke(new SendOrPostCallback(param =>
             {
                 try
                 {
@@ -593,7 +589,7 @@ namespace PELMEDEX.ProcessAutomation.Core
                 {
                     error = ex;
                 }
-            }, state);
+            }), state);
             if (error != null)
             {
                 TraceTopics.Core.exception(error);

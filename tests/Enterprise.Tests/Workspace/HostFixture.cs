@@ -26,6 +26,7 @@ namespace Enterprise.Tests.Workspace
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("PELMEDEX_SERVER_DATA", DataFolder);
             Environment.SetEnvironmentVariable("PELMEDEX_CAFE_PROFILE", Path.Combine(DataFolder, "profile.xml"));
+            Environment.SetEnvironmentVariable("PELMEDEX_TRACE_FILE", Path.Combine(DataFolder, "trace.log"));
 
             ManualResetEvent ready = new ManualResetEvent(false);
             _thread = new Thread(() =>
