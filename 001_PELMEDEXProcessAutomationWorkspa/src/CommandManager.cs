@@ -565,6 +565,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     wm = navTreeItem.Tag as IWorkspaceMember;
                 }
 
+                if (wm == null)
+                    return;
+
                 if (wm.IsInError)
                 {
                     MessageBoxHelper.SafeShowErrorMessageBox(string.Format(
@@ -574,7 +577,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 }
 
                 // Create the prompt to specify publish mode and dependant action
-                Form promptForm = new PublishPrompt(_ProcessAutomationService.Workspace.ActiveWorkspaceMember);
+                Form promptForm = new PublishPrompt(wm);
 
                 // Show the prompt
                 promptForm.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow);

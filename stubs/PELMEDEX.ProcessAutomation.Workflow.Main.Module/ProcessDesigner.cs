@@ -137,7 +137,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData
     {
         private readonly BaseDesignableObjectList _workItems;
         private readonly ICRequirements _requirements = new ICRequirements(null);
@@ -206,9 +206,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return _requirements; }
         }
 
+        /// <summary>None: a process has no inputs or outputs (and the caller disposes the snapshot).</summary>
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
-            get { return this; }
+            get { return null; }
         }
 
         public IRevisionedMetaData MetaData
@@ -219,16 +220,6 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         string IRevisionedMetaData.ProcessXmlFormat
         {
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
-        }
-
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
-        {
-            get { return null; }
-        }
-
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
-        {
-            get { return null; }
         }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
