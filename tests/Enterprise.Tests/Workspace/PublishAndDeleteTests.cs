@@ -42,6 +42,7 @@ namespace Enterprise.Tests.Workspace
         internal static WorkspaceMember NewFlow(HostFixture host)
         {
             IDesignableObject flow = host.OnUi(() => host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
+            host.WaitFor(() => NavItem(host, flow) != null);
             return (WorkspaceMember)host.OnUi(() => host.Workspace.GetWorkspaceMemberByRevisionedDesignableObjectId(flow.Id));
         }
 
