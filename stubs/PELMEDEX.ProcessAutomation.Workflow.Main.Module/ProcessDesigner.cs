@@ -108,11 +108,16 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                PropertyChangedEventHandler handler = PropertyChanged;
-                if (handler != null)
-                {
-                    handler(this, new PropertyChangedEventArgs(propertyName));
-                }
+                OnPropertyChanged(propertyName);
+            }
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
@@ -147,6 +152,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public Process()
         {
             _workItems = new BaseDesignableObjectList(this);
+            _workItems.ListChanged += (sender, e) => OnPropertyChanged("IsValid");
         }
 
         public BaseDesignableObjectList WorkItems
