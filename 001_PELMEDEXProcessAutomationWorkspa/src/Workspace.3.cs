@@ -262,7 +262,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 					// lock prompt instead of the in-flow item path.
 					if (designableObjects.Count == 1 && designableObjects[0].GetType().GetInterface(typeof(IRevisionedDesignableObject).FullName) != null)
 					{
-						Delete(designableObjects[0] as IWorkspaceMember);
+						Delete(GetWorkspaceMemberByRevisionedDesignableObjectId(designableObjects[0].Id));
 						return;
 					}
 

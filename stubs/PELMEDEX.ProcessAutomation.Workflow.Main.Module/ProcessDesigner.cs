@@ -252,7 +252,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
         {
-            return definition == WorkItemDefinition.Instance ? _workItems : null;
+            return definition is WorkItemDefinition ? _workItems : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(string containerName)

@@ -31,6 +31,7 @@ namespace Enterprise.Tests.Workspace
         public void PublishItem_PromptsForTheClickedMemberAndPublishesItCheckedIn()
         {
             WorkspaceMember member = NewFlow(_host);
+            _host.WaitFor(() => WorkspaceTask.TaskCount == 0);
             _host.Begin(() => _host.Host.CommandManager.Commands[Constants.Menus.PublishItem].Invoke(NavItem(_host, member)));
             _host.Answer<Form>(form =>
             {
@@ -50,12 +51,16 @@ namespace Enterprise.Tests.Workspace
             WorkspaceMember first = NewFlow(_host);
             WorkspaceMember second = NewFlow(_host);
             WorkspaceMember skipped = NewFlow(_host);
+            _host.WaitFor(() => WorkspaceTask.TaskCount == 0);
             _host.Begin(() => _host.Workspace.PublishAll());
             _host.Answer<Form>(form =>
             {
                 Assert.Subset(ListedMembers(form).ToHashSet(), new[] { first.Name, second.Name, skipped.Name }.ToHashSet());
                 CheckedListBox list = form.Controls.OfType<CheckedListBox>().Single();
-                list.SetItemChecked(list.Items.IndexOf(skipped), false);
+                for (int index = 0; index < list.Items.Count; index++)
+                {
+                    list.SetItemChecked(index, list.Items[index] == first || list.Items[index] == second);
+                }
                 ((IButtonControl)form.AcceptButton).PerformClick();
             });
             _host.WaitFor(() => first.IsPublished && second.IsPublished && !PromptOpen());
@@ -73,7 +78,7 @@ namespace Enterprise.Tests.Workspace
             MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
             try
             {
-                _host.OnUi(() => _host.Host.CommandManager.Commands[Constants.Menus.PublishItem].Invoke(NavItem(_host, member)));
+                Run(_host, Constants.Menus.PublishItem, NavItem(_host, member));
                 Assert.Equal(string.Format(Resources.Error_Publish_In_Error, member.Errors), message);
                 Assert.False(_host.OnUi(() => PromptOpen()));
             }
@@ -92,7 +97,7 @@ namespace Enterprise.Tests.Workspace
             try
             {
                 _host.OnUi(() => _host.Workspace.ChangeActiveObject(member));
-                _host.OnUi(() => _host.Host.CommandManager.Commands[Constants.Menus.Deactivate].Invoke(null));
+                Run(_host, Constants.Menus.Deactivate, null);
                 _host.WaitFor(() => !member.IsActive);
                 Assert.Equal(string.Format(Resources.Deactivate_Warning, member.Name), question);
                 Assert.True(member.IsPublished);
@@ -114,13 +119,13 @@ namespace Enterprise.Tests.Workspace
             try
             {
                 _host.OnUi(() => _host.Workspace.ChangeActiveObject(member));
-                _host.OnUi(() => _host.Host.CommandManager.Commands[Constants.Menus.Debug].Invoke(null));
+                Run(_host, Constants.Menus.Debug, null);
                 _host.WaitFor(() => _host.Host.StatusReporting.StatusText.StartsWith(member.Name, StringComparison.Ordinal) && _host.Host.StatusReporting.StatusText != string.Format(Resources.StatusBar_Item_Testing, member.Name));
                 string launched = _host.OnUi(() => _host.Host.StatusReporting.StatusText);
                 Assert.True(PELMEDEX.IceLib.ProcessAutomation.ProcessManager.GetInstance(_host.Session).CheckForRunningProcess(member.Id));
                 Assert.Contains(launched, Enumerable.Range(1, 100).Select(id => string.Format(Resources.Debug_Process_Launch_Succeeded, member.Name, member.Version, id)));
 
-                _host.OnUi(() => _host.Host.CommandManager.Commands[Constants.Menus.Delete].Invoke(NavItem(_host, member)));
+                Run(_host, Constants.Menus.Delete, NavItem(_host, member));
                 _host.WaitFor(() => message != null);
                 Assert.Equal(string.Format(Resources.Error_Flow_Running_On_Delete, member.Name), message);
                 Assert.False(member.IsDeleted);
@@ -132,11 +137,120 @@ namespace Enterprise.Tests.Workspace
             }
         }
 
+        [Fact]
+        public void Delete_AFlow_AfterTheConfirmation_DeletesItOnTheServer()
+        {
+            WorkspaceMember member = NewFlow(_host);
+            string question = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { question = text; return DialogResult.Yes; };
+            try
+            {
+                Run(_host, Constants.Menus.Delete, NavItem(_host, member));
+                _host.WaitFor(() => member.IsDeleted);
+                Assert.Equal(string.Format(Resources.Delete_Verification, member.Name), question);
+                Assert.True(OtherClient.Open("jdoe", "M9").Item(member.Id).IsDeleted);
+                _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(Resources.StatusBar_Item_Deleted, member.Name));
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+        }
+
+        [Fact]
+        public void Delete_AFlowLockedByAnotherUser_AsksToBreakTheLockAndNoKeepsIt()
+        {
+            WorkspaceMember member = NewFlow(_host);
+            Assert.True(_host.OnUi(() => member.CheckIn()));
+            OtherClient other = OtherClient.Open("asmith", "M2");
+            var request = new LockFlowItemsRequest();
+            request.AddFlowItem(FlowItemCategory.Flow, member.Id, LockOperation.Lock);
+            Assert.Equal(ConfigStatus.Successful, other.Catalog.LockFlowItems(request).GetResultStatus(member.Id).Status);
+            _host.WaitFor(() => member.IsLockedByOther);
+
+            string question = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { question = text; return DialogResult.No; };
+            try
+            {
+                Run(_host, Constants.Menus.Delete, NavItem(_host, member));
+                _host.WaitFor(() => question != null && !_host.Workspace.IsBusy);
+                Assert.Equal(string.Format(Resources.Error_Flow_Locked_Break_On_Delete, member.Name, "asmith"), question);
+                Assert.False(other.Item(member.Id).IsDeleted);
+
+                MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
+                Run(_host, Constants.Menus.Delete, NavItem(_host, member));
+                _host.WaitFor(() => member.IsDeleted);
+                Assert.True(other.Item(member.Id).IsDeleted);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+                other.Session.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void Delete_ObjectsInsideAFlow_RemovesSiblingsOnlyFromTheFlowAndTheTree()
+        {
+            WorkspaceMember member = NewFlow(_host);
+            WorkspaceMember otherFlow = NewFlow(_host);
+            Process process = (Process)member.RevisionedDesignableObject;
+            IDesignableObject first = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, process));
+            IDesignableObject second = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, process));
+            IDesignableObject elsewhere = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, otherFlow.RevisionedDesignableObject as IDesignableObject));
+            _host.WaitFor(() => NavItem(_host, second) != null && NavItem(_host, elsewhere) != null);
+
+            _host.OnUi(() => _host.Workspace.Delete(new ReadOnlyCollection<IDesignableObject>(new[] { first, elsewhere })));
+            Assert.Equal(2, process.WorkItems.Count);
+
+            string question = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { question = text; return DialogResult.OK; };
+            try
+            {
+                _host.OnUi(() => _host.Workspace.Delete(new ReadOnlyCollection<IDesignableObject>(new[] { first, second })));
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal(Resources.DesignableObject_Multi_Delete, question);
+            Assert.Equal(0, process.WorkItems.Count);
+            Assert.True(first.IsDisposed && second.IsDisposed);
+            Assert.Null(NavItem(_host, first));
+            Assert.Null(NavItem(_host, second));
+            Assert.NotNull(NavItem(_host, elsewhere));
+        }
+
+        [Fact]
+        public void Delete_TheActiveRootFlowThroughTheToolBar_DeletesTheFlow()
+        {
+            WorkspaceMember member = NewFlow(_host);
+            MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
+            try
+            {
+                _host.OnUi(() => _host.Workspace.ChangeActiveObject(member.RevisionedDesignableObject));
+                Run(_host, Constants.Menus.Delete, null);
+                _host.WaitFor(() => member.IsDeleted);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+                _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+            }
+        }
+
         internal static WorkspaceMember NewFlow(HostFixture host)
         {
             IDesignableObject flow = host.OnUi(() => host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
-            host.WaitFor(() => NavItem(host, flow) != null);
+            host.WaitFor(() => NavItem(host, flow) != null && WorkspaceTask.TaskCount == 0);
             return (WorkspaceMember)host.OnUi(() => host.Workspace.GetWorkspaceMemberByRevisionedDesignableObjectId(flow.Id));
+        }
+
+        /// <summary>Invokes the command once the workspace's work is done (a busy workspace ignores it).</summary>
+        internal static void Run(HostFixture host, string command, object data)
+        {
+            host.WaitFor(() => WorkspaceTask.TaskCount == 0);
+            host.OnUi(() => host.Host.CommandManager.Commands[command].Invoke(data));
         }
 
         internal static WorkspaceMember Published(WorkspaceMember member)
