@@ -163,8 +163,18 @@ namespace Enterprise.Tests.Workspace
 
         private void Reconnect()
         {
-            _host.OnUi(() => _host.Session.Connect());
-            _host.WaitFor(() => _host.Workspace.IsLoaded && WorkspaceTask.TaskCount == 0);
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                _host.OnUi(() => _host.Session.Connect());
+                _host.WaitFor(() => _host.Workspace.IsLoaded && WorkspaceTask.TaskCount == 0);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Null(message);
         }
 
         private static string WorkspaceLock()
