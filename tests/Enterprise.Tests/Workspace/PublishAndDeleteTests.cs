@@ -16,7 +16,7 @@ using Resources = PELMEDEX.ProcessAutomation.Workspace.Properties.Resources;
 namespace Enterprise.Tests.Workspace
 {
     [Collection("Workspace")]
-    public class PublishAndDeleteTests
+    public class PublishAndDeleteTests : IDisposable
     {
         internal const string ProcessId = "PELMEDEX.ProcessAutomation.Workflow.Process";
         internal const string WorkItemId = "PELMEDEX.ProcessAutomation.Workflow.WorkItem";
@@ -25,6 +25,11 @@ namespace Enterprise.Tests.Workspace
         public PublishAndDeleteTests(HostFixture host)
         {
             _host = host;
+        }
+
+        public void Dispose()
+        {
+            Settle(_host);
         }
 
         [Fact]
@@ -106,7 +111,6 @@ namespace Enterprise.Tests.Workspace
             finally
             {
                 MessageBoxHelper.Answer = null;
-                _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
             }
         }
 
@@ -133,7 +137,6 @@ namespace Enterprise.Tests.Workspace
             finally
             {
                 MessageBoxHelper.Answer = null;
-                _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
             }
         }
 
@@ -235,7 +238,6 @@ namespace Enterprise.Tests.Workspace
             finally
             {
                 MessageBoxHelper.Answer = null;
-                _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
             }
         }
 
@@ -244,6 +246,17 @@ namespace Enterprise.Tests.Workspace
             IDesignableObject flow = host.OnUi(() => host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
             host.WaitFor(() => NavItem(host, flow) != null && WorkspaceTask.TaskCount == 0);
             return (WorkspaceMember)host.OnUi(() => host.Workspace.GetWorkspaceMemberByRevisionedDesignableObjectId(flow.Id));
+        }
+
+        /// <summary>
+        /// Leaves the workspace idle with no active object and its command states updated (an update
+        /// made while the workspace is busy disables the commands).
+        /// </summary>
+        internal static void Settle(HostFixture host)
+        {
+            host.WaitFor(() => WorkspaceTask.TaskCount == 0);
+            host.OnUi(() => host.Workspace.ChangeActiveObject(null));
+            host.OnUi(() => { });
         }
 
         /// <summary>Invokes the command once the workspace's work is done (a busy workspace ignores it).</summary>

@@ -16,13 +16,18 @@ using Resources = PELMEDEX.ProcessAutomation.Workspace.Properties.Resources;
 namespace Enterprise.Tests.Workspace
 {
     [Collection("Workspace")]
-    public class ServerChangeTests
+    public class ServerChangeTests : IDisposable
     {
         private readonly HostFixture _host;
 
         public ServerChangeTests(HostFixture host)
         {
             _host = host;
+        }
+
+        public void Dispose()
+        {
+            PublishAndDeleteTests.Settle(_host);
         }
 
         [Fact]
