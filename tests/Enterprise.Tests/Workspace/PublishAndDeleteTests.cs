@@ -44,7 +44,7 @@ namespace Enterprise.Tests.Workspace
                 Assert.Equal(new[] { member.Name }, ListedMembers(form));
                 ((IButtonControl)form.AcceptButton).PerformClick();
             });
-            _host.WaitFor(() => member.IsPublished && !member.IsCheckedOut);
+            _host.WaitFor(() => member.IsPublished && !member.IsCheckedOut && !PromptOpen());
             Assert.Equal(member.Version, member.PublishedVersion);
             Assert.True(member.IsActive);
             _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(Resources.StatusBar_Item_Published, member.Name));
@@ -256,7 +256,15 @@ namespace Enterprise.Tests.Workspace
         {
             host.WaitFor(() => WorkspaceTask.TaskCount == 0);
             host.OnUi(() => host.Workspace.ChangeActiveObject(null));
-            host.OnUi(() => { });
+            Func<bool> updated = () =>
+            {
+                host.Workspace.UpdateCommands(false);
+                return host.Host.CommandManager.Commands[Constants.Menus.New_Prefix + ProcessId].State == PELMEDEX.Cafe.Interface.Commands.CommandState.Enabled;
+            };
+            host.WaitFor(updated);
+            // The server's notices of the test's last changes may still be on their way.
+            System.Threading.Thread.Sleep(200);
+            host.WaitFor(updated);
         }
 
         /// <summary>Invokes the command once the workspace's work is done (a busy workspace ignores it).</summary>

@@ -115,7 +115,7 @@ namespace Enterprise.Tests.Workspace
                 Assert.Equal(ConfigStatus.OK, workspaces.LockWorkspace(out item));
                 _host.WaitFor(() => _host.Session.ConnectionState == ConnectionState.Down && !_host.Workspace.IsLoaded);
                 Assert.Equal("M2", WorkspaceLock());
-                Assert.Equal(string.Format(Resources.StatusBar_Item_Force_Unlock, "M2"), _host.Host.StatusReporting.StatusText);
+                _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(Resources.StatusBar_Item_Force_Unlock, "M2"));
             }
             finally
             {
