@@ -2788,9 +2788,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // Warns about handlers added outside the weak event managers or WPF elements,
                 // since a strong subscriber keeps this member reachable.
                 if (value.Target == null ||
-                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
-                    value.Target.GetType() != typeof(PropertyChangedEventManager) &&
-                    !(value.Target is System.Windows.FrameworkElement))
+                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) && !IsWpfListener(value.Target))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }
@@ -2801,6 +2799,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 _propertyChangedEvent -= value;
             }
+        }
+
+        // Apart, so that a run without WPF (Mono) loads the WPF types only for other subscribers.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsWpfListener(object target)
+        {
+            return target.GetType() == typeof(PropertyChangedEventManager) || target is System.Windows.FrameworkElement;
         }
         #endregion
 

@@ -136,10 +136,12 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Name", "name")]
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
+    [DoXmlOtherChildren("DataTypes", "DataTypes")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData
     {
         private readonly BaseDesignableObjectList _workItems;
+        private readonly BaseDesignableObjectList _dataTypes;
         private readonly ICRequirements _requirements = new ICRequirements(null);
         private Version _revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
         private Image _customImage;
@@ -147,11 +149,18 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public Process()
         {
             _workItems = new BaseDesignableObjectList(this);
+            _dataTypes = new BaseDesignableObjectList(this);
         }
 
         public BaseDesignableObjectList WorkItems
         {
             get { return _workItems; }
+        }
+
+        /// <summary>The custom data-type warehouses.</summary>
+        public BaseDesignableObjectList DataTypes
+        {
+            get { return _dataTypes; }
         }
 
         public override IDesignableObjectDefinition Definition
@@ -206,9 +215,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return _requirements; }
         }
 
+        /// <summary>A process declares no inputs or outputs; the caller disposes the snapshot.</summary>
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
-            get { return this; }
+            get { return new NoInputsOrOutputs(); }
         }
 
         public IRevisionedMetaData MetaData
@@ -221,15 +231,6 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
         }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
-        {
-            get { return null; }
-        }
-
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
-        {
-            get { return null; }
-        }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
         public bool IsUsed(IDesignableObject designableObject)
@@ -245,41 +246,63 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ReadOnlyCollection<IDesignableObjectListContainer> ObjectListContainers
         {
-            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { WorkItemDefinition.Instance }); }
+            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { WorkItemDefinition.Instance, DataTypesDefinition.Warehouse }); }
         }
 
         public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
         {
-            return list == _workItems ? WorkItemDefinition.Instance : null;
+            return list == _workItems ? WorkItemDefinition.Instance : list == _dataTypes ? DataTypesDefinition.Warehouse : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
         {
-            return definition == WorkItemDefinition.Instance ? _workItems : null;
+            return definition.Id == WorkItemDefinition.Instance.Id ? _workItems : definition == DataTypesDefinition.Warehouse ? _dataTypes : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(string containerName)
         {
-            return containerName == WorkItemDefinition.Instance.ContainerName ? _workItems : null;
+            return containerName == WorkItemDefinition.Instance.ContainerName ? _workItems : containerName == DataTypesDefinition.Warehouse.ContainerName ? _dataTypes : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObject designableObject)
         {
-            return designableObject is WorkItem ? _workItems : null;
+            return designableObject is WorkItem ? _workItems : designableObject is DataTypeWarehouse ? _dataTypes : null;
         }
 
         public void AddSubDesignableObjectToContainer(IDesignableObject designableObject)
         {
-            _workItems.Add(designableObject);
+            (designableObject is DataTypeWarehouse ? _dataTypes : _workItems).Add(designableObject);
         }
 
         public override void Dispose()
         {
-            foreach (IDesignableObject item in _workItems.ToList())
+            foreach (IDesignableObject item in _workItems.Concat(_dataTypes).ToList())
             {
                 item.Dispose();
             }
             base.Dispose();
+        }
+    }
+
+    internal sealed class NoInputsOrOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
+    {
+        public IDataTypesAndDefinitions Inputs
+        {
+            get { return this; }
+        }
+
+        public IDataTypesAndDefinitions Outputs
+        {
+            get { return this; }
+        }
+
+        public string DataTypesAndDefinitionsXml
+        {
+            get { return String.Empty; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 
@@ -362,6 +385,232 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
+    /// <summary>A custom data type: a definition the user makes, kept in a warehouse of the process.</summary>
+    [DoXmlName("CustomDataType")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    public class CustomDataType : DesignableObject, IDesignableObjectDefinition
+    {
+        /// <summary>Not public, so the designable object service does not take a data type for a definition of the module.</summary>
+        internal CustomDataType()
+        {
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return DataTypesDefinition.DataType; }
+        }
+
+        string IDesignableObjectDefinition.DisplayTypeName
+        {
+            get { return Name; }
+        }
+
+        Type IDesignableObjectDefinition.SourceType
+        {
+            get { return GetType(); }
+        }
+
+        IImageContainer IDesignableObjectDefinition.ImageContainer
+        {
+            get { return Definition.ImageContainer; }
+        }
+
+        IDesignableObject IDesignableObjectDefinition.CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return Definition.CreateInstanceFromDefinition(listContainer, objectList);
+        }
+
+        IDesignableObject IDesignableObjectDefinition.CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return Definition.CreateInstanceFromDefinitionSuppressUI(listContainer, objectList);
+        }
+
+        IDesignerController IDesignableObjectDefinition.GetController()
+        {
+            return null;
+        }
+
+        void IDesignableObjectDefinition.AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+        }
+    }
+
+    /// <summary>The custom data-type warehouse: a list of custom data types.</summary>
+    [DoXmlName("DataTypeWarehouse")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    [DoXmlOtherChildren("Definitions", "Definitions")]
+    public class DataTypeWarehouse : DesignableObject, ICustomDataTypeDefinitionWarehouse, IProvideDesignableObjectListContainers
+    {
+        private readonly BaseDesignableObjectList _definitions;
+
+        public DataTypeWarehouse()
+        {
+            _definitions = new BaseDesignableObjectList(this);
+        }
+
+        public BaseDesignableObjectList Definitions
+        {
+            get { return _definitions; }
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return DataTypesDefinition.Warehouse; }
+        }
+
+        /// <summary>Removes the custom data types the process does not use.</summary>
+        public void RemoveUnusedDefinitions(IRemoveUnusedDefinitionsSettings settings)
+        {
+            foreach (IDesignableObject definition in _definitions.Where(definition => !TopParent.IsUsed(definition)).ToList())
+            {
+                _definitions.Remove(definition, true, true);
+            }
+        }
+
+        public override bool TryGetChildren(out IDesignableObjectList children)
+        {
+            children = _definitions;
+            return true;
+        }
+
+        public ReadOnlyCollection<IDesignableObjectListContainer> ObjectListContainers
+        {
+            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { DataTypesDefinition.DataType }); }
+        }
+
+        public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
+        {
+            return list == _definitions ? DataTypesDefinition.DataType : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
+        {
+            return definition == DataTypesDefinition.DataType ? _definitions : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(string containerName)
+        {
+            return containerName == DataTypesDefinition.DataType.ContainerName ? _definitions : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObject designableObject)
+        {
+            return designableObject is CustomDataType ? _definitions : null;
+        }
+
+        public void AddSubDesignableObjectToContainer(IDesignableObject designableObject)
+        {
+            _definitions.Add(designableObject);
+        }
+
+        public override void Dispose()
+        {
+            foreach (IDesignableObject definition in _definitions.ToList())
+            {
+                definition.Dispose();
+            }
+            base.Dispose();
+        }
+    }
+
+    /// <summary>The base of the definitions of the warehouse and of the custom data types in it.</summary>
+    public abstract class DataTypesDefinition : INavPaneDesignableObjectDefinitionWithNewableSubObjects, IDesignableObjectListContainer
+    {
+        protected DataTypesDefinition(string name, string displayTypeName, Type sourceType)
+        {
+            Id = "PELMEDEX.ProcessAutomation.Workflow." + name;
+            ContainerName = name;
+            DisplayTypeName = displayTypeName;
+            SourceType = sourceType;
+        }
+
+        /// <summary>The instances the designable object service made (the last ones made).</summary>
+        public static DataTypesDefinition Warehouse { get; protected set; }
+        public static DataTypesDefinition DataType { get; protected set; }
+
+        public string Id { get; private set; }
+        public string ContainerName { get; private set; }
+        public string DisplayTypeName { get; private set; }
+        public Type SourceType { get; private set; }
+
+        public string NewShortcut
+        {
+            get { return null; }
+        }
+
+        public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
+        {
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(this is WarehouseDefinition ? new INavPaneDesignableObjectDefinition[] { DataType } : new INavPaneDesignableObjectDefinition[0]); }
+        }
+
+        IDesignableObjectDefinition IDesignableObjectListContainer.Definition
+        {
+            get { return this; }
+        }
+
+        public IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Icon.ToBitmap()); }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            using (NewDesignableObjectDialog dialog = new NewDesignableObjectDialog(this, objectList))
+            {
+                if (dialog.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow) != DialogResult.OK)
+                {
+                    return null;
+                }
+                IDesignableObject designableObject = (IDesignableObject)Activator.CreateInstance(SourceType, true);
+                designableObject.Name = dialog.DisplayName;
+                return designableObject;
+            }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            int number = 1;
+            NameValidationError error;
+            string message;
+            while (objectList != null && !objectList.IsValidName(DisplayTypeName + " " + number, out error, out message))
+            {
+                number++;
+            }
+            IDesignableObject designableObject = (IDesignableObject)Activator.CreateInstance(SourceType, true);
+            designableObject.Name = DisplayTypeName + " " + number;
+            return designableObject;
+        }
+
+        public IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+        }
+    }
+
+    public sealed class WarehouseDefinition : DataTypesDefinition
+    {
+        public WarehouseDefinition()
+            : base("DataTypeWarehouse", "Data Types", typeof(DataTypeWarehouse))
+        {
+            Warehouse = this;
+        }
+    }
+
+    public sealed class CustomDataTypeDefinition : DataTypesDefinition
+    {
+        public CustomDataTypeDefinition()
+            : base("CustomDataType", "Custom Data Type", typeof(CustomDataType))
+        {
+            DataType = this;
+        }
+    }
+
     /// <summary>The Process definition: flows of the Flow category, with work items.</summary>
     [DesignableObjectCategory(DesignableObjectCategories.Process)]
     public class ProcessDefinition : RevisionedDesignableObjectDefinition, IRevisionedDesignableObjectDefinition
@@ -425,7 +674,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
         {
-            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[] { WorkItemDefinition.Instance }); }
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[] { WorkItemDefinition.Instance, DataTypesDefinition.Warehouse }); }
         }
 
         /// <summary>The designer's own command: validate the active flow.</summary>

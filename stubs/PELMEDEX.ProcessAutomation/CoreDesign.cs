@@ -214,7 +214,7 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static void WriteElement(XmlWriter writer, object item, string xmlNamespace)
+        internal static void WriteElement(XmlWriter writer, object item, string xmlNamespace)
         {
             IXmlSerializable serializable = item as IXmlSerializable;
             if (serializable == null)
@@ -227,7 +227,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             writer.WriteEndElement();
         }
 
-        private static object ReadElement(XmlReader reader, Type type)
+        internal static object ReadElement(XmlReader reader, Type type)
         {
             object item = Activator.CreateInstance(type, true);
             IXmlSerializable serializable = item as IXmlSerializable;
@@ -249,7 +249,7 @@ namespace PELMEDEX.ProcessAutomation.Core
         }
 
         /// <summary>The class named by a DoXmlName in the loaded assemblies.</summary>
-        private static Type FindType(string elementName)
+        internal static Type FindType(string elementName)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -345,39 +345,120 @@ namespace PELMEDEX.ProcessAutomation.Core
         }
     }
 
-    /// <summary>Cut, copy, paste and clone of designable objects through the clipboard.</summary>
+    /// <summary>Cut, copy, paste and clone of designable objects through the clipboard: the objects' XML
+    /// (DoXmlHelper) inside a Clipboard element, under a clipboard format named after their definition id.</summary>
     public static class ClipboardOperations
     {
+        private const string RootName = "Clipboard";
+
         public static void Cut(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects)
         {
-            throw new NotImplementedException();
+            Copy(format, objects);
+            foreach (IDesignableObject designableObject in objects)
+            {
+                if (designableObject.Parent != null)
+                {
+                    designableObject.Parent.Remove(designableObject, true, true);
+                }
+            }
         }
 
         public static void Copy(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects)
         {
-            throw new NotImplementedException();
+            Clipboard.SetData(format.Name, Encoding.UTF8.GetString(Serialize(objects)));
         }
 
+        /// <summary>Inserts the clipboard's objects, with new ids, into the list at the index (-1: at the end);
+        /// a name the list already has gets a number.</summary>
         public static void Paste(IpaDataFormat format, IDesignableObjectList targetList, int index, ref ReadOnlyCollection<IDesignableObject> pastedObjects)
         {
-            throw new NotImplementedException();
+            string xml = Clipboard.GetData(format.Name) as string;
+            if (xml != null)
+            {
+                pastedObjects = Insert(Encoding.UTF8.GetBytes(xml), targetList, index);
+            }
         }
 
         public static void Clone(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects, IDesignableObjectList targetList, int index)
         {
-            throw new NotImplementedException();
+            Insert(Serialize(objects), targetList, index);
         }
 
         public static bool IsClipboardDataAvailable(IpaDataFormat format)
         {
-            throw new NotImplementedException();
+            return Clipboard.ContainsData(format.Name);
+        }
+
+        private static byte[] Serialize(ReadOnlyCollection<IDesignableObject> objects)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+                {
+                    writer.WriteStartElement(RootName, DoXmlHelper.DefaultNamespace);
+                    foreach (IDesignableObject designableObject in objects)
+                    {
+                        DoXmlHelper.WriteElement(writer, designableObject, DoXmlHelper.DefaultNamespace);
+                    }
+                    writer.WriteEndElement();
+                }
+                return stream.ToArray();
+            }
+        }
+
+        private static ReadOnlyCollection<IDesignableObject> Insert(byte[] data, IDesignableObjectList targetList, int index)
+        {
+            List<IDesignableObject> inserted = new List<IDesignableObject>();
+            using (XmlTextReader reader = DoXmlHelper.GetXmlTextReader(new MemoryStream(ClipboardContentsCache.UpdateIds(new MemoryStream(data)))))
+            {
+                reader.MoveToContent();
+                reader.Read();
+                while (reader.MoveToContent() == XmlNodeType.Element)
+                {
+                    IDesignableObject designableObject = (IDesignableObject)DoXmlHelper.ReadElement(reader, DoXmlHelper.FindType(reader.LocalName));
+                    NameValidationError error;
+                    string message;
+                    string name = designableObject.Name;
+                    for (int number = 2; !targetList.IsValidName(designableObject.Name, out error, out message) && error == NameValidationError.Duplicate; number++)
+                    {
+                        designableObject.Name = name + " " + number;
+                    }
+                    inserted.Add(designableObject);
+                }
+            }
+            PELMEDEX.ProcessAutomation.Base.BaseDesignableObjectList list = (PELMEDEX.ProcessAutomation.Base.BaseDesignableObjectList)targetList;
+            foreach (IDesignableObject designableObject in inserted)
+            {
+                list.Insert(index < 0 ? list.Count : index++, designableObject);
+            }
+            return inserted.AsReadOnly();
         }
 
         public static class ClipboardContentsCache
         {
+            /// <summary>Gives every id attribute of the XML a new id, and every attribute naming an old id the new one.</summary>
             public static byte[] UpdateIds(Stream stream)
             {
-                throw new NotImplementedException();
+                XmlDocument document = new XmlDocument();
+                document.Load(stream);
+                Dictionary<string, string> newIds = new Dictionary<string, string>();
+                foreach (XmlAttribute id in document.SelectNodes("//@id"))
+                {
+                    newIds[id.Value] = Guid.NewGuid().ToString();
+                }
+                string newId;
+                foreach (XmlAttribute attribute in document.SelectNodes("//@*"))
+                {
+                    if (newIds.TryGetValue(attribute.Value, out newId))
+                    {
+                        attribute.Value = newId;
+                    }
+                }
+                using (MemoryStream result = new MemoryStream())
+                {
+                    document.Save(result);
+                    return result.ToArray();
+                }
             }
         }
 
@@ -405,6 +486,11 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
 
             public string DefinitionId { get; private set; }
+
+            internal string Name
+            {
+                get { return "PELMEDEX.ProcessAutomation:" + DefinitionId; }
+            }
         }
     }
 
