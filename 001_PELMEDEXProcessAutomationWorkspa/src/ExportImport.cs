@@ -735,11 +735,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         // Invalid file name characters are stripped before URI escaping, so the
                         // part name is usable both as a pack URI and as a file name.
-                        flowPartLocation = string.Format("{0}s\\{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
+                        flowPartLocation = string.Format("{0}s/{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
                     }
                     else
                     {
-                        flowPartLocation = string.Format("{0}s\\{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
+                        flowPartLocation = string.Format("{0}s/{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
                     }
 
                     flowUri = new Uri(flowPartLocation, UriKind.Relative);

@@ -678,8 +678,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
     }
 
     /// <summary>
-    /// Columns 0 and 2 compare as text; column 1, the revision, compares as numbers, so "9" comes
-    /// before "10". Descending order negates the result.
+    /// Columns 0 and 2 compare as text; column 1, the revision, compares as versions, so "9.0.0.0"
+    /// comes before "10.0.0.0". Descending order negates the result.
     /// </summary>
     internal class ListViewItemComparer : IComparer
     {
@@ -708,9 +708,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             }
             else
             {
-                returnVal = Convert.ToDouble(((ListViewItem)x).SubItems[col].Text) >
-                    Convert.ToDouble(((ListViewItem)y).SubItems[col].Text) ? 1 : Convert.ToDouble(((ListViewItem)x).SubItems[col].Text) <
-                    Convert.ToDouble(((ListViewItem)y).SubItems[col].Text) ? -1 : 0;
+                returnVal = new Version(((ListViewItem)x).SubItems[col].Text).CompareTo(new Version(((ListViewItem)y).SubItems[col].Text));
             }
 
             if (order == SortOrder.Descending)

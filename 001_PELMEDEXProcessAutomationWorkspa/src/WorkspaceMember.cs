@@ -2398,6 +2398,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                         if (status == ConfigStatus.Successful)
                         {
+                            // The released lock first, so that it is not taken for another user's,
+                            // and LatestVersion below is the server's, not the discarded one.
+                            SetInternalCheckedOutState(false);
+                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
+                            SetFlowItem(result.Item, null);
+
                             //Since the member is loaded it's still locked in the workspace, but we discarded 
                             //all the changes, so just reset versions.
                             if (loaded)
@@ -2417,9 +2423,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 RevisionedDesignableObject = null;
                             }
 
-                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
-                            SetFlowItem(result.Item, null);
-                            SetInternalCheckedOutState(false);
                             TraceTopics.Workspace.status("Successfully force unlocked flow.");
                             return true;
                         }

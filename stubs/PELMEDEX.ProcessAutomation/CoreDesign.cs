@@ -436,19 +436,23 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static class ClipboardContentsCache
         {
-            /// <summary>Gives every id attribute of the XML a new id, and every attribute naming an old id the new one.</summary>
+            /// <summary>The XML of designable objects with a new id for each object; attributes that refer to one
+            /// of those ids are changed with it.</summary>
             public static byte[] UpdateIds(Stream stream)
             {
                 XmlDocument document = new XmlDocument();
-                document.Load(stream);
+                using (XmlTextReader reader = DoXmlHelper.GetXmlTextReader(stream))
+                {
+                    document.Load(reader);
+                }
                 Dictionary<string, string> newIds = new Dictionary<string, string>();
                 foreach (XmlAttribute id in document.SelectNodes("//@id"))
                 {
                     newIds[id.Value] = Guid.NewGuid().ToString();
                 }
-                string newId;
                 foreach (XmlAttribute attribute in document.SelectNodes("//@*"))
                 {
+                    string newId;
                     if (newIds.TryGetValue(attribute.Value, out newId))
                     {
                         attribute.Value = newId;
@@ -456,7 +460,10 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 using (MemoryStream result = new MemoryStream())
                 {
-                    document.Save(result);
+                    using (XmlWriter writer = XmlWriter.Create(result, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                    {
+                        document.Save(writer);
+                    }
                     return result.ToArray();
                 }
             }
