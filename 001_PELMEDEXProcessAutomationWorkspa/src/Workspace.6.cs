@@ -267,7 +267,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 {
                                     MessageBoxHelper.SafeShowInfoMessageBox(
                                         string.Format(Properties.Resources.Error_Jump_Version_Unknown,
-                                        member.Version, member.Name), ProcessAutomationEnvironment.NativeParentWindow);
+                                        version, member.Name), ProcessAutomationEnvironment.NativeParentWindow);
 
                                     throw new Exception("Jump Failed");
                                 }

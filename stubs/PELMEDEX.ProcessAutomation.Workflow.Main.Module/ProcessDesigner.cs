@@ -251,7 +251,8 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
         {
-            return list == _workItems ? WorkItemDefinition.Instance : list == _dataTypes ? DataTypesDefinition.Warehouse : null;
+            return list == _workItems ? WorkItemDefinition.Instance : list == _dataTypes ? DataTypesDefinition.Warehouse
+                : list.Parent is DataTypeWarehouse ? ((DataTypeWarehouse)list.Parent).GetContainerForObjectList(list) : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
