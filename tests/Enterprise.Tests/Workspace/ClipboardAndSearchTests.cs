@@ -24,7 +24,6 @@ namespace Enterprise.Tests.Workspace
         public ClipboardAndSearchTests(HostFixture host)
         {
             _host = host;
-            System.IO.File.WriteAllText("/tmp/i6/folder", host.DataFolder);
         }
 
         [Fact]

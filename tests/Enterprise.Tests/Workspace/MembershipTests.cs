@@ -30,7 +30,6 @@ namespace Enterprise.Tests.Workspace
         public MembershipTests(HostFixture host)
         {
             _host = host;
-            System.IO.File.WriteAllText("/tmp/i6/folder", host.DataFolder);
         }
 
         [Fact]
@@ -185,6 +184,25 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal(string.Empty, item.LockedUser);
             Assert.Null(item.SavedVersion);
             Assert.DoesNotContain(member.Id, WorkspaceXml());
+        }
+
+        [Fact]
+        public void Remove_CheckedInFlow_RemovesItWithoutAsking()
+        {
+            WorkspaceMember member = NewFlow(_host, "Remove");
+            CheckIn(_host, member);
+            MessageBoxHelper.Answer = (text, buttons, icon) => { throw new InvalidOperationException(text); };
+            try
+            {
+                Remove(_host, member);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Null(Row(_host, member.Id));
+            Assert.DoesNotContain(member.Id, WorkspaceXml());
+            Assert.Equal(new Version(1, 0, 0, 0), ServerItem(_host, member.Id).CheckedInVersion);
         }
 
         [Fact]
