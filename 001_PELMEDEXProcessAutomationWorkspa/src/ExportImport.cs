@@ -729,17 +729,17 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     string flowPartLocation;
 
                     // The part name decides the lookup key used on import. It is
-                    // "<Category>s\<escaped name>.xml" here, for example "Publics\My%20Flow.xml".
-                    // Otherwise the major version is appended, as in "Publics\My%20Flow-v2.xml".
+                    // "<Category>s/<escaped name>.xml" here, for example "Publics/My%20Flow.xml".
+                    // Otherwise the major version is appended, as in "Publics/My%20Flow-v2.xml".
                     if (ProcessAutomationEnvironment.GetInstance().IsPASv2)
                     {
                         // Invalid file name characters are stripped before URI escaping, so the
                         // part name is usable both as a pack URI and as a file name.
-                        flowPartLocation = string.Format("{0}s\\{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
+                        flowPartLocation = string.Format("{0}s/{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
                     }
                     else
                     {
-                        flowPartLocation = string.Format("{0}s\\{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
+                        flowPartLocation = string.Format("{0}s/{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
                     }
 
                     flowUri = new Uri(flowPartLocation, UriKind.Relative);
@@ -758,7 +758,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         // The image part name uses the full version string, while the flow part
                         // uses at most the major version.
-                        string imagePartLocation = string.Format("Images\\{0}-v{1}.png", Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version);
+                        string imagePartLocation = string.Format("Images/{0}-v{1}.png", Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version);
 
                         var imagePart = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(imagePartLocation, UriKind.Relative)), "image/png", CompressionOption.Normal);
 

@@ -2790,7 +2790,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (value.Target == null ||
                     value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
                     value.Target.GetType() != typeof(PropertyChangedEventManager) &&
-                    !(value.Target is System.Windows.FrameworkElement))
+                    !(Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.IsInstanceOfType(value.Target) ?? false))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }

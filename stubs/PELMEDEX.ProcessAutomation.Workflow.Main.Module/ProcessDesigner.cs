@@ -221,14 +221,25 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
         }
 
+        /// <summary>A process of this designer has no inputs or outputs: both lists are empty.</summary>
         IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
         {
-            get { return null; }
+            get { return NoDataTypes.Instance; }
         }
 
         IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
         {
-            get { return null; }
+            get { return NoDataTypes.Instance; }
+        }
+
+        private sealed class NoDataTypes : IDataTypesAndDefinitions
+        {
+            public static readonly NoDataTypes Instance = new NoDataTypes();
+
+            public string DataTypesAndDefinitionsXml
+            {
+                get { return "<DataTypesAndDefinitions />"; }
+            }
         }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
@@ -255,7 +266,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
         {
-            return definition == WorkItemDefinition.Instance ? _workItems : null;
+            return definition is WorkItemDefinition ? _workItems : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(string containerName)
