@@ -137,7 +137,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData
     {
         private readonly BaseDesignableObjectList _workItems;
         private readonly ICRequirements _requirements = new ICRequirements(null);
@@ -208,7 +208,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
-            get { return this; }
+            get { return new NoInputsOrOutputs(); }
         }
 
         public IRevisionedMetaData MetaData
@@ -222,23 +222,25 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
 
         /// <summary>A process of this designer has no inputs or outputs: both lists are empty.</summary>
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
+        private sealed class NoInputsOrOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
         {
-            get { return NoDataTypes.Instance; }
-        }
+            public IDataTypesAndDefinitions Inputs
+            {
+                get { return this; }
+            }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
-        {
-            get { return NoDataTypes.Instance; }
-        }
-
-        private sealed class NoDataTypes : IDataTypesAndDefinitions
-        {
-            public static readonly NoDataTypes Instance = new NoDataTypes();
+            public IDataTypesAndDefinitions Outputs
+            {
+                get { return this; }
+            }
 
             public string DataTypesAndDefinitionsXml
             {
                 get { return "<DataTypesAndDefinitions />"; }
+            }
+
+            public void Dispose()
+            {
             }
         }
 
