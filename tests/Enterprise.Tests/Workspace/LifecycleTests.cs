@@ -1,0 +1,359 @@
+// Issue 5: the flow lifecycle (J7 new flow and sub-object, J38 the name dialog, J9 load into the workspace and
+// its tree, J14 save and save all, J15 check out, J16 check in, J17 get latest, J18 revert, J35 the layout,
+// J36 idle save, J41 the flow cache).
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using PELMEDEX.Cafe.Interface.Navigation;
+using PELMEDEX.IceLib.Connection;
+using PELMEDEX.ProcessAutomation.ConfigLayer;
+using PELMEDEX.ProcessAutomation.Core;
+using PELMEDEX.ProcessAutomation.Interface;
+using PELMEDEX.ProcessAutomation.Workflow.Main;
+using PELMEDEX.ProcessAutomation.Workspace;
+using Xunit;
+
+namespace Enterprise.Tests.Workspace
+{
+    [Collection("Workspace")]
+    public class LifecycleTests
+    {
+        private const string ProcessId = "PELMEDEX.ProcessAutomation.Workflow.Process";
+        private const string WorkItemId = "PELMEDEX.ProcessAutomation.Workflow.WorkItem";
+        private const string GroupId = "ProcessAutomation.ContentGroups.Workflow";
+        private readonly HostFixture _host;
+
+        public LifecycleTests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        [Fact]
+        public void NewFlow_IsSavedCheckedOutByItsCreatorAndShownInTheTree()
+        {
+            WorkspaceMember member = NewFlow();
+
+            FlowItem item = ServerItem(member.Id);
+            Assert.Equal("jdoe", item.LockedUser);
+            Assert.Equal("M1", item.LockedComputer);
+            Assert.NotNull(item.SavedVersion);
+            Assert.True(member.IsCheckedOut);
+            INavTreeItem row = Row(member.Id);
+            Assert.Equal(member.Name, row.Title);
+            Assert.Equal(member.Tooltip, row.Description);
+            Assert.NotNull(row.Icon);
+            Assert.Equal(1, row.Items.Count);
+        }
+
+        [Fact]
+        public void NewSubObject_ThroughItsCommandAndTheDialog_GoesIntoTheActiveFlowAndTheTree()
+        {
+            WorkspaceMember member = NewFlow();
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(member));
+            _host.Begin(() => _host.Host.CommandManager.Commands[Constants.Menus.New_Prefix + WorkItemId].Invoke(null));
+            _host.Answer<NewDesignableObjectDialog>(dialog =>
+            {
+                dialog.DisplayName = "Approve";
+                dialog.Description = "Approves the order";
+                OkButton(dialog).PerformClick();
+            });
+
+            Process process = (Process)member.RevisionedDesignableObject;
+            _host.WaitFor(() => process.WorkItems.Count == 1);
+            Assert.Equal("Approves the order", ((WorkItem)process.WorkItems[0]).Description);
+            INavTreeItem list = Row(member.Id).Items.Items[0];
+            Assert.Equal(new[] { "Approve" }, list.Items.Items.Select(row => row.Title));
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+        }
+
+        [Fact]
+        public void NewDesignableObjectDialog_OkOnlyForAValidNameAndClosesWhenTheConnectionGoesDown()
+        {
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            var list = new PELMEDEX.ProcessAutomation.Base.BaseDesignableObjectList();
+            list.Add(new WorkItem { Name = "Taken" });
+            try
+            {
+                _host.Begin(() =>
+                {
+                    using (var dialog = new NewDesignableObjectDialog(WorkItemDefinition.Instance, list))
+                    {
+                        dialog.ShowDialog();
+                    }
+                });
+                _host.Answer<NewDesignableObjectDialog>(dialog =>
+                {
+                    dialog.DisplayName = " ";
+                    Assert.False(OkButton(dialog).Enabled);
+                    dialog.DisplayName = "taken";
+                    Assert.True(OkButton(dialog).Enabled);
+                    OkButton(dialog).PerformClick();
+                    Assert.Equal("The name taken is already used.", message);
+                    Assert.True(dialog.Visible);
+                    _host.Session.Disconnect();
+                });
+                _host.WaitFor(() => !Application.OpenForms.OfType<NewDesignableObjectDialog>().Any());
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+                Reconnect();
+            }
+        }
+
+        [Fact]
+        public void Save_Online_SendsTheFlowToTheServer()
+        {
+            WorkspaceMember member = NewFlow();
+            AddWorkItem(member, "Online step");
+            _host.OnUi(() => _host.Workspace.Save(member));
+            _host.WaitFor(() => ServerXml(member).Contains("Online step"));
+            Assert.False(LocalPersistence.DoesLocalMemberExist(member));
+        }
+
+        [Fact]
+        public void Save_Offline_WritesTheLocalCopyWhichTheNextLoadRestores()
+        {
+            WorkspaceMember member = NewFlow();
+            AddWorkItem(member, "Offline step");
+            _host.OnUi(() => _host.Session.Disconnect());
+            _host.WaitFor(() => !_host.Workspace.IsLoaded);
+            Assert.True(LocalPersistence.DoesLocalMemberExist(member));
+            Reconnect();
+
+            WorkspaceMember restored = LoadedMember(member.Id);
+            Assert.NotSame(member, restored);
+            Assert.Contains("Offline step", ((Process)restored.RevisionedDesignableObject).WorkItems.Select(item => item.Name));
+            Assert.False(LocalPersistence.DoesLocalMemberExist(restored));
+            Assert.DoesNotContain("Offline step", ServerXml(restored));
+        }
+
+        [Fact]
+        public void SaveAll_SavesEveryChangedCheckedOutMember()
+        {
+            WorkspaceMember first = NewFlow();
+            WorkspaceMember second = NewFlow();
+            AddWorkItem(first, "First step");
+            AddWorkItem(second, "Second step");
+            Assert.Equal(SaveAllResult.Success, _host.OnUi(() => _host.Workspace.SaveAll(SaveAllReason.UserRequested)));
+            Assert.Contains("First step", ServerXml(first));
+            Assert.Contains("Second step", ServerXml(second));
+        }
+
+        [Fact]
+        public void CheckIn_SavesAndReleasesTheLock()
+        {
+            WorkspaceMember member = NewFlow();
+            AddWorkItem(member, "Checked in step");
+            CheckIn(member);
+
+            FlowItem item = ServerItem(member.Id);
+            Assert.Null(item.LockedUser);
+            Assert.Equal(item.CheckedInVersion, member.Version);
+            Assert.Contains("Checked in step", ServerXml(member));
+        }
+
+        [Fact]
+        public void CheckOut_LocksTheFlowAgainAndBreaksAnotherUsersLockWhenTheUserAgrees()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            CheckOut(member);
+            Assert.Equal("jdoe", ServerItem(member.Id).LockedUser);
+            CheckIn(member);
+
+            Session other = new Session("asmith", "M2");
+            other.Connect();
+            var request = new LockFlowItemsRequest();
+            request.AddFlowItem(FlowItemCategory.Flow, member.Id, LockOperation.Lock);
+            new FlowCatalog(ConfigLayerManager.GetInstance(other)).LockFlowItems(request);
+            _host.WaitFor(() => member.IsLockedByOther);
+
+            MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
+            try
+            {
+                CheckOut(member);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal("jdoe", ServerItem(member.Id).LockedUser);
+            Assert.False(member.IsLockedByOther);
+        }
+
+        [Fact]
+        public void GetLatestVersion_LoadsTheLatestCheckedInVersion()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            Version first = member.Version;
+            CheckOut(member);
+            AddWorkItem(member, "Latest step");
+            CheckIn(member);
+            Assert.True((bool)typeof(PELMEDEX.ProcessAutomation.Workspace.Workspace).GetMethod("ChangeMemberToVersion", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_host.Workspace, new object[] { member, first }));
+            Assert.False(member.IsLatestVersion);
+
+            _host.OnUi(() => _host.Workspace.GetLatestVersion(member));
+            _host.WaitFor(() => member.IsLatestVersion && member.IsLoaded && !_host.Workspace.IsBusy);
+            Assert.Equal(ServerItem(member.Id).CheckedInVersion, member.Version);
+            Assert.Contains("Latest step", ((Process)member.RevisionedDesignableObject).WorkItems.Select(item => item.Name));
+        }
+
+        [Fact]
+        public void Revert_DiscardsTheSavedChangesAndReloadsTheCheckedInVersion()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            Version checkedIn = member.Version;
+            CheckOut(member);
+            AddWorkItem(member, "Discarded step");
+            Assert.True(member.Save());
+
+            MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
+            try
+            {
+                _host.OnUi(() => _host.Workspace.Revert(member));
+                _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            WorkspaceMember reverted = LoadedMember(member.Id);
+            Assert.Equal(checkedIn, reverted.Version);
+            Assert.Empty(((Process)reverted.RevisionedDesignableObject).WorkItems);
+            Assert.Null(ServerItem(member.Id).LockedUser);
+        }
+
+        [Fact]
+        public void Layout_IsSavedOnTheServerAfterAddAndRemoveAndReadBackAtTheNextStart()
+        {
+            WorkspaceMember kept = NewFlow();
+            WorkspaceMember removed = NewFlow();
+            CheckIn(removed);
+            _host.OnUi(() => _host.Workspace.Remove(removed));
+            _host.WaitFor(() => _host.Workspace.GetWorkspaceMemberById(removed.Id) == null && !_host.Workspace.IsBusy);
+            string layout = _host.OnUi(() => _host.Service.ConfigWorkspace.GetWorkspaceItem().XmlBlob);
+            Assert.Contains(kept.Id, layout);
+            Assert.DoesNotContain(removed.Id, layout);
+
+            _host.OnUi(() => _host.Session.Disconnect());
+            _host.WaitFor(() => !_host.Workspace.IsLoaded);
+            Assert.Null(_host.Workspace.GetWorkspaceMemberById(kept.Id));
+            Reconnect();
+            Assert.Equal(kept.Version, LoadedMember(kept.Id).Version);
+            Assert.Null(_host.Workspace.GetWorkspaceMemberById(removed.Id));
+            Assert.NotNull(Row(kept.Id));
+        }
+
+        [Fact]
+        public void Idle_SavesOnceUntilTheUserIsActiveAgain()
+        {
+            object idle = typeof(PELMEDEX.ProcessAutomation.Workspace.Workspace).GetField("_applicationIdle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_host.Workspace);
+            Assert.Equal(TimeSpan.FromMinutes(10), ((ApplicationIdle)idle).IdleTime);
+            WorkspaceMember member = NewFlow();
+
+            AddWorkItem(member, "Idle step");
+            RaiseIdle(idle, "IdleAsync");
+            Assert.Contains("Idle step", ServerXml(member));
+
+            AddWorkItem(member, "Busy step");
+            RaiseIdle(idle, "IdleAsync");
+            Assert.DoesNotContain("Busy step", ServerXml(member));
+
+            RaiseIdle(idle, "Activity");
+            RaiseIdle(idle, "IdleAsync");
+            Assert.Contains("Busy step", ServerXml(member));
+        }
+
+        [Fact]
+        public void FlowCache_AnswersByIdNameCategoryVisibilityAndVersion()
+        {
+            IFlowCache cache = PELMEDEX.Cafe.Interface.Services.ServicesManager.Get<IFlowCache>();
+            WorkspaceMember member = NewFlow();
+            Assert.Equal(member.Name, cache.GetFlowItemById(FlowItemCategory.Flow, member.Id).DisplayName);
+            Assert.Equal(member.Id, cache.GetFlowItemByName(FlowItemCategory.Flow, member.Name).Id);
+            Assert.Contains(cache.GetAllFlowItemsByCategory(FlowItemCategory.Flow), item => item.Id == member.Id);
+            Assert.DoesNotContain(cache.GetPublicallyVisibleFlowItemsByCategory(FlowItemCategory.Flow), item => item.Id == member.Id);
+            Assert.True(cache.DoesFlowItemExistByVersion(new VersionKey(FlowItemCategory.Flow, member.Id, member.Version)));
+            Assert.False(cache.DoesFlowItemExistByVersion(new VersionKey(FlowItemCategory.Flow, member.Id, new Version(99, 0))));
+            Assert.Null(cache.GetFlowItemById(FlowItemCategory.Flow, Guid.NewGuid().ToString()));
+            Assert.True(cache.AreTemplatesSupported);
+
+            CheckIn(member);
+            _host.WaitFor(() => cache.GetPublicallyVisibleFlowItemsByCategory(FlowItemCategory.Flow).Any(item => item.Id == member.Id));
+        }
+
+        private WorkspaceMember NewFlow()
+        {
+            IDesignableObject process = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
+            Assert.IsType<Process>(process);
+            WorkspaceMember member = LoadedMember(process.Id);
+            Assert.Same(process, member.RevisionedDesignableObject);
+            return member;
+        }
+
+        private WorkspaceMember LoadedMember(string id)
+        {
+            WorkspaceMember member = null;
+            _host.WaitFor(() => (member = (WorkspaceMember)_host.Workspace.GetWorkspaceMemberById(id)) != null
+                && member.IsLoaded && !_host.Workspace.IsBusy && Row(id) != null);
+            return member;
+        }
+
+        private INavTreeItem Row(string id)
+        {
+            return _host.OnUi(() => _host.Host.Navigation.ExplorerBar[GroupId].FindNavItem(id) as INavTreeItem);
+        }
+
+        private void AddWorkItem(WorkspaceMember member, string name)
+        {
+            _host.OnUi(() => ((Process)member.RevisionedDesignableObject).WorkItems.Add(new WorkItem { Name = name }));
+        }
+
+        private void CheckIn(WorkspaceMember member)
+        {
+            _host.OnUi(() => _host.Workspace.CheckIn(member));
+            _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
+        }
+
+        private void CheckOut(WorkspaceMember member)
+        {
+            _host.OnUi(() => _host.Workspace.CheckOut(member));
+            _host.WaitFor(() => member.IsCheckedOut && member.IsLoaded && !_host.Workspace.IsBusy);
+        }
+
+        private void Reconnect()
+        {
+            _host.OnUi(() => _host.Session.Connect());
+            _host.WaitFor(() => _host.Workspace.IsLoaded && !_host.Workspace.IsBusy);
+        }
+
+        private static void RaiseIdle(object idle, string eventName)
+        {
+            ((EventHandler)idle.GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(idle))(idle, EventArgs.Empty);
+        }
+
+        private FlowItem ServerItem(string id)
+        {
+            return new FlowCatalog(ConfigLayerManager.GetInstance(_host.Session)).GetFlowItemList().GetFlowItems(FlowItemCategory.Flow).Single(item => item.Id == id);
+        }
+
+        private string ServerXml(WorkspaceMember member)
+        {
+            FlowItem item = ServerItem(member.Id);
+            byte[] xml;
+            Assert.Equal(ConfigStatus.Successful, ExportImport.GetXmlForVersionKey(new VersionKey(FlowItemCategory.Flow, member.Id, item.SavedVersion ?? item.CheckedInVersion), out xml));
+            return Encoding.UTF8.GetString(xml);
+        }
+
+        private static Button OkButton(NewDesignableObjectDialog dialog)
+        {
+            return (Button)typeof(NewDesignableObjectDialog).GetField("_StandardOKButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+        }
+    }
+}
