@@ -2402,9 +2402,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             //all the changes, so just reset versions.
                             if (loaded)
                             {
+                                // The server's answer holds the versions left after the discard.
+                                Version latestVersion = result.Item.SavedVersion ?? result.Item.CheckedInVersion ?? result.Item.PublishedVersion;
+
                                 // Without any checked-in or published version to fall back to, the
                                 // flow is deleted instead.
-                                if (LatestVersion == null)
+                                if (latestVersion == null)
                                 {
                                     //This means that there are no checkedin or published versions, which means it's brand new.  So just delete it.
                                     var deleteResult = Delete();
@@ -2413,7 +2416,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                                 // The member moves back to the server's latest version and drops
                                 // the loaded object that held the discarded changes.
-                                Version = LatestVersion;
+                                Version = latestVersion;
                                 RevisionedDesignableObject = null;
                             }
 

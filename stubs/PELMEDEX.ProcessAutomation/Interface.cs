@@ -39,8 +39,8 @@ namespace PELMEDEX.ProcessAutomation.Interface
             public const string File_Open = "PA.File_Open.";
             public const string GetLatestVersion = "PA.GetLatestVersion";
             public const string Import = "PA.Import";
-            public const string New_Prefix = "PA.New.";
-            public const string New_Prefix_With_New_Text = "PA.NewWithNewText.";
+            public const string New_Prefix = "PA.New-";
+            public const string New_Prefix_With_New_Text = "PA.NewWithNewText-";
             public const string Open = "PA.Open";
             public const string OpenGroup = "PA.OpenGroup";
             public const string Paste = "PA.Paste";

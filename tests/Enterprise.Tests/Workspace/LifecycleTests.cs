@@ -43,7 +43,7 @@ namespace Enterprise.Tests.Workspace
             INavTreeItem row = Row(member.Id);
             Assert.Equal(member.Name, row.Title);
             Assert.Equal(member.Tooltip, row.Description);
-            Assert.NotNull(row.Icon);
+            Assert.NotNull(row.Image);
             Assert.Equal(1, row.Items.Count);
         }
 
@@ -151,7 +151,7 @@ namespace Enterprise.Tests.Workspace
             CheckIn(member);
 
             FlowItem item = ServerItem(member.Id);
-            Assert.Null(item.LockedUser);
+            Assert.Empty(item.LockedUser);
             Assert.Equal(item.CheckedInVersion, member.Version);
             Assert.Contains("Checked in step", ServerXml(member));
         }
@@ -213,7 +213,8 @@ namespace Enterprise.Tests.Workspace
             AddWorkItem(member, "Discarded step");
             Assert.True(member.Save());
 
-            MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
+            var messages = new System.Collections.Generic.List<string>();
+            MessageBoxHelper.Answer = (text, buttons, icon) => { messages.Add(text); return DialogResult.Yes; };
             try
             {
                 _host.OnUi(() => _host.Workspace.Revert(member));
@@ -224,9 +225,10 @@ namespace Enterprise.Tests.Workspace
                 MessageBoxHelper.Answer = null;
             }
             WorkspaceMember reverted = LoadedMember(member.Id);
+            Assert.Single(messages);
             Assert.Equal(checkedIn, reverted.Version);
             Assert.Empty(((Process)reverted.RevisionedDesignableObject).WorkItems);
-            Assert.Null(ServerItem(member.Id).LockedUser);
+            Assert.Empty(ServerItem(member.Id).LockedUser);
         }
 
         [Fact]
