@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using PELMEDEX.Cafe.Interface.Navigation;
 using PELMEDEX.IceLib.Connection;
+using PELMEDEX.IceLib.StandIn;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.Core;
 using PELMEDEX.ProcessAutomation.Interface;
@@ -132,6 +133,33 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void Save_WhenTheServerRefuses_KeepsTheLocalCopyAndShowsTheErrorUntilASaveSucceeds()
+        {
+            WorkspaceMember member = NewFlow();
+            AddWorkItem(member, "Refused step");
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            SetReadOnlyUsers("jdoe");
+            try
+            {
+                _host.OnUi(() => _host.Workspace.Save(member));
+                _host.WaitFor(() => message != null);
+            }
+            finally
+            {
+                SetReadOnlyUsers(string.Empty);
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Save_Failed, message);
+            Assert.True(LocalPersistence.DoesLocalMemberExist(member));
+            Assert.DoesNotContain("Refused step", ServerXml(member));
+
+            _host.OnUi(() => _host.Workspace.Save(member));
+            _host.WaitFor(() => !LocalPersistence.DoesLocalMemberExist(member));
+            Assert.Contains("Refused step", ServerXml(member));
+        }
+
+        [Fact]
         public void SaveAll_SavesEveryChangedCheckedOutMember()
         {
             WorkspaceMember first = NewFlow();
@@ -243,13 +271,14 @@ namespace Enterprise.Tests.Workspace
             Assert.Contains(kept.Id, layout);
             Assert.DoesNotContain(removed.Id, layout);
 
+            _host.OnUi(() => Row(kept.Id).Expanded = true);
             _host.OnUi(() => _host.Session.Disconnect());
             _host.WaitFor(() => !_host.Workspace.IsLoaded);
             Assert.Null(_host.Workspace.GetWorkspaceMemberById(kept.Id));
             Reconnect();
             Assert.Equal(kept.Version, LoadedMember(kept.Id).Version);
             Assert.Null(_host.Workspace.GetWorkspaceMemberById(removed.Id));
-            Assert.NotNull(Row(kept.Id));
+            Assert.True(_host.OnUi(() => Row(kept.Id).IsExpanded()));
         }
 
         [Fact]
@@ -333,6 +362,16 @@ namespace Enterprise.Tests.Workspace
         {
             _host.OnUi(() => _host.Session.Connect());
             _host.WaitFor(() => _host.Workspace.IsLoaded && !_host.Workspace.IsBusy);
+        }
+
+        private static void SetReadOnlyUsers(string users)
+        {
+            lock (Server.SyncRoot)
+            {
+                System.Xml.XmlDocument catalog = Server.LoadXml("flowcatalog.xml");
+                catalog.DocumentElement.SetAttribute("readOnlyUsers", users);
+                catalog.Save(Server.PathOf("flowcatalog.xml"));
+            }
         }
 
         private static void RaiseIdle(object idle, string eventName)
