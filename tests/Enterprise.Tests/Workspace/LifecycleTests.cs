@@ -106,6 +106,37 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void Load_ListsTheMembersThatFailInOneErrorBox()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            string key = ((System.Xml.XmlElement)Server.LoadXml("flowcatalog.xml").DocumentElement.SelectSingleNode("item[@id='" + member.Id + "']")).GetAttribute("key");
+            string blob = Server.PathOf("flowcatalog", key + "-" + member.Version + ".blob");
+            byte[] stored = System.IO.File.ReadAllBytes(blob);
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                _host.OnUi(() => _host.Session.Disconnect());
+                _host.WaitFor(() => !_host.Workspace.IsLoaded);
+                System.IO.File.WriteAllBytes(blob, Encoding.UTF8.GetBytes("no package"));
+                Reconnect();
+                _host.WaitFor(() => message != null);
+            }
+            finally
+            {
+                System.IO.File.WriteAllBytes(blob, stored);
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.StartsWith(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Loading_Workspace_Members.Split('{')[0], message);
+            Assert.Contains(member.Name, message);
+            IWorkspaceMember failed = _host.Workspace.GetWorkspaceMemberById(member.Id);
+            Assert.False(failed.IsLoaded);
+            _host.OnUi(() => _host.Workspace.Remove(failed));
+            _host.WaitFor(() => _host.Workspace.GetWorkspaceMemberById(member.Id) == null && !_host.Workspace.IsBusy);
+        }
+
+        [Fact]
         public void Save_Online_SendsTheFlowToTheServer()
         {
             WorkspaceMember member = NewFlow();
