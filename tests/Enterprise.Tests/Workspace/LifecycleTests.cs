@@ -66,6 +66,11 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal("Approves the order", ((WorkItem)process.WorkItems[0]).Description);
             INavTreeItem list = Row(member.Id).Items.Items[0];
             Assert.Equal(new[] { "Approve" }, list.Items.Items.Select(row => row.Title));
+
+            _host.OnUi(() => process.WorkItems[0].Name = "Approved");
+            _host.WaitFor(() => list.Items.Items[0].Title == "Approved");
+            _host.OnUi(() => process.WorkItems.Remove(process.WorkItems[0], true, true));
+            _host.WaitFor(() => list.Items.Count == 0);
             _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
         }
 
