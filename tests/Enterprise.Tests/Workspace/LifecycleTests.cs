@@ -146,7 +146,7 @@ namespace Enterprise.Tests.Workspace
         {
             WorkspaceMember member = NewFlow();
             AddWorkItem(member, "Online step");
-            _host.OnUi(() => _host.Workspace.Save(member));
+            Invoke(Constants.Menus.Save, Row(member.Id));
             _host.WaitFor(() => ServerXml(member).Contains("Online step"));
             Assert.False(LocalPersistence.DoesLocalMemberExist(member));
         }
@@ -261,7 +261,7 @@ namespace Enterprise.Tests.Workspace
             Assert.True((bool)typeof(PELMEDEX.ProcessAutomation.Workspace.Workspace).GetMethod("ChangeMemberToVersion", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_host.Workspace, new object[] { member, first }));
             Assert.False(member.IsLatestVersion);
 
-            _host.OnUi(() => _host.Workspace.GetLatestVersion(member));
+            Invoke(Constants.Menus.GetLatestVersion, Row(member.Id));
             _host.WaitFor(() => member.IsLatestVersion && member.IsLoaded && !_host.Workspace.IsBusy);
             Assert.Equal(ServerItem(member.Id).CheckedInVersion, member.Version);
             Assert.Contains("Latest step", ((Process)member.RevisionedDesignableObject).WorkItems.Select(item => item.Name));
@@ -281,7 +281,7 @@ namespace Enterprise.Tests.Workspace
             MessageBoxHelper.Answer = (text, buttons, icon) => { messages.Add(text); return DialogResult.Yes; };
             try
             {
-                _host.OnUi(() => _host.Workspace.Revert(member));
+                Invoke(Constants.Menus.Revert, Row(member.Id));
                 _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
             }
             finally
@@ -384,14 +384,21 @@ namespace Enterprise.Tests.Workspace
 
         private void CheckIn(WorkspaceMember member)
         {
-            _host.OnUi(() => _host.Workspace.CheckIn(member));
+            Invoke(Constants.Menus.CheckIn, Row(member.Id));
             _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
         }
 
         private void CheckOut(WorkspaceMember member)
         {
-            _host.OnUi(() => _host.Workspace.CheckOut(member));
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(member));
+            Invoke(Constants.Menus.CheckOut, null);
             _host.WaitFor(() => member.IsCheckedOut && member.IsLoaded && !_host.Workspace.IsBusy);
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+        }
+
+        private void Invoke(string command, INavTreeItem row)
+        {
+            _host.OnUi(() => _host.Host.CommandManager.Commands[command].Invoke(row));
         }
 
         private void Reconnect()
