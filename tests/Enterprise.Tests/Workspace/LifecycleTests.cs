@@ -148,6 +148,7 @@ namespace Enterprise.Tests.Workspace
             AddWorkItem(member, "Online step");
             Invoke(Constants.Menus.Save, Row(member.Id));
             _host.WaitFor(() => ServerXml(member).Contains("Online step"));
+            _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.StatusBar_Item_Saved, member.Name));
             Assert.False(LocalPersistence.DoesLocalMemberExist(member));
         }
 
