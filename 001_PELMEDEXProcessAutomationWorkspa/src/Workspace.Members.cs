@@ -524,6 +524,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             TraceTopics.Workspace.warning("Another user has taken the lock of member={}", member);
 
+            // The change that released this user's lock names the user who made it; the new lock
+            // may follow in a later change.
+            string otherUser = member.HeadRevisionFlowItem.LastChangedUser;
+
             // Raised while the member holds its own lock, so the reload runs on a task of its own.
             AsyncTaskHelper.StartTask
             (
@@ -533,7 +537,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         try
                         {
-                            MessageBoxHelper.SafeShowInfoMessageBox(string.Format(Resources.Error_Flow_Locked, member.Name, member.LockedUserId), ProcessAutomationEnvironment.NativeParentWindow);
+                            MessageBoxHelper.SafeShowInfoMessageBox(string.Format(Resources.Error_Flow_Locked, member.Name, otherUser), ProcessAutomationEnvironment.NativeParentWindow);
 
                             // The other user's saved version is not open to this user.
                             Version version = member.CheckedInVersion ?? member.PublishedVersion;

@@ -230,11 +230,7 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal("jdoe", ServerItem(member.Id).LockedUser);
             CheckIn(member);
 
-            Session other = new Session("asmith", "M2");
-            other.Connect();
-            var request = new LockFlowItemsRequest();
-            request.AddFlowItem(FlowItemCategory.Flow, member.Id, LockOperation.Lock);
-            new FlowCatalog(ConfigLayerManager.GetInstance(other)).LockFlowItems(request);
+            LockAsOtherUser(member, LockOperation.Lock);
             _host.WaitFor(() => member.IsLockedByOther);
 
             MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
@@ -248,6 +244,33 @@ namespace Enterprise.Tests.Workspace
             }
             Assert.Equal("jdoe", ServerItem(member.Id).LockedUser);
             Assert.False(member.IsLockedByOther);
+        }
+
+        [Fact]
+        public void LockTakenByAnotherUser_TellsTheUserAndMovesTheMemberToTheCheckedInVersion()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            Version checkedIn = member.Version;
+            CheckOut(member);
+            AddWorkItem(member, "Lost step");
+            Assert.True(member.Save());
+
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                LockAsOtherUser(member, LockOperation.UnlockAndDiscard);
+                LockAsOtherUser(member, LockOperation.Lock);
+                _host.WaitFor(() => message != null && member.Version == checkedIn && member.IsLoaded && !_host.Workspace.IsBusy);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal(string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Flow_Locked, member.Name, "asmith"), message);
+            Assert.False(member.IsCheckedOut);
+            Assert.Empty(((Process)member.RevisionedDesignableObject).WorkItems);
         }
 
         [Fact]
@@ -395,6 +418,15 @@ namespace Enterprise.Tests.Workspace
             Invoke(Constants.Menus.CheckOut, null);
             _host.WaitFor(() => member.IsCheckedOut && member.IsLoaded && !_host.Workspace.IsBusy);
             _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+        }
+
+        private static void LockAsOtherUser(WorkspaceMember member, LockOperation operation)
+        {
+            Session other = new Session("asmith", "M2");
+            other.Connect();
+            var request = new LockFlowItemsRequest();
+            request.AddFlowItem(FlowItemCategory.Flow, member.Id, operation);
+            Assert.Equal(ConfigStatus.Successful, new FlowCatalog(ConfigLayerManager.GetInstance(other)).LockFlowItems(request).GetResultStatus(member.Id).Status);
         }
 
         private void Invoke(string command, INavTreeItem row)
