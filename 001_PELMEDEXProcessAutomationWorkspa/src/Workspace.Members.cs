@@ -174,7 +174,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     Save();
                 }
 
-                UISyncContextResolver.Post(delegate
+                // Before Load returns, so that whoever sees the workspace loaded sees its commands too.
+                UISyncContextResolver.Send(delegate
                 {
                     UpdateCommands(false);
 

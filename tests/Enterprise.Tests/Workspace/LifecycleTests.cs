@@ -75,6 +75,19 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void NewWithoutUi_NeedsAKnownDefinitionAndASubObjectAParent()
+        {
+            WorkspaceMember member = NewFlow();
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+            Assert.Null(_host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI("No.Such.Definition", null)));
+            Assert.Null(_host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, null)));
+
+            IDesignableObject workItem = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, member.RevisionedDesignableObject));
+            Assert.Equal("Work Item 1", workItem.Name);
+            Assert.Same(workItem, ((Process)member.RevisionedDesignableObject).WorkItems.Single());
+        }
+
+        [Fact]
         public void NewDesignableObjectDialog_OkOnlyForAValidNameAndClosesWhenTheConnectionGoesDown()
         {
             string message = null;
