@@ -45,7 +45,7 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal(member.Name, row.Title);
             Assert.Equal(member.Tooltip, row.Description);
             Assert.NotNull(row.Image);
-            Assert.Equal(1, row.Items.Count);
+            Assert.Equal(2, row.Items.Count);
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
-        public void AddCommands_BuildsTheMenusAndToolBarsAndConnectingEnablesTheNewCommands()
+        public void AddCommands_BuildsTheMenusAndToolBarsAndALoadedWorkspaceEnablesTheNewCommands()
         {
             CommandManagerService commands = _host.Host.CommandManager;
             Assert.NotNull(commands.MenuBar.SiteItems.FindDeep(Constants.Menus.New_Prefix + ProcessId));
@@ -99,6 +99,11 @@ namespace Enterprise.Tests.Workspace
             var groupToolBar = _host.Host.Navigation.ExplorerBar["ProcessAutomation.ContentGroups.Workflow"].ToolBar;
             Assert.NotNull(groupToolBar.Items.Find(Constants.Menus.New_Prefix_With_New_Text + WorkItemId));
 
+            _host.OnUi(() =>
+            {
+                _host.Workspace.ChangeActiveObject(null);
+                _host.Workspace.UpdateCommands(false);
+            });
             Assert.Equal(CommandState.Enabled, commands.Commands[Constants.Menus.New_Prefix + ProcessId].State);
             Assert.Equal(CommandState.Enabled, commands.Commands[Constants.Menus.File_Open + ProcessId].State);
             Assert.Equal(CommandState.Disabled, commands.Commands[Constants.Menus.Save].State);
