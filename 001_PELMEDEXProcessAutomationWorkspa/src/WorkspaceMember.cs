@@ -2776,6 +2776,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         #region PropertyChanged Event
 
         /// <summary>
+        /// WPF's FrameworkElement, found by name so that members also work where WPF is missing (Mono).
+        /// </summary>
+        private static readonly Type FrameworkElementType = Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+
+        /// <summary>
         /// Occurs when this member notices a property change.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
@@ -2790,7 +2795,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (value.Target == null ||
                     value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
                     value.Target.GetType() != typeof(PropertyChangedEventManager) &&
-                    !(value.Target is System.Windows.FrameworkElement))
+                    !(FrameworkElementType != null && FrameworkElementType.IsInstanceOfType(value.Target)))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }

@@ -137,7 +137,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData
     {
         private readonly BaseDesignableObjectList _workItems;
         private readonly ICRequirements _requirements = new ICRequirements(null);
@@ -206,9 +206,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return _requirements; }
         }
 
+        /// <summary>A process declares no inputs or outputs; the caller disposes the snapshot.</summary>
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
-            get { return this; }
+            get { return new NoInputsOutputs(); }
         }
 
         public IRevisionedMetaData MetaData
@@ -221,14 +222,26 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
         }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
+        private sealed class NoInputsOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
         {
-            get { return null; }
-        }
+            public IDataTypesAndDefinitions Inputs
+            {
+                get { return this; }
+            }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
-        {
-            get { return null; }
+            public IDataTypesAndDefinitions Outputs
+            {
+                get { return this; }
+            }
+
+            public string DataTypesAndDefinitionsXml
+            {
+                get { return null; }
+            }
+
+            public void Dispose()
+            {
+            }
         }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
