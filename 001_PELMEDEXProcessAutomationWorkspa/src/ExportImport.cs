@@ -217,7 +217,14 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                     IWorkspaceMember importedWorkspaceMember;
 
-                    FinishImport(existingItem, exportedVersionedObjects, resetVersion, newName, out importedWorkspaceMember);
+                    // Each pass extracts every flow of the package; this entry imports its own one.
+                    var entryObjects = new Collection<ExportedVersionedObject>(exportedVersionedObjects.Where(exported => exported.FileName == file.FileName).ToList());
+                    foreach (var other in exportedVersionedObjects.Where(exported => exported.FileName != file.FileName))
+                    {
+                        other.RevisionedDesignableObject.Dispose();
+                    }
+
+                    FinishImport(existingItem, entryObjects, resetVersion, newName, out importedWorkspaceMember);
 
                     importedWorkspaceMembersList.Add(importedWorkspaceMember);
                 }
@@ -336,8 +343,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         {
             importedWorkspaceMember = null;
 
-            // Only the first extracted object is imported per manifest entry, and the caller has
-            // already ensured the collection is not empty.
+            // The caller passes the entry's own extracted object.
             var versionedObject = exportedVersionedObjects[0].RevisionedDesignableObject;
 
             if (resetVersion)
@@ -735,11 +741,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         // Invalid file name characters are stripped before URI escaping, so the
                         // part name is usable both as a pack URI and as a file name.
-                        flowPartLocation = string.Format("{0}s\\{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
+                        flowPartLocation = string.Format("{0}s/{1}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)));
                     }
                     else
                     {
-                        flowPartLocation = string.Format("{0}s\\{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
+                        flowPartLocation = string.Format("{0}s/{1}-v{2}.xml", category, Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version.ToString(1));
                     }
 
                     flowUri = new Uri(flowPartLocation, UriKind.Relative);
@@ -758,7 +764,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         // The image part name uses the full version string, while the flow part
                         // uses at most the major version.
-                        string imagePartLocation = string.Format("Images\\{0}-v{1}.png", Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version);
+                        string imagePartLocation = string.Format("Images/{0}-v{1}.png", Uri.EscapeDataString(RemoveInvalidFilenameCharacters(name)), version);
 
                         var imagePart = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(imagePartLocation, UriKind.Relative)), "image/png", CompressionOption.Normal);
 
@@ -1360,11 +1366,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     return null;
                 }
 
-                // Only the text before the first '.' of the image file name is compared with the
-                // flow's key. For example, "MyFlow-v1.png" compares as "MyFlow-v1".
-                splitFilename = splitFilename[2].Split(new[]{'.'});
+                // The image is "<name>-v<version>.png"; the flow's key is "<name>" or "<name>-v<major>".
+                string imageName = Path.GetFileNameWithoutExtension(splitFilename[2]);
+                int versionStart = imageName.LastIndexOf("-v", StringComparison.Ordinal);
 
-                if(splitFilename.Length < 2)
+                if(versionStart < 0)
                 {
                     TraceTopics.Workspace.error("There's an error with an image in the export file format.");
                     return null;
@@ -1372,7 +1378,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                 // The first image whose key matches wins, and its bytes are copied out before the
                 // package is closed.
-                if(splitFilename[0] == name)
+                if(name == imageName.Substring(0, versionStart) || name == imageName.Substring(0, versionStart) + "-v" + imageName.Substring(versionStart + 2).Split('.')[0])
                 {
                     PackagePart imagePart = package.GetPart(imageUri);
                     

@@ -185,6 +185,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         {
             this.licenseTextBox.Enabled = this.licenseCheckbox.Checked;
             this.licenseLabel.Enabled = this.licenseCheckbox.Checked;
+            UpdateOkButton();
         }
 
         private void licenseTextBox_TextChanged(object sender, EventArgs e)

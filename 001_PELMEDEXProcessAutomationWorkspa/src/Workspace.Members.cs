@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
-using System.IO.Packaging;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using PELMEDEX.Cafe.Interface.Navigation;
 using PELMEDEX.Cafe.Interface.Navigation.Events;
 using PELMEDEX.ProcessAutomation.Base;
@@ -665,27 +666,19 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             {
                                 StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Template_Exporting, member.Name), Cms.Commands[Constants.Menus.Export_Template].Icon);
 
-                                // The template is a clone, so it gets ids of its own and the flow
-                                // itself stays untouched.
+                                // The template is written under the template category, which is what the
+                                // new-flow dialog imports templates from.
                                 IRevisionedDesignableObject source = member.RevisionedDesignableObject;
-                                IDesignableObjectList clones = new BaseDesignableObjectList();
-                                ClipboardOperations.Clone(new ClipboardOperations.IpaDataFormat(source.Definition.Id), new ReadOnlyCollection<IDesignableObject>(new IDesignableObject[] { source }), clones, 0);
-
-                                using (var template = clones.Count == 1 ? clones[0] as IRevisionedDesignableObject : null)
+                                byte[] templateXml = CreateTemplateXml(source, name, description, license);
+                                using (var template = LoadRevisionedObjectFromMemoryStream(source.Definition.TemplateCategory, new MemoryStream(templateXml)))
                                 {
                                     if (template == null)
                                     {
-                                        throw new InvalidOperationException("Cloning the flow for the template failed.");
+                                        throw new InvalidOperationException("No template definition could read the template.");
                                     }
 
-                                    template.Parent = null;
-                                    template.Name = name;
-                                    template.Description = description;
                                     template.CustomImage = image;
-                                    template.ICRequirements.RequiredLicenseNoValidation = license;
-                                    template.Revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
-
-                                    WriteTemplatePackage(template, source.Definition.TemplateCategory, image, fileName);
+                                    ExportImport.ExportFlowFromVersionedObject(template, fileName, ExportType.Full);
                                 }
 
                                 StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Template_Exported, member.Name, fileName), Cms.Commands[Constants.Menus.Export_Template].Icon);
@@ -704,30 +697,31 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         }
 
         /// <summary>
-        /// Writes the template package under the template category, which is what the new-flow
-        /// dialog imports templates from; a partly written file is deleted.
+        /// The template's XML: its own id, name, description, revision and required licence, and
+        /// the flow inside a RevisionedTemplateObject element, where the new-flow dialog reads it.
         /// </summary>
-        private static void WriteTemplatePackage(IRevisionedDesignableObject template, FlowItemCategory templateCategory, Image image, string fileName)
+        private static byte[] CreateTemplateXml(IRevisionedDesignableObject flow, string name, string description, string license)
         {
-            try
+            using (var stream = new MemoryStream())
             {
-                using (var package = Package.Open(fileName, FileMode.Create))
+                using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+                using (var flowReader = DoXmlHelper.GetXmlTextReader(new MemoryStream(DoXmlHelper.Serialize(flow))))
                 {
-                    ExportImport.InternalExport(template.Name, template.Revision, template.Id, template.MetaData.ProcessXmlFormat,
-                        DoXmlHelper.Serialize(template), image, template.ICRequirements, templateCategory, package, ExportType.Full);
+                    writer.WriteStartElement("RevisionedTemplate", DoXmlHelper.DefaultNamespace);
+                    writer.WriteAttributeString("id", Guid.NewGuid().ToString());
+                    writer.WriteAttributeString("name", name);
+                    writer.WriteAttributeString("description", description);
+                    writer.WriteAttributeString("revision", RevisionedDesignableObject.Versions.GetRevisionForNewFlow().ToString());
+                    writer.WriteStartElement("ICRequirements", DoXmlHelper.DefaultNamespace);
+                    writer.WriteAttributeString("requiredLicense", license ?? string.Empty);
+                    writer.WriteEndElement();
+                    writer.WriteStartElement("RevisionedTemplateObject", DoXmlHelper.DefaultNamespace);
+                    flowReader.MoveToContent();
+                    writer.WriteNode(flowReader, true);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
                 }
-            }
-            catch (Exception)
-            {
-                try
-                {
-                    File.Delete(fileName);
-                }
-                catch (Exception ex)
-                {
-                    TraceTopics.Workspace.exception(ex);
-                }
-                throw;
+                return stream.ToArray();
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the designer module that the workspace hosts (loaded by name at run time): a revisioned
 // Process definition (category Process, flow category Flow) with one newable sub-object, the work item;
-// their designable objects (a process holds one list of work items) and the module class.
+// their designable objects (a process holds one list of work items) and the module class; process
+// templates (flows of the Template category that hold the process they create) and the template builder.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,6 +9,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using PELMEDEX.Cafe.Interface.Commands;
 using PELMEDEX.Cafe.Interface.Services;
 using PELMEDEX.ProcessAutomation.Base;
@@ -27,6 +31,20 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public void Load(IProcessAutomationService service)
         {
             Service = service;
+            ServicesManager.Add<ITemplateBuilder>(new TemplateBuilder());
+        }
+    }
+
+    /// <summary>The templates of a definition: the server's system templates of its template category.</summary>
+    public class TemplateBuilder : ITemplateBuilder
+    {
+        public IList<ITemplate> GetTemplatesForDefinition(IRevisionedDesignableObjectDefinition definition, out string defaultTemplateId)
+        {
+            defaultTemplateId = null;
+            return ServicesManager.Get<IFlowCache>().GetAllFlowItemsByCategory(definition.TemplateCategory)
+                .Where(item => item.IsSystem && !item.IsDeleted)
+                .Select(item => (ITemplate)new Template { Id = item.Id, Name = item.DisplayName, Description = item.Description, IsSystem = true, IsTopMost = true })
+                .ToList();
         }
     }
 
@@ -296,6 +314,79 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
+    /// <summary>A process template: the XML of the process it creates, with the template's own id, name,
+    /// description, revision and required licence.</summary>
+    [DoXmlName("ProcessTemplate")]
+    public class ProcessTemplate : Process, IRevisionedDesignableObject, IXmlSerializable
+    {
+        /// <summary>The RevisionedTemplateObject element holding the process.</summary>
+        public string TemplateXml { get; set; }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        IRevisionedDesignableObjectDefinition IRevisionedDesignableObject.Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            reader.MoveToContent();
+            Id = reader.GetAttribute("id");
+            Name = reader.GetAttribute("name");
+            Description = reader.GetAttribute("description") ?? String.Empty;
+            Revision = new Version(reader.GetAttribute("revision"));
+            bool empty = reader.IsEmptyElement;
+            reader.Read();
+            while (!empty && reader.MoveToContent() == XmlNodeType.Element)
+            {
+                if (reader.LocalName == "ICRequirements")
+                {
+                    ICRequirements.RequiredLicenseNoValidation = reader.GetAttribute("requiredLicense");
+                    reader.Skip();
+                }
+                else if (reader.LocalName == "RevisionedTemplateObject")
+                {
+                    TemplateXml = reader.ReadOuterXml();
+                }
+                else
+                {
+                    reader.Skip();
+                }
+            }
+            if (!empty)
+            {
+                reader.ReadEndElement();
+            }
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteAttributeString("id", Id);
+            writer.WriteAttributeString("name", Name);
+            writer.WriteAttributeString("description", Description);
+            writer.WriteAttributeString("revision", Revision.ToString());
+            writer.WriteStartElement("ICRequirements", DoXmlHelper.DefaultNamespace);
+            writer.WriteAttributeString("requiredLicense", ICRequirements.RequiredLicenseNoValidation ?? String.Empty);
+            writer.WriteEndElement();
+            if (!String.IsNullOrEmpty(TemplateXml))
+            {
+                using (XmlReader template = XmlReader.Create(new System.IO.StringReader(TemplateXml)))
+                {
+                    writer.WriteNode(template, true);
+                }
+            }
+        }
+    }
+
     /// <summary>The work item definition: created through the name-and-description dialog; it has no newable sub-objects.</summary>
     public class WorkItemDefinition : INavPaneDesignableObjectDefinitionWithNewableSubObjects, IDesignableObjectListContainer
     {
@@ -383,7 +474,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ProcessDefinition()
         {
-            _instance = this;
+            if (GetType() == typeof(ProcessDefinition))
+            {
+                _instance = this;
+            }
         }
 
         public static ProcessDefinition Instance
@@ -497,9 +591,17 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             return error == NameValidationError.None;
         }
 
+        /// <summary>The new-flow dialog: a blank process, or the one made from the chosen template.</summary>
         public override IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
         {
-            throw new NotImplementedException();
+            NewVersionedObjectViewModel model = new NewVersionedObjectViewModel(this, objectList);
+            NewVersionedObject dialog = new NewVersionedObject { DataContext = model };
+            new System.Windows.Interop.WindowInteropHelper(dialog).Owner = ProcessAutomationEnvironment.NativeParentWindow == null ? IntPtr.Zero : ProcessAutomationEnvironment.NativeParentWindow.Handle;
+            if (dialog.ShowDialog() != true)
+            {
+                return null;
+            }
+            return model.ImportedTemplate ?? new Process { Name = model.Name, Description = model.Description };
         }
 
         public override IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
@@ -515,6 +617,42 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public override void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
         {
             parentMenu.Items.CreateMenuItem(commandManager.Commands[Id + ".Validate"], SitePosition.After(), SiteSeparator.None);
+        }
+    }
+
+    /// <summary>The process template definition: flows of the Template category.</summary>
+    public class ProcessTemplateDefinition : ProcessDefinition
+    {
+        private static ProcessTemplateDefinition _templateInstance;
+
+        public ProcessTemplateDefinition()
+        {
+            _templateInstance = this;
+        }
+
+        public new static ProcessTemplateDefinition Instance
+        {
+            get { return _templateInstance ?? (_templateInstance = new ProcessTemplateDefinition()); }
+        }
+
+        public override string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.ProcessTemplate"; }
+        }
+
+        public override string DisplayTypeName
+        {
+            get { return "Process Template"; }
+        }
+
+        public override FlowItemCategory Category
+        {
+            get { return FlowItemCategory.Template; }
+        }
+
+        public override Type SourceType
+        {
+            get { return typeof(ProcessTemplate); }
         }
     }
 }

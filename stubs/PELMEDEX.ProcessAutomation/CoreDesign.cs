@@ -375,9 +375,36 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static class ClipboardContentsCache
         {
+            /// <summary>The XML of designable objects with a new id for each object; attributes that refer to one
+            /// of those ids are changed with it.</summary>
             public static byte[] UpdateIds(Stream stream)
             {
-                throw new NotImplementedException();
+                XmlDocument document = new XmlDocument();
+                using (XmlTextReader reader = DoXmlHelper.GetXmlTextReader(stream))
+                {
+                    document.Load(reader);
+                }
+                Dictionary<string, string> newIds = new Dictionary<string, string>();
+                foreach (XmlAttribute id in document.SelectNodes("//@id"))
+                {
+                    newIds[id.Value] = Guid.NewGuid().ToString();
+                }
+                foreach (XmlAttribute attribute in document.SelectNodes("//@*"))
+                {
+                    string newId;
+                    if (newIds.TryGetValue(attribute.Value, out newId))
+                    {
+                        attribute.Value = newId;
+                    }
+                }
+                using (MemoryStream result = new MemoryStream())
+                {
+                    using (XmlWriter writer = XmlWriter.Create(result, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                    {
+                        document.Save(writer);
+                    }
+                    return result.ToArray();
+                }
             }
         }
 
