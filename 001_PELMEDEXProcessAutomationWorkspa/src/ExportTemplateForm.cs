@@ -179,7 +179,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         }
 
         /// <summary>
-        /// This handler only toggles the license controls and does not re-run UpdateOkButton.
+        /// Toggles the license controls and re-checks the OK button.
         /// </summary>
         private void licenseCheckbox_CheckStateChanged(object sender, EventArgs e)
         {

@@ -170,7 +170,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             // property null.
             if (ICRequirements != null)
             {
-                DoXmlHelper.WriteXml(writer, this.ICRequirements, true, DoXmlHelper.DefaultNamespace, null);
+                DoXmlHelper.WriteXml(writer, this.ICRequirements, false, DoXmlHelper.DefaultNamespace, null);
             }
         }
 

@@ -35,15 +35,15 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
-    /// <summary>The templates of a definition: the server's system templates of its template category.</summary>
+    /// <summary>The templates of a definition: the server's flows of its template category; system templates come first.</summary>
     public class TemplateBuilder : ITemplateBuilder
     {
         public IList<ITemplate> GetTemplatesForDefinition(IRevisionedDesignableObjectDefinition definition, out string defaultTemplateId)
         {
             defaultTemplateId = null;
             return ServicesManager.Get<IFlowCache>().GetAllFlowItemsByCategory(definition.TemplateCategory)
-                .Where(item => item.IsSystem && !item.IsDeleted)
-                .Select(item => (ITemplate)new Template { Id = item.Id, Name = item.DisplayName, Description = item.Description, IsSystem = true, IsTopMost = true })
+                .Where(item => !item.IsDeleted)
+                .Select(item => (ITemplate)new Template { Id = item.Id, Name = item.DisplayName, Description = item.Description, IsSystem = item.IsSystem, IsTopMost = item.IsSystem })
                 .ToList();
         }
     }

@@ -114,13 +114,20 @@ namespace PELMEDEX.ProcessAutomation.Core
             return new XmlTextReader(new StringReader(xml)) { WhitespaceHandling = WhitespaceHandling.None };
         }
 
+        /// <summary>Reads the target's attributes and children from the element the reader is on, leaving the
+        /// reader on the element's end tag (the caller reads it).</summary>
         public static void ReadXml(XmlReader reader, object target)
         {
-            ReadXml(reader, target, DefaultNamespace);
+            ReadXml(reader, target, DefaultNamespace, false);
         }
 
         /// <summary>Reads the target's attributes and children from the element the reader is on, and moves past it.</summary>
         public static void ReadXml(XmlReader reader, object target, string xmlNamespace)
+        {
+            ReadXml(reader, target, xmlNamespace, true);
+        }
+
+        private static void ReadXml(XmlReader reader, object target, string xmlNamespace, bool readEndElement)
         {
             reader.MoveToContent();
             Type type = target.GetType();
@@ -173,10 +180,14 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 reader.ReadEndElement();
             }
-            reader.ReadEndElement();
+            if (readEndElement)
+            {
+                reader.ReadEndElement();
+            }
         }
 
-        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element.</summary>
+        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element
+        /// (with an end tag of its own).</summary>
         public static void WriteXml(XmlWriter writer, object source, bool contentOnly, string xmlNamespace, object context)
         {
             Type type = source.GetType();
@@ -208,7 +219,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             if (!contentOnly)
             {
-                writer.WriteEndElement();
+                writer.WriteFullEndElement();
             }
         }
 
@@ -237,7 +248,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             else
             {
-                ReadXml(reader, item);
+                ReadXml(reader, item, DefaultNamespace);
             }
             return item;
         }
