@@ -30,11 +30,14 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static explicit operator RevisionedDesignableObjectDefinition(Type designableObjectType)
         {
-            foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(DesignableObjectCategories.Process))
+            foreach (DesignableObjectCategories category in Enum.GetValues(typeof(DesignableObjectCategories)))
             {
-                if (definition.SourceType == designableObjectType)
+                foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(category))
                 {
-                    return definition as RevisionedDesignableObjectDefinition;
+                    if (definition.SourceType == designableObjectType)
+                    {
+                        return definition as RevisionedDesignableObjectDefinition;
+                    }
                 }
             }
             return null;
