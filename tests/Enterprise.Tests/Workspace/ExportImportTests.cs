@@ -23,7 +23,7 @@ using Xunit;
 namespace Enterprise.Tests.Workspace
 {
     [Collection("Workspace")]
-    public class ExportImportTests
+    public class ExportImportTests : IDisposable
     {
         private const string ProcessId = "PELMEDEX.ProcessAutomation.Workflow.Process";
         private readonly HostFixture _host;
@@ -31,6 +31,12 @@ namespace Enterprise.Tests.Workspace
         public ExportImportTests(HostFixture host)
         {
             _host = host;
+        }
+
+        /// <summary>The next test (of any class) starts with no background work of this one.</summary>
+        public void Dispose()
+        {
+            _host.WaitFor(() => !_host.Workspace.IsBusy);
         }
 
         [Fact]
@@ -240,7 +246,7 @@ namespace Enterprise.Tests.Workspace
         {
             IDesignableObject flow = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
             IWorkspaceMember member = null;
-            _host.WaitFor(() => (member = _host.Workspace.Members.FirstOrDefault(m => m.Id == flow.Id && m.IsLoaded)) != null);
+            _host.WaitFor(() => (member = _host.Workspace.Members.FirstOrDefault(m => m.Id == flow.Id && m.IsLoaded)) != null && !_host.Workspace.IsBusy);
             return member;
         }
 
