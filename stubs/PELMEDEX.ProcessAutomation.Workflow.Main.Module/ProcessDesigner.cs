@@ -595,6 +595,12 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public override IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
         {
             NewVersionedObjectViewModel model = new NewVersionedObjectViewModel(this, objectList);
+            model.IsNameValidDelegate = name =>
+            {
+                NameValidationError error;
+                string message;
+                return IsValidName(name, out error, out message) ? null : message;
+            };
             NewVersionedObject dialog = new NewVersionedObject { DataContext = model };
             new System.Windows.Interop.WindowInteropHelper(dialog).Owner = ProcessAutomationEnvironment.NativeParentWindow == null ? IntPtr.Zero : ProcessAutomationEnvironment.NativeParentWindow.Handle;
             if (dialog.ShowDialog() != true)

@@ -69,6 +69,15 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void Import_OfAFlowWhoseNameHasADot_KeepsItsImage()
+        {
+            Process flow = new Process { Name = "Release 2.1 " + Guid.NewGuid().ToString("N").Substring(0, 8), CustomImage = new Bitmap(32, 32) };
+            string file = TempFile(".paa");
+            _host.OnUi(() => ExportImport.ExportFlowFromVersionedObject(flow, file, ExportType.Full));
+            Assert.NotNull(Import(file, true, null).Single().RevisionedDesignableObject.CustomImage);
+        }
+
+        [Fact]
         public void ExportFromServer_ThenImportWithReplace_OverwritesTheSameFlow()
         {
             IWorkspaceMember member = NewFlow();
