@@ -735,8 +735,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     string flowPartLocation;
 
                     // The part name decides the lookup key used on import. It is
-                    // "<Category>s\<escaped name>.xml" here, for example "Publics\My%20Flow.xml".
-                    // Otherwise the major version is appended, as in "Publics\My%20Flow-v2.xml".
+                    // "<Category>s/<escaped name>.xml" here, for example "Publics/My%20Flow.xml".
+                    // Otherwise the major version is appended, as in "Publics/My%20Flow-v2.xml".
                     if (ProcessAutomationEnvironment.GetInstance().IsPASv2)
                     {
                         // Invalid file name characters are stripped before URI escaping, so the
