@@ -2398,6 +2398,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                         if (status == ConfigStatus.Successful)
                         {
+                            // The released lock first, so that it is not taken for another user's,
+                            // and LatestVersion below is the server's, not the discarded one.
+                            SetInternalCheckedOutState(false);
+                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
+                            SetFlowItem(result.Item, null);
+
                             //Since the member is loaded it's still locked in the workspace, but we discarded 
                             //all the changes, so just reset versions.
                             if (loaded)
@@ -2417,9 +2423,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 RevisionedDesignableObject = null;
                             }
 
-                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
-                            SetFlowItem(result.Item, null);
-                            SetInternalCheckedOutState(false);
                             TraceTopics.Workspace.status("Successfully force unlocked flow.");
                             return true;
                         }
@@ -2776,11 +2779,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         #region PropertyChanged Event
 
         /// <summary>
-        /// WPF's FrameworkElement, found by name so that members also work where WPF is missing (Mono).
-        /// </summary>
-        private static readonly Type FrameworkElementType = Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
-
-        /// <summary>
         /// Occurs when this member notices a property change.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
@@ -2795,7 +2793,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (value.Target == null ||
                     value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
                     value.Target.GetType() != typeof(PropertyChangedEventManager) &&
-                    !(FrameworkElementType != null && FrameworkElementType.IsInstanceOfType(value.Target)))
+                    !(Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.IsInstanceOfType(value.Target) ?? false))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }
