@@ -30,11 +30,14 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static explicit operator RevisionedDesignableObjectDefinition(Type designableObjectType)
         {
-            foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(DesignableObjectCategories.Process))
+            foreach (DesignableObjectCategories category in Enum.GetValues(typeof(DesignableObjectCategories)))
             {
-                if (definition.SourceType == designableObjectType)
+                foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(category))
                 {
-                    return definition as RevisionedDesignableObjectDefinition;
+                    if (definition.SourceType == designableObjectType)
+                    {
+                        return definition as RevisionedDesignableObjectDefinition;
+                    }
                 }
             }
             return null;
@@ -114,13 +117,20 @@ namespace PELMEDEX.ProcessAutomation.Core
             return new XmlTextReader(new StringReader(xml)) { WhitespaceHandling = WhitespaceHandling.None };
         }
 
+        /// <summary>Reads the target's attributes and children from the element the reader is on, leaving the
+        /// reader on the element's end tag (the caller reads it).</summary>
         public static void ReadXml(XmlReader reader, object target)
         {
-            ReadXml(reader, target, DefaultNamespace);
+            ReadXml(reader, target, DefaultNamespace, false);
         }
 
         /// <summary>Reads the target's attributes and children from the element the reader is on, and moves past it.</summary>
         public static void ReadXml(XmlReader reader, object target, string xmlNamespace)
+        {
+            ReadXml(reader, target, xmlNamespace, true);
+        }
+
+        private static void ReadXml(XmlReader reader, object target, string xmlNamespace, bool readEndElement)
         {
             reader.MoveToContent();
             Type type = target.GetType();
@@ -173,10 +183,14 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 reader.ReadEndElement();
             }
-            reader.ReadEndElement();
+            if (readEndElement)
+            {
+                reader.ReadEndElement();
+            }
         }
 
-        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element.</summary>
+        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element
+        /// (with an end tag of its own).</summary>
         public static void WriteXml(XmlWriter writer, object source, bool contentOnly, string xmlNamespace, object context)
         {
             Type type = source.GetType();
@@ -208,7 +222,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             if (!contentOnly)
             {
-                writer.WriteEndElement();
+                writer.WriteFullEndElement();
             }
         }
 
@@ -237,7 +251,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             else
             {
-                ReadXml(reader, item);
+                ReadXml(reader, item, DefaultNamespace);
             }
             return item;
         }
