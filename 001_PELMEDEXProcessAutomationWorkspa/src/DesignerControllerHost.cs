@@ -397,7 +397,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 }
 
                 // Add it to the collection.
-                openControllersList.Add(controller);
+                if (controller != null) openControllersList.Add(controller);
             }
 
             if (controller != null)

@@ -351,7 +351,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         public override void Deactivate()
         {
             TraceTopics.Workspace.verbose("View Deactivated: {}", _viewId);
-            DesignerControllerHost view = ContentSpaceService.ActiveContentGroup.ActiveView == null ? null : ContentSpaceService.ActiveContentGroup.ActiveView.GetView<DesignerControllerHost>();
+            DesignerControllerHost view = ContentSpaceService.ActiveContentGroup.ActiveView == null ? null : ContentSpaceService.ActiveContentGroup.ActiveView.GetView<DesignerControllerHostView>()?.DataContext as DesignerControllerHost;
             if (view != null && view.ActiveDesignerController != null)
             {
                 // If this controller's tab type is different than the currently shown one, hide the toolbox

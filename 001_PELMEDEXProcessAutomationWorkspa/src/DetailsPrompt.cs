@@ -56,9 +56,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             InitializeComponent();
 
             _dataDetails = dataDetails;
-            // The dialog edits its own manifest built from the search manifest; the owner's
-            // manifest stays untouched until OK.
-            _detailsManifest = new DetailsManifest(dataDetails.SearchManifest);
+            // The dialog edits its own manifest, filled in OnLoad; the owner's manifest stays
+            // untouched until OK.
+            _detailsManifest = new DetailsManifest();
 
             _labelHelp.Text = string.Format(_labelHelp.Text, dataDetails.Definition.DisplayTypeName);
 
@@ -85,17 +85,17 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             foreach (DetailsItem item in _dataDetails.DetailsManifest)
             {
                 //cleaning up the manifest
-                _detailsManifest.AddDetailsItem
-                    (new DetailsItem(item.Id, item.ShowName, IsSearchableDataType(DynamicDetailsHelper.FindDataItemById(item.Id, _dataDetails))));
+                DetailsItem copy = new DetailsItem(item.Id, item.ShowName, IsSearchableDataType(DynamicDetailsHelper.FindDataItemById(item.Id, _dataDetails)));
+                _detailsManifest.AddDetailsItem(copy);
 
                 DataGridViewRow row;
-                if (TryCreateDataGridViewRow(item, out row))
+                if (TryCreateDataGridViewRow(copy, out row))
                 {
                     dataGridView.Rows.Add(row);
                 }
                 else
                 {
-                    itemsForDeletion.Add(item);
+                    itemsForDeletion.Add(copy);
                 }
             }
 

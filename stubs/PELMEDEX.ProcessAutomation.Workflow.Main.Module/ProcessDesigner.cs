@@ -1,6 +1,7 @@
 // Stand-in for the designer module that the workspace hosts (loaded by name at run time): a revisioned
 // Process definition (category Process, flow category Flow) with one newable sub-object, the work item;
-// their designable objects (a process holds one list of work items) and the module class.
+// their designable objects (a process holds one list of work items and one of variables; a work item shows
+// variables in its dynamic details) and the module class. The designers are in Designers.cs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,6 +18,7 @@ using PELMEDEX.ProcessAutomation.Core;
 using PELMEDEX.ProcessAutomation.Interface;
 using PELMEDEX.ProcessAutomation.Workspace;
 using PELMEDEX.ResourcesCommon;
+using static PELMEDEX.ProcessAutomation.DataTypes.DataType;
 
 namespace PELMEDEX.ProcessAutomation.Workflow.Main
 {
@@ -117,16 +119,211 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
-    /// <summary>A step of a process.</summary>
+    /// <summary>A step of a process; its dynamic details show variables of the process.</summary>
     [DoXmlName("WorkItem")]
     [DoXmlAttribute("Id", "id")]
     [DoXmlAttribute("Name", "name")]
     [DoXmlAttribute("Description", "description")]
-    public class WorkItem : DesignableObject
+    [DoXmlAttribute("Details", "details")]
+    public class WorkItem : DesignableObject, IDataDetails
     {
+        private readonly ExpressionValueSource _detailsExpression = new ExpressionValueSource();
+        private DetailsManifest _detailsManifest;
+
+        public WorkItem()
+        {
+            _detailsManifest = new DetailsManifest { Parent = this };
+        }
+
         public override IDesignableObjectDefinition Definition
         {
             get { return WorkItemDefinition.Instance; }
+        }
+
+        public IValueSource DetailsExpression
+        {
+            get { return _detailsExpression; }
+        }
+
+        public DetailsManifest DetailsManifest
+        {
+            get { return _detailsManifest; }
+            set { SetField(ref _detailsManifest, value, "DetailsManifest"); }
+        }
+
+        /// <summary>The searchable items of the details.</summary>
+        public DetailsManifest SearchManifest
+        {
+            get
+            {
+                DetailsManifest searchManifest = new DetailsManifest { Parent = this };
+                foreach (DetailsItem item in _detailsManifest.OfType<DetailsItem>().Where(item => item.IsSearchable))
+                {
+                    searchManifest.AddDetailsItem(new DetailsItem(item.Id, item.ShowName, true));
+                }
+                return searchManifest;
+            }
+        }
+
+        /// <summary>The details in the flow's XML: "id,showName,searchable" entries separated by ';'.</summary>
+        private string Details
+        {
+            get { return String.Join(";", _detailsManifest.OfType<DetailsItem>().Select(item => item.Id + "," + item.ShowName + "," + item.IsSearchable)); }
+            set
+            {
+                _detailsManifest = new DetailsManifest { Parent = this };
+                foreach (string[] entry in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(entry => entry.Split(',')))
+                {
+                    _detailsManifest.AddDetailsItem(new DetailsItem(entry[0], Boolean.Parse(entry[1]), Boolean.Parse(entry[2])));
+                }
+            }
+        }
+    }
+
+    /// <summary>An expression: a literal in quotes, or calls and names; valid when its brackets and quotes are closed.</summary>
+    public class ExpressionValueSource : IValueSource
+    {
+        public string ExpressionText { get; private set; }
+
+        public BlobSourceType SourceType
+        {
+            get { return String.IsNullOrEmpty(ExpressionText) ? BlobSourceType.None : BlobSourceType.Expression; }
+        }
+
+        public void SetExpressionText(string text, bool validate, bool notify)
+        {
+            ExpressionText = text;
+        }
+
+        public bool Validate(object context)
+        {
+            int depth = 0;
+            bool inQuotes = false;
+            foreach (char c in ExpressionText ?? String.Empty)
+            {
+                if (c == '"')
+                {
+                    inQuotes = !inQuotes;
+                }
+                else if (!inQuotes && (depth += c == '(' ? 1 : c == ')' ? -1 : 0) < 0)
+                {
+                    return false;
+                }
+            }
+            return depth == 0 && !inQuotes && SourceType != BlobSourceType.None;
+        }
+    }
+
+    /// <summary>A variable of a process.</summary>
+    [DoXmlName("Variable")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    public class Variable : DesignableObject, IDataType
+    {
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return VariableDefinition.Instance; }
+        }
+
+        public string PathName
+        {
+            get { return Name; }
+        }
+
+        public string GetLabelWithFallback()
+        {
+            return Name;
+        }
+
+        public bool IsComplexPropertyDefinitionDataType
+        {
+            get { return false; }
+        }
+
+        public IDesignableObject ComplexPropertyDefinition
+        {
+            get { return null; }
+        }
+    }
+
+    /// <summary>The variables of a process: the data the process provides to its work items.</summary>
+    public class VariableList : BaseDesignableObjectList, IDataTypeList, IDataProvider
+    {
+        public VariableList(IDesignableObject parent)
+            : base(parent)
+        {
+        }
+
+        public IDataTypeList DataList
+        {
+            get { return this; }
+        }
+
+        public IDataTypeList ExpandedList
+        {
+            get { return this; }
+        }
+
+        public int IndexOf(string id)
+        {
+            return this.ToList().FindIndex(variable => variable.Id == id);
+        }
+    }
+
+    /// <summary>The variable definition; variables are made in the process designer's data pane.</summary>
+    public class VariableDefinition : IDesignableObjectDefinition
+    {
+        public static readonly VariableDefinition Instance = new VariableDefinition();
+
+        private VariableDefinition()
+        {
+        }
+
+        public string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.Variable"; }
+        }
+
+        public string DisplayTypeName
+        {
+            get { return "Variable"; }
+        }
+
+        public Type SourceType
+        {
+            get { return typeof(Variable); }
+        }
+
+        public IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Icon.ToBitmap()); }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return CreateInstanceFromDefinitionSuppressUI(listContainer, objectList);
+        }
+
+        /// <summary>A variable named after the first number no variable of the list has.</summary>
+        public IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            int number = 1;
+            NameValidationError error;
+            string message;
+            while (objectList != null && !objectList.IsValidName(DisplayTypeName + number, out error, out message))
+            {
+                number++;
+            }
+            return new Variable { Name = DisplayTypeName + number };
+        }
+
+        public IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
         }
     }
 
@@ -137,9 +334,11 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData
+    [DoXmlOtherChildren("Variables", "Variables")]
+    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData, IProvideDataProviders
     {
         private readonly BaseDesignableObjectList _workItems;
+        private readonly VariableList _variables;
         private readonly ICRequirements _requirements = new ICRequirements(null);
         private Version _revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
         private Image _customImage;
@@ -147,6 +346,17 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public Process()
         {
             _workItems = new BaseDesignableObjectList(this);
+            _variables = new VariableList(this);
+        }
+
+        public VariableList Variables
+        {
+            get { return _variables; }
+        }
+
+        public IEnumerable<IDataProvider> DataProviders
+        {
+            get { return new IDataProvider[] { _variables }; }
         }
 
         public BaseDesignableObjectList WorkItems
@@ -275,7 +485,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public override void Dispose()
         {
-            foreach (IDesignableObject item in _workItems.ToList())
+            foreach (IDesignableObject item in _workItems.Concat(_variables).ToList())
             {
                 item.Dispose();
             }
@@ -354,7 +564,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignerController GetController()
         {
-            return null;
+            return new WorkItemDesignerController();
         }
 
         public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
@@ -496,7 +706,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public override IDesignerController GetController()
         {
-            return null;
+            return new ProcessDesignerController();
         }
 
         public override void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)

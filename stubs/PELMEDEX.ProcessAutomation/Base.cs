@@ -132,8 +132,8 @@ namespace PELMEDEX.ProcessAutomation.Base
         }
     }
 
-    /// <summary>One data item shown in a work item's dynamic details.</summary>
-    public class DetailsItem
+    /// <summary>One data item shown in a work item's dynamic details: an entry of a designable object list naming the data item by id.</summary>
+    public class DetailsItem : IDesignableObject
     {
         public DetailsItem(string id, bool showName, bool isSearchable)
         {
@@ -142,35 +142,70 @@ namespace PELMEDEX.ProcessAutomation.Base
             IsSearchable = isSearchable;
         }
 
-        public string Id { get; private set; }
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+
+        public string Id { get; set; }
         public string Name { get; set; }
         public bool ShowName { get; set; }
         public bool IsSearchable { get; private set; }
+
+        public IDesignableObjectList Parent { get; set; }
+
+        IDesignableObjectDefinition IDesignableObject.Definition
+        {
+            get { return null; }
+        }
+
+        IRevisionedDesignableObject IDesignableObject.TopParent
+        {
+            get { return Parent == null ? null : Parent.TopParent; }
+        }
+
+        DesignableObjectMode IDesignableObject.Mode
+        {
+            get { return DesignableObjectMode.Design; }
+        }
+
+        public bool IsDisposed { get; private set; }
+
+        bool IDesignableObject.IsDisposing
+        {
+            get { return IsDisposed; }
+        }
+
+        void IDesignableObject.InitializeDesignTime()
+        {
+        }
+
+        bool IDesignableObject.TryGetAncestorWithInterface<T>(bool includeSelf, out T ancestor)
+        {
+            ancestor = null;
+            return false;
+        }
+
+        bool IDesignableObject.TryGetChildren(out IDesignableObjectList children)
+        {
+            children = null;
+            return false;
+        }
+
+        public void Dispose()
+        {
+            IsDisposed = true;
+        }
     }
 
     /// <summary>The ordered data items of a work item's dynamic details.</summary>
-    public class DetailsManifest : IDisposable, IEnumerable<DetailsItem>
+    public class DetailsManifest : IDisposable, IDesignableObjectList, IEnumerable<DetailsItem>
     {
         private readonly List<DetailsItem> _items = new List<DetailsItem>();
 
-        public DetailsManifest()
-        {
-        }
-
-        /// <summary>A copy of the source's items.</summary>
-        public DetailsManifest(DetailsManifest source)
-        {
-            if (source != null)
-            {
-                Parent = source.Parent;
-                foreach (DetailsItem item in source)
-                {
-                    _items.Add(new DetailsItem(item.Id, item.ShowName, item.IsSearchable) { Name = item.Name });
-                }
-            }
-        }
-
         public IDesignableObject Parent { get; set; }
+
+        public IRevisionedDesignableObject TopParent
+        {
+            get { return Parent == null ? null : Parent.TopParent; }
+        }
 
         public int Count
         {
@@ -178,6 +213,11 @@ namespace PELMEDEX.ProcessAutomation.Base
         }
 
         public DetailsItem this[int index]
+        {
+            get { return _items[index]; }
+        }
+
+        IDesignableObject IDesignableObjectList.this[int index]
         {
             get { return _items[index]; }
         }
@@ -194,12 +234,13 @@ namespace PELMEDEX.ProcessAutomation.Base
 
         public void AddDetailsItem(DetailsItem item)
         {
-            _items.Add(item);
+            AddDetailsItem(item, _items.Count);
         }
 
         public void AddDetailsItem(DetailsItem item, int index)
         {
             _items.Insert(index, item);
+            item.Parent = this;
         }
 
         public void RemoveDetailsItem(DetailsItem item)
@@ -212,6 +253,30 @@ namespace PELMEDEX.ProcessAutomation.Base
             _items.RemoveAt(index);
         }
 
+        void IDesignableObjectList.UserDelete(DeleteArgs args)
+        {
+            foreach (DetailsItem item in args.DesignableObjects.OfType<DetailsItem>())
+            {
+                _items.Remove(item);
+            }
+        }
+
+        void IDesignableObjectList.Remove(IDesignableObject designableObject, bool dispose, bool notify)
+        {
+            if (_items.Remove(designableObject as DetailsItem) && dispose)
+            {
+                designableObject.Dispose();
+            }
+        }
+
+        /// <summary>Entries are named after their data items, so any name is valid.</summary>
+        bool IDesignableObjectList.IsValidName(string name, out NameValidationError error, out string errorMessage)
+        {
+            error = NameValidationError.None;
+            errorMessage = null;
+            return true;
+        }
+
         public void Dispose()
         {
             _items.Clear();
@@ -220,6 +285,11 @@ namespace PELMEDEX.ProcessAutomation.Base
         public IEnumerator<DetailsItem> GetEnumerator()
         {
             return _items.GetEnumerator();
+        }
+
+        IEnumerator<IDesignableObject> IEnumerable<IDesignableObject>.GetEnumerator()
+        {
+            return _items.Cast<IDesignableObject>().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

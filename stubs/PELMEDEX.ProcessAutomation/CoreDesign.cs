@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -413,6 +414,7 @@ namespace PELMEDEX.ProcessAutomation.Core
     {
         private readonly TreeView _tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly ToolStripDropDown _addMenuDropDown = new ToolStripDropDownMenu();
+        private bool _selectingExternally;
 
         public DesignableObjectTreeView()
         {
@@ -453,25 +455,55 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
         }
 
+        /// <summary>The nodes of the tree.</summary>
+        public TreeNodeCollection Nodes
+        {
+            get { return _tree.Nodes; }
+        }
+
+        /// <summary>One node for each data item that the data providers of the info's context offer.</summary>
         public void LoadTree()
         {
-            throw new NotImplementedException();
+            _tree.BeginUpdate();
+            _tree.Nodes.Clear();
+            IProvideDataProviders providers = TreeViewInfo == null ? null : TreeViewInfo.Context as IProvideDataProviders;
+            if (providers != null && providers.DataProviders != null)
+            {
+                foreach (IDataProvider provider in providers.DataProviders)
+                {
+                    foreach (IDataType dataType in provider.DataList.ExpandedList.OfType<IDataType>())
+                    {
+                        _tree.Nodes.Add(new TreeNode(dataType.PathName) { Tag = dataType });
+                    }
+                }
+            }
+            _tree.EndUpdate();
         }
 
         public void SelectObject(IDesignableObject designableObject)
         {
-            throw new NotImplementedException();
+            TreeNode node = _tree.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Tag == designableObject);
+            if (node != null)
+            {
+                _selectingExternally = true;
+                _tree.SelectedNode = node;
+                _selectingExternally = false;
+            }
         }
 
+        /// <summary>Follows a selection made in another view; it is not passed on again.</summary>
         public void OnObjectsSelectedExternally(object sender, DesignableObjectsSelectedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (sender != this && e.SelectedDesignableObjects.Count == 1)
+            {
+                SelectObject(e.SelectedDesignableObjects[0]);
+            }
         }
 
         private void OnObjectsSelected()
         {
             EventHandler<DesignableObjectsSelectedEventArgs> handler = ObjectsSelected;
-            if (handler != null)
+            if (handler != null && !_selectingExternally)
             {
                 handler(this, new DesignableObjectsSelectedEventArgs(SelectedDesignableObjects));
             }

@@ -2,6 +2,7 @@
 // the data type service, the expression data, validation results and the data-item dialogs and controls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using PELMEDEX.ProcessAutomation.Base;
 using PELMEDEX.ProcessAutomation.Core;
@@ -135,12 +136,41 @@ namespace PELMEDEX.ProcessAutomation.DataTypes
 
 namespace PELMEDEX.ProcessAutomation.DataTypes.Controls
 {
-    /// <summary>The dialog that picks a data item of a work item's context.</summary>
+    /// <summary>The dialog that picks a data item of a work item's context: the data items its data providers
+    /// and those of the objects holding it offer, nearest first.</summary>
     public class DataItemBrowser : Form
     {
+        private readonly ListBox _items = new ListBox { Dock = DockStyle.Fill, DisplayMember = "PathName" };
+        private readonly Button _ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
+
         public DataItemBrowser(IDataDetails context, object modifiers, bool allowNew, bool allowEdit, object owner, DataTypeFilter filter)
         {
-            throw new NotImplementedException();
+            Text = "Select a data item";
+            Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
+            Panel buttons = new Panel { Dock = DockStyle.Bottom, Height = 28 };
+            buttons.Controls.Add(_ok);
+            buttons.Controls.Add(cancel);
+            Controls.Add(_items);
+            Controls.Add(buttons);
+            AcceptButton = _ok;
+            CancelButton = cancel;
+            for (IDesignableObject holder = context; holder != null; holder = holder.Parent == null ? null : holder.Parent.Parent)
+            {
+                IProvideDataProviders providers = holder as IProvideDataProviders;
+                if (providers != null && providers.DataProviders != null)
+                {
+                    foreach (IDataProvider provider in providers.DataProviders)
+                    {
+                        foreach (IDataType dataType in provider.DataList.ExpandedList.OfType<IDataType>())
+                        {
+                            _items.Items.Add(dataType);
+                        }
+                    }
+                }
+            }
+            _items.SelectedIndexChanged += (sender, e) => _ok.Enabled = _items.SelectedItem != null;
+            _items.DoubleClick += (sender, e) => { if (_items.SelectedItem != null) { DialogResult = DialogResult.OK; } };
+            _ok.Enabled = false;
         }
 
         public static object GetDataItemModifiers(bool readable, bool writable)
@@ -148,11 +178,23 @@ namespace PELMEDEX.ProcessAutomation.DataTypes.Controls
             return null;
         }
 
-        public IDataType SelectedItem { get; private set; }
+        /// <summary>The data items offered, in order.</summary>
+        public ListBox.ObjectCollection Items
+        {
+            get { return _items.Items; }
+        }
+
+        public IDataType SelectedItem
+        {
+            get { return DialogResult == DialogResult.OK ? _items.SelectedItem as IDataType : null; }
+            set { _items.SelectedItem = value; }
+        }
     }
 
     public class DesignableObjectTreeViewInfo
     {
+        /// <summary>The object whose data items the tree shows.</summary>
+        public IDesignableObject Context { get; set; }
         public DesignableObjectCategories DataType { get; set; }
         public TreeViewStyle Style { get; set; }
         public bool ShowHeader { get; set; }
@@ -168,20 +210,95 @@ namespace PELMEDEX.ProcessAutomation.DataTypes.Controls
         public DataTypeFilter Filter { get; private set; }
     }
 
-    /// <summary>Edits a value source.</summary>
+    /// <summary>Edits a value source: the expression text, written back as it is typed, and whether it is valid.</summary>
     public class ValueSourceControl : UserControl
     {
+        private readonly TextBox _expression = new TextBox { Dock = DockStyle.Fill, Multiline = true };
+        private readonly Label _state = new Label { Dock = DockStyle.Bottom };
+        private IValueSource _valueSource;
+
+        public ValueSourceControl()
+        {
+            Controls.Add(_expression);
+            Controls.Add(_state);
+            _expression.TextChanged += (sender, e) =>
+            {
+                if (_valueSource != null)
+                {
+                    _valueSource.SetExpressionText(_expression.Text, true, true);
+                    ShowState();
+                }
+            };
+        }
+
+        /// <summary>The expression text box.</summary>
+        public TextBox Expression
+        {
+            get { return _expression; }
+        }
+
         public void Setup(IValueSource valueSource)
         {
-            throw new NotImplementedException();
+            _valueSource = null;
+            _expression.Text = valueSource.ExpressionText;
+            _valueSource = valueSource;
+            ShowState();
+        }
+
+        private void ShowState()
+        {
+            _state.Text = _valueSource.Validate(null) ? String.Empty : "The expression is not valid.";
         }
     }
 
-    public static class VariableEditor
+    /// <summary>Edits an existing variable: its name, which must stay unique in its list.</summary>
+    public class VariableEditor : Form
     {
+        private readonly TextBox _name = new TextBox { Dock = DockStyle.Top };
+        private readonly IDataType _dataType;
+
+        private VariableEditor(IDataType dataType)
+        {
+            _dataType = dataType;
+            Text = dataType.PathName;
+            Button ok = new Button { Text = "OK", Dock = DockStyle.Right };
+            Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
+            Panel buttons = new Panel { Dock = DockStyle.Bottom, Height = 28 };
+            buttons.Controls.Add(ok);
+            buttons.Controls.Add(cancel);
+            Controls.Add(_name);
+            Controls.Add(buttons);
+            AcceptButton = ok;
+            CancelButton = cancel;
+            _name.Text = dataType.Name;
+            ok.Click += (sender, e) => Apply();
+        }
+
+        /// <summary>The name text box.</summary>
+        public TextBox NameBox
+        {
+            get { return _name; }
+        }
+
         public static void RunExistingVariableEditor(IDataType dataType)
         {
-            throw new NotImplementedException();
+            using (VariableEditor editor = new VariableEditor(dataType))
+            {
+                editor.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow);
+            }
+        }
+
+        private void Apply()
+        {
+            NameValidationError error;
+            string message;
+            if (_name.Text != _dataType.Name && _dataType.Parent != null && !_dataType.Parent.IsValidName(_name.Text, out error, out message))
+            {
+                MessageBoxHelper.SafeShowErrorMessageBox(message, this);
+                return;
+            }
+            _dataType.Name = _name.Text;
+            DialogResult = DialogResult.OK;
         }
     }
 }

@@ -441,6 +441,7 @@ namespace PELMEDEX.ProcessAutomation.Interface
 
     public interface IValueSource
     {
+        string ExpressionText { get; }
         void SetExpressionText(string text, bool validate, bool notify);
         BlobSourceType SourceType { get; }
         bool Validate(object context);
