@@ -118,9 +118,21 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             {
                 DetailsHelper = new DynamicDetailsHelper((WorkItem)DesignableObject);
                 DetailsHelper.Initialize();
-                ValueSourceGrid = new DesignableObjectValueSourceDataGridView();
+                ValueSourceGrid = new DesignableObjectValueSourceDataGridView { AllowUserToAddRows = false, RowHeadersVisible = false };
+                ValueSourceGrid.Columns.Add("Name", "Name");
+                ValueSourceGrid.Columns.Add(new System.Windows.Forms.DataGridViewButtonColumn { HeaderText = "Value", AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill });
+                System.Windows.Forms.DataGridViewRow row = new System.Windows.Forms.DataGridViewRow();
+                row.Cells.Add(new System.Windows.Forms.DataGridViewTextBoxCell { Value = "Details expression" });
+                row.Cells.Add(new ValueSourceCell { Tag = ((WorkItem)DesignableObject).DetailsExpression, Value = "..." });
+                ValueSourceGrid.Rows.Add(row);
             }
             base.Start(host);
+        }
+
+        /// <summary>The value source grid: the details expression of the work item.</summary>
+        public DesignableObjectValueSourceDataGridView DetailsGrid
+        {
+            get { return ValueSourceGrid; }
         }
 
         public override void Stop()
@@ -130,6 +142,8 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             {
                 DetailsHelper.Dispose();
                 DetailsHelper = null;
+                ValueSourceGrid.Dispose();
+                ValueSourceGrid = null;
             }
         }
     }
@@ -166,14 +180,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             _preview.Text = DetailsController.DetailsHelper.PreviewString;
             DetailsController.DetailsHelper.DetailsChanged += (sender, e) => _preview.Text = e.PreviewString;
 
-            DesignableObjectValueSourceDataGridView grid = new DesignableObjectValueSourceDataGridView { AllowUserToAddRows = false, RowHeadersVisible = false };
-            grid.Columns.Add("Name", "Name");
-            grid.Columns.Add(new System.Windows.Forms.DataGridViewButtonColumn { Name = "Value", HeaderText = "Value", AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill });
-            System.Windows.Forms.DataGridViewRow row = new System.Windows.Forms.DataGridViewRow();
-            row.Cells.Add(new System.Windows.Forms.DataGridViewTextBoxCell { Value = "Details expression" });
-            row.Cells.Add(new ValueSourceCell { Tag = workItem.DetailsExpression, Value = "..." });
-            grid.Rows.Add(row);
-            _gridHost.Child = grid;
+            _gridHost.Child = DetailsController.DetailsGrid;
         }
 
         public override bool UseValueSourceGrid()

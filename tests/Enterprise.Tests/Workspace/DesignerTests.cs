@@ -182,6 +182,12 @@ namespace Enterprise.Tests.Workspace
                 Assert.Same(manifest, workItem.DetailsManifest);
                 Assert.Equal(2, manifest.Count);
 
+                // The details are kept in the flow's XML.
+                Process copy = (Process)DoXmlHelper.Deserialize(typeof(Process), new System.IO.MemoryStream(DoXmlHelper.Serialize(workItem.TopParent)));
+                DetailsManifest copied = ((WorkItem)copy.WorkItems[0]).DetailsManifest;
+                Assert.Equal(manifest.OfType<DetailsItem>().Select(item => item.Id + item.ShowName), copied.OfType<DetailsItem>().Select(item => item.Id + item.ShowName));
+                Assert.Equal(new[] { "Amount", "Customer", "Due" }, copy.Variables.Select(variable => variable.Name));
+
                 // A variable that is gone leaves the details.
                 Variable amount = VariableNamed(workItem, "Amount");
                 ((Process)workItem.TopParent).Variables.Remove(amount, false, true);
