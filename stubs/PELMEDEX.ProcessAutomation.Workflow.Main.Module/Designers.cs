@@ -1,6 +1,7 @@
 // Stand-in for the designer module's designers, built on the workspace's designer base classes: the
-// process designer (its work items, with the variables in the data pane) and the work item designer
-// (name, description, the dynamic details and their expression in a value source grid). WPF views.
+// process designer (its work items; the variables are in the data pane, whose Add menu makes one) and the
+// work item designer (name, description, the dynamic details and their expression in a value source grid).
+// WPF views.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,8 +39,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             {
                 if (_dataView == null && Data != null)
                 {
-                    _dataView = new TreeDesignerView();
-                    _dataView.TreeViewInfo.Context = Data;
+                    _dataView = new ProcessDataView(Data);
                 }
                 return _dataView;
             }
@@ -53,6 +53,23 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
                 _dataView.Dispose();
                 _dataView = null;
             }
+        }
+    }
+
+    /// <summary>The variables of a process in the data pane; its Add menu makes a new variable.</summary>
+    public class ProcessDataView : TreeDesignerView
+    {
+        public ProcessDataView(Process process)
+        {
+            TreeViewInfo.Context = process;
+            System.Windows.Forms.ToolStripItem add = DesignableObjectTreeView.AddMenuDropDown.Items.Add(VariableDefinition.Instance.DisplayTypeName);
+            add.Click += (sender, e) =>
+            {
+                IDesignableObject variable = VariableDefinition.Instance.CreateInstanceFromDefinitionSuppressUI(null, process.Variables);
+                process.Variables.Add(variable);
+                DesignableObjectTreeView.LoadTree();
+                SelectObject(variable);
+            };
         }
     }
 

@@ -178,12 +178,6 @@ namespace PELMEDEX.ProcessAutomation.DataTypes.Controls
             return null;
         }
 
-        /// <summary>The data items offered, in order.</summary>
-        public ListBox.ObjectCollection Items
-        {
-            get { return _items.Items; }
-        }
-
         public IDataType SelectedItem
         {
             get { return DialogResult == DialogResult.OK ? _items.SelectedItem as IDataType : null; }
