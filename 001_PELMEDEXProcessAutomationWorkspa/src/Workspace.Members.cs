@@ -175,8 +175,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     Save();
                 }
 
-                // Before Load returns, so that whoever sees the workspace loaded sees its commands too.
-                UISyncContextResolver.Send(delegate
+                UISyncContextResolver.Post(delegate
                 {
                     UpdateCommands(false);
 
