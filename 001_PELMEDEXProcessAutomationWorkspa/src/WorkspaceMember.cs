@@ -2791,7 +2791,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // Warns about handlers added outside the weak event managers or WPF elements,
                 // since a strong subscriber keeps this member reachable.
                 if (value.Target == null ||
-                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) && !IsWpfListener(value.Target))
+                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
+                    value.Target.GetType() != typeof(PropertyChangedEventManager) &&
+                    !(Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.IsInstanceOfType(value.Target) ?? false))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }
@@ -2802,13 +2804,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 _propertyChangedEvent -= value;
             }
-        }
-
-        // Apart, so that a run without WPF (Mono) loads the WPF types only for other subscribers.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsWpfListener(object target)
-        {
-            return target.GetType() == typeof(PropertyChangedEventManager) || target is System.Windows.FrameworkElement;
         }
         #endregion
 

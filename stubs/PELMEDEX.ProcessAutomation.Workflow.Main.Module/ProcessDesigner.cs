@@ -1,6 +1,9 @@
 // Stand-in for the designer module that the workspace hosts (loaded by name at run time): a revisioned
 // Process definition (category Process, flow category Flow) with one newable sub-object, the work item;
-// their designable objects (a process holds one list of work items) and the module class.
+// their designable objects (a process holds lists of work items, variables and custom data types; a work
+// item shows variables in its dynamic details) and the module class; process templates (flows of the
+// Template category that hold the process they create) and the template builder. The designers are in
+// Designers.cs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,6 +11,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using PELMEDEX.Cafe.Interface.Commands;
 using PELMEDEX.Cafe.Interface.Services;
 using PELMEDEX.ProcessAutomation.Base;
@@ -17,6 +23,7 @@ using PELMEDEX.ProcessAutomation.Core;
 using PELMEDEX.ProcessAutomation.Interface;
 using PELMEDEX.ProcessAutomation.Workspace;
 using PELMEDEX.ResourcesCommon;
+using static PELMEDEX.ProcessAutomation.DataTypes.DataType;
 
 namespace PELMEDEX.ProcessAutomation.Workflow.Main
 {
@@ -27,6 +34,20 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public void Load(IProcessAutomationService service)
         {
             Service = service;
+            ServicesManager.Add<ITemplateBuilder>(new TemplateBuilder());
+        }
+    }
+
+    /// <summary>The templates of a definition: the server's flows of its template category; system templates come first.</summary>
+    public class TemplateBuilder : ITemplateBuilder
+    {
+        public IList<ITemplate> GetTemplatesForDefinition(IRevisionedDesignableObjectDefinition definition, out string defaultTemplateId)
+        {
+            defaultTemplateId = null;
+            return ServicesManager.Get<IFlowCache>().GetAllFlowItemsByCategory(definition.TemplateCategory)
+                .Where(item => !item.IsDeleted)
+                .Select(item => (ITemplate)new Template { Id = item.Id, Name = item.DisplayName, Description = item.Description, IsSystem = item.IsSystem, IsTopMost = item.IsSystem })
+                .ToList();
         }
     }
 
@@ -108,25 +129,225 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                PropertyChangedEventHandler handler = PropertyChanged;
-                if (handler != null)
+                OnPropertyChanged(propertyName);
+            }
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <summary>A step of a process; its dynamic details show variables of the process.</summary>
+    [DoXmlName("WorkItem")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    [DoXmlAttribute("Description", "description")]
+    [DoXmlAttribute("Details", "details")]
+    public class WorkItem : DesignableObject, IDataDetails
+    {
+        private readonly ExpressionValueSource _detailsExpression = new ExpressionValueSource();
+        private DetailsManifest _detailsManifest;
+
+        public WorkItem()
+        {
+            _detailsManifest = new DetailsManifest { Parent = this };
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return WorkItemDefinition.Instance; }
+        }
+
+        public IValueSource DetailsExpression
+        {
+            get { return _detailsExpression; }
+        }
+
+        public DetailsManifest DetailsManifest
+        {
+            get { return _detailsManifest; }
+            set { SetField(ref _detailsManifest, value, "DetailsManifest"); }
+        }
+
+        /// <summary>The searchable items of the details.</summary>
+        public DetailsManifest SearchManifest
+        {
+            get
+            {
+                DetailsManifest searchManifest = new DetailsManifest { Parent = this };
+                foreach (DetailsItem item in _detailsManifest.OfType<DetailsItem>().Where(item => item.IsSearchable))
                 {
-                    handler(this, new PropertyChangedEventArgs(propertyName));
+                    searchManifest.AddDetailsItem(new DetailsItem(item.Id, item.ShowName, true));
+                }
+                return searchManifest;
+            }
+        }
+
+        /// <summary>The details in the flow's XML: "id,showName,searchable" entries separated by ';'.</summary>
+        private string Details
+        {
+            get { return String.Join(";", _detailsManifest.OfType<DetailsItem>().Select(item => item.Id + "," + item.ShowName + "," + item.IsSearchable)); }
+            set
+            {
+                _detailsManifest = new DetailsManifest { Parent = this };
+                foreach (string[] entry in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(entry => entry.Split(',')))
+                {
+                    _detailsManifest.AddDetailsItem(new DetailsItem(entry[0], Boolean.Parse(entry[1]), Boolean.Parse(entry[2])));
                 }
             }
         }
     }
 
-    /// <summary>A step of a process.</summary>
-    [DoXmlName("WorkItem")]
+    /// <summary>An expression: a literal in quotes, or calls and names; valid when its brackets and quotes are closed.</summary>
+    public class ExpressionValueSource : IValueSource
+    {
+        public string ExpressionText { get; private set; }
+
+        public BlobSourceType SourceType
+        {
+            get { return String.IsNullOrEmpty(ExpressionText) ? BlobSourceType.None : BlobSourceType.Expression; }
+        }
+
+        public void SetExpressionText(string text, bool validate, bool notify)
+        {
+            ExpressionText = text;
+        }
+
+        public bool Validate(object context)
+        {
+            int depth = 0;
+            bool inQuotes = false;
+            foreach (char c in ExpressionText ?? String.Empty)
+            {
+                if (c == '"')
+                {
+                    inQuotes = !inQuotes;
+                }
+                else if (!inQuotes && (depth += c == '(' ? 1 : c == ')' ? -1 : 0) < 0)
+                {
+                    return false;
+                }
+            }
+            return depth == 0 && !inQuotes && SourceType != BlobSourceType.None;
+        }
+    }
+
+    /// <summary>A variable of a process.</summary>
+    [DoXmlName("Variable")]
     [DoXmlAttribute("Id", "id")]
     [DoXmlAttribute("Name", "name")]
-    [DoXmlAttribute("Description", "description")]
-    public class WorkItem : DesignableObject
+    public class Variable : DesignableObject, IDataType
     {
         public override IDesignableObjectDefinition Definition
         {
-            get { return WorkItemDefinition.Instance; }
+            get { return VariableDefinition.Instance; }
+        }
+
+        public string PathName
+        {
+            get { return Name; }
+        }
+
+        public string GetLabelWithFallback()
+        {
+            return Name;
+        }
+
+        public bool IsComplexPropertyDefinitionDataType
+        {
+            get { return false; }
+        }
+
+        public IDesignableObject ComplexPropertyDefinition
+        {
+            get { return null; }
+        }
+    }
+
+    /// <summary>The variables of a process: the data the process provides to its work items.</summary>
+    public class VariableList : BaseDesignableObjectList, IDataTypeList, IDataProvider
+    {
+        public VariableList(IDesignableObject parent)
+            : base(parent)
+        {
+        }
+
+        public IDataTypeList DataList
+        {
+            get { return this; }
+        }
+
+        public IDataTypeList ExpandedList
+        {
+            get { return this; }
+        }
+
+        public int IndexOf(string id)
+        {
+            return this.ToList().FindIndex(variable => variable.Id == id);
+        }
+    }
+
+    /// <summary>The variable definition; variables are made in the process designer's data pane.</summary>
+    public class VariableDefinition : IDesignableObjectDefinition
+    {
+        public static readonly VariableDefinition Instance = new VariableDefinition();
+
+        private VariableDefinition()
+        {
+        }
+
+        public string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.Variable"; }
+        }
+
+        public string DisplayTypeName
+        {
+            get { return "Variable"; }
+        }
+
+        public Type SourceType
+        {
+            get { return typeof(Variable); }
+        }
+
+        public IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Icon.ToBitmap()); }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return CreateInstanceFromDefinitionSuppressUI(listContainer, objectList);
+        }
+
+        /// <summary>A variable named after the first number no variable of the list has.</summary>
+        public IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            int number = 1;
+            NameValidationError error;
+            string message;
+            while (objectList != null && !objectList.IsValidName(DisplayTypeName + number, out error, out message))
+            {
+                number++;
+            }
+            return new Variable { Name = DisplayTypeName + number };
+        }
+
+        public IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
         }
     }
 
@@ -138,10 +359,12 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("DataTypes", "DataTypes")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData
+    [DoXmlOtherChildren("Variables", "Variables")]
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData, IProvideDataProviders
     {
         private readonly BaseDesignableObjectList _workItems;
         private readonly BaseDesignableObjectList _dataTypes;
+        private readonly VariableList _variables;
         private readonly ICRequirements _requirements = new ICRequirements(null);
         private Version _revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
         private Image _customImage;
@@ -150,6 +373,18 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         {
             _workItems = new BaseDesignableObjectList(this);
             _dataTypes = new BaseDesignableObjectList(this);
+            _variables = new VariableList(this);
+            _workItems.ListChanged += (sender, e) => OnPropertyChanged("IsValid");
+        }
+
+        public VariableList Variables
+        {
+            get { return _variables; }
+        }
+
+        public IEnumerable<IDataProvider> DataProviders
+        {
+            get { return new IDataProvider[] { _variables }; }
         }
 
         public BaseDesignableObjectList WorkItems
@@ -231,7 +466,6 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
         }
 
-
         /// <summary>A work item is used when another work item's description names it.</summary>
         public bool IsUsed(IDesignableObject designableObject)
         {
@@ -277,11 +511,84 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public override void Dispose()
         {
-            foreach (IDesignableObject item in _workItems.Concat(_dataTypes).ToList())
+            foreach (IDesignableObject item in _workItems.Concat(_dataTypes).Concat(_variables).ToList())
             {
                 item.Dispose();
             }
             base.Dispose();
+        }
+    }
+
+    /// <summary>A process template: the XML of the process it creates, with the template's own id, name,
+    /// description, revision and required licence.</summary>
+    [DoXmlName("ProcessTemplate")]
+    public class ProcessTemplate : Process, IRevisionedDesignableObject, IXmlSerializable
+    {
+        /// <summary>The RevisionedTemplateObject element holding the process.</summary>
+        public string TemplateXml { get; set; }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        IRevisionedDesignableObjectDefinition IRevisionedDesignableObject.Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            reader.MoveToContent();
+            Id = reader.GetAttribute("id");
+            Name = reader.GetAttribute("name");
+            Description = reader.GetAttribute("description") ?? String.Empty;
+            Revision = new Version(reader.GetAttribute("revision"));
+            bool empty = reader.IsEmptyElement;
+            reader.Read();
+            while (!empty && reader.MoveToContent() == XmlNodeType.Element)
+            {
+                if (reader.LocalName == "ICRequirements")
+                {
+                    ICRequirements.RequiredLicenseNoValidation = reader.GetAttribute("requiredLicense");
+                    reader.Skip();
+                }
+                else if (reader.LocalName == "RevisionedTemplateObject")
+                {
+                    TemplateXml = reader.ReadOuterXml();
+                }
+                else
+                {
+                    reader.Skip();
+                }
+            }
+            if (!empty)
+            {
+                reader.ReadEndElement();
+            }
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteAttributeString("id", Id);
+            writer.WriteAttributeString("name", Name);
+            writer.WriteAttributeString("description", Description);
+            writer.WriteAttributeString("revision", Revision.ToString());
+            writer.WriteStartElement("ICRequirements", DoXmlHelper.DefaultNamespace);
+            writer.WriteAttributeString("requiredLicense", ICRequirements.RequiredLicenseNoValidation ?? String.Empty);
+            writer.WriteEndElement();
+            if (!String.IsNullOrEmpty(TemplateXml))
+            {
+                using (XmlReader template = XmlReader.Create(new System.IO.StringReader(TemplateXml)))
+                {
+                    writer.WriteNode(template, true);
+                }
+            }
         }
     }
 
@@ -378,7 +685,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignerController GetController()
         {
-            return null;
+            return new WorkItemDesignerController();
         }
 
         public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
@@ -620,7 +927,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ProcessDefinition()
         {
-            _instance = this;
+            if (GetType() == typeof(ProcessDefinition))
+            {
+                _instance = this;
+            }
         }
 
         public static ProcessDefinition Instance
@@ -734,9 +1044,23 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             return error == NameValidationError.None;
         }
 
+        /// <summary>The new-flow dialog: a blank process, or the one made from the chosen template.</summary>
         public override IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
         {
-            throw new NotImplementedException();
+            NewVersionedObjectViewModel model = new NewVersionedObjectViewModel(this, objectList);
+            model.IsNameValidDelegate = name =>
+            {
+                NameValidationError error;
+                string message;
+                return IsValidName(name, out error, out message) ? null : message;
+            };
+            NewVersionedObject dialog = new NewVersionedObject { DataContext = model };
+            new System.Windows.Interop.WindowInteropHelper(dialog).Owner = ProcessAutomationEnvironment.NativeParentWindow == null ? IntPtr.Zero : ProcessAutomationEnvironment.NativeParentWindow.Handle;
+            if (dialog.ShowDialog() != true)
+            {
+                return null;
+            }
+            return model.ImportedTemplate ?? new Process { Name = model.Name, Description = model.Description };
         }
 
         public override IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
@@ -746,12 +1070,48 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public override IDesignerController GetController()
         {
-            return null;
+            return new ProcessDesignerController();
         }
 
         public override void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
         {
             parentMenu.Items.CreateMenuItem(commandManager.Commands[Id + ".Validate"], SitePosition.After(), SiteSeparator.None);
+        }
+    }
+
+    /// <summary>The process template definition: flows of the Template category.</summary>
+    public class ProcessTemplateDefinition : ProcessDefinition
+    {
+        private static ProcessTemplateDefinition _templateInstance;
+
+        public ProcessTemplateDefinition()
+        {
+            _templateInstance = this;
+        }
+
+        public new static ProcessTemplateDefinition Instance
+        {
+            get { return _templateInstance ?? (_templateInstance = new ProcessTemplateDefinition()); }
+        }
+
+        public override string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.ProcessTemplate"; }
+        }
+
+        public override string DisplayTypeName
+        {
+            get { return "Process Template"; }
+        }
+
+        public override FlowItemCategory Category
+        {
+            get { return FlowItemCategory.Template; }
+        }
+
+        public override Type SourceType
+        {
+            get { return typeof(ProcessTemplate); }
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -30,11 +31,14 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static explicit operator RevisionedDesignableObjectDefinition(Type designableObjectType)
         {
-            foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(DesignableObjectCategories.Process))
+            foreach (DesignableObjectCategories category in Enum.GetValues(typeof(DesignableObjectCategories)))
             {
-                if (definition.SourceType == designableObjectType)
+                foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(category))
                 {
-                    return definition as RevisionedDesignableObjectDefinition;
+                    if (definition.SourceType == designableObjectType)
+                    {
+                        return definition as RevisionedDesignableObjectDefinition;
+                    }
                 }
             }
             return null;
@@ -114,13 +118,20 @@ namespace PELMEDEX.ProcessAutomation.Core
             return new XmlTextReader(new StringReader(xml)) { WhitespaceHandling = WhitespaceHandling.None };
         }
 
+        /// <summary>Reads the target's attributes and children from the element the reader is on, leaving the
+        /// reader on the element's end tag (the caller reads it).</summary>
         public static void ReadXml(XmlReader reader, object target)
         {
-            ReadXml(reader, target, DefaultNamespace);
+            ReadXml(reader, target, DefaultNamespace, false);
         }
 
         /// <summary>Reads the target's attributes and children from the element the reader is on, and moves past it.</summary>
         public static void ReadXml(XmlReader reader, object target, string xmlNamespace)
+        {
+            ReadXml(reader, target, xmlNamespace, true);
+        }
+
+        private static void ReadXml(XmlReader reader, object target, string xmlNamespace, bool readEndElement)
         {
             reader.MoveToContent();
             Type type = target.GetType();
@@ -173,10 +184,14 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 reader.ReadEndElement();
             }
-            reader.ReadEndElement();
+            if (readEndElement)
+            {
+                reader.ReadEndElement();
+            }
         }
 
-        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element.</summary>
+        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element
+        /// (with an end tag of its own).</summary>
         public static void WriteXml(XmlWriter writer, object source, bool contentOnly, string xmlNamespace, object context)
         {
             Type type = source.GetType();
@@ -208,7 +223,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             if (!contentOnly)
             {
-                writer.WriteEndElement();
+                writer.WriteFullEndElement();
             }
         }
 
@@ -237,7 +252,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             else
             {
-                ReadXml(reader, item);
+                ReadXml(reader, item, DefaultNamespace);
             }
             return item;
         }
@@ -506,6 +521,7 @@ namespace PELMEDEX.ProcessAutomation.Core
     {
         private readonly TreeView _tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly ToolStripDropDown _addMenuDropDown = new ToolStripDropDownMenu();
+        private bool _selectingExternally;
 
         public DesignableObjectTreeView()
         {
@@ -546,25 +562,55 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
         }
 
+        /// <summary>The nodes of the tree.</summary>
+        public TreeNodeCollection Nodes
+        {
+            get { return _tree.Nodes; }
+        }
+
+        /// <summary>One node for each data item that the data providers of the info's context offer.</summary>
         public void LoadTree()
         {
-            throw new NotImplementedException();
+            _tree.BeginUpdate();
+            _tree.Nodes.Clear();
+            IProvideDataProviders providers = TreeViewInfo == null ? null : TreeViewInfo.Context as IProvideDataProviders;
+            if (providers != null && providers.DataProviders != null)
+            {
+                foreach (IDataProvider provider in providers.DataProviders)
+                {
+                    foreach (IDataType dataType in provider.DataList.ExpandedList.OfType<IDataType>())
+                    {
+                        _tree.Nodes.Add(new TreeNode(dataType.PathName) { Tag = dataType });
+                    }
+                }
+            }
+            _tree.EndUpdate();
         }
 
         public void SelectObject(IDesignableObject designableObject)
         {
-            throw new NotImplementedException();
+            TreeNode node = _tree.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Tag == designableObject);
+            if (node != null)
+            {
+                _selectingExternally = true;
+                _tree.SelectedNode = node;
+                _selectingExternally = false;
+            }
         }
 
+        /// <summary>Follows a selection made in another view; it is not passed on again.</summary>
         public void OnObjectsSelectedExternally(object sender, DesignableObjectsSelectedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (sender != this && e.SelectedDesignableObjects.Count == 1)
+            {
+                SelectObject(e.SelectedDesignableObjects[0]);
+            }
         }
 
         private void OnObjectsSelected()
         {
             EventHandler<DesignableObjectsSelectedEventArgs> handler = ObjectsSelected;
-            if (handler != null)
+            if (handler != null && !_selectingExternally)
             {
                 handler(this, new DesignableObjectsSelectedEventArgs(SelectedDesignableObjects));
             }
