@@ -27,15 +27,27 @@ namespace Enterprise.Tests.Workspace
     {
         private const string ProcessId = "PELMEDEX.ProcessAutomation.Workflow.Process";
         private readonly HostFixture _host;
+        private readonly HashSet<string> _before;
 
         public ExportImportTests(HostFixture host)
         {
             _host = host;
+            _host.WaitFor(() => !_host.Workspace.IsBusy);
+            _before = new HashSet<string>(_host.OnUi(() => _host.Workspace.Members.Select(m => m.Id).ToList()));
         }
 
-        /// <summary>The next test (of any class) starts with no background work of this one.</summary>
+        /// <summary>The next test (of any class) starts with no background work of this one and without the
+        /// members this one added.</summary>
         public void Dispose()
         {
+            _host.WaitFor(() => !_host.Workspace.IsBusy);
+            _host.OnUi(() =>
+            {
+                foreach (IWorkspaceMember member in _host.Workspace.Members.Where(m => !_before.Contains(m.Id)).ToList())
+                {
+                    _host.Workspace.RemoveMember(member, true);
+                }
+            });
             _host.WaitFor(() => !_host.Workspace.IsBusy);
         }
 
