@@ -2402,9 +2402,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             //all the changes, so just reset versions.
                             if (loaded)
                             {
+                                // The server's answer holds the versions left after the discard.
+                                Version latestVersion = result.Item.SavedVersion ?? result.Item.CheckedInVersion ?? result.Item.PublishedVersion;
+
                                 // Without any checked-in or published version to fall back to, the
                                 // flow is deleted instead.
-                                if (LatestVersion == null)
+                                if (latestVersion == null)
                                 {
                                     //This means that there are no checkedin or published versions, which means it's brand new.  So just delete it.
                                     var deleteResult = Delete();
@@ -2413,7 +2416,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                                 // The member moves back to the server's latest version and drops
                                 // the loaded object that held the discarded changes.
-                                Version = LatestVersion;
+                                Version = latestVersion;
                                 RevisionedDesignableObject = null;
                             }
 
@@ -2790,7 +2793,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 if (value.Target == null ||
                     value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
                     value.Target.GetType() != typeof(PropertyChangedEventManager) &&
-                    !(value.Target is System.Windows.FrameworkElement))
+                    !(Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.IsInstanceOfType(value.Target) ?? false))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }

@@ -335,7 +335,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Revision", "revision")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
     [DoXmlOtherChildren("Variables", "Variables")]
-    public class Process : DesignableObject, IRevisionedDesignableObject, IInputOutputMetaDataSnapshot, IRevisionedMetaData, IProvideDataProviders
+    public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData, IProvideDataProviders
     {
         private readonly BaseDesignableObjectList _workItems;
         private readonly VariableList _variables;
@@ -418,7 +418,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
-            get { return this; }
+            get { return new NoInputsOrOutputs(); }
         }
 
         public IRevisionedMetaData MetaData
@@ -431,14 +431,27 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
         }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Inputs
+        /// <summary>A process of this designer has no inputs or outputs: both lists are empty.</summary>
+        private sealed class NoInputsOrOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
         {
-            get { return null; }
-        }
+            public IDataTypesAndDefinitions Inputs
+            {
+                get { return this; }
+            }
 
-        IDataTypesAndDefinitions IInputOutputMetaDataSnapshot.Outputs
-        {
-            get { return null; }
+            public IDataTypesAndDefinitions Outputs
+            {
+                get { return this; }
+            }
+
+            public string DataTypesAndDefinitionsXml
+            {
+                get { return "<DataTypesAndDefinitions />"; }
+            }
+
+            public void Dispose()
+            {
+            }
         }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
@@ -465,7 +478,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
         {
-            return definition == WorkItemDefinition.Instance ? _workItems : null;
+            return definition is WorkItemDefinition ? _workItems : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(string containerName)
