@@ -2398,16 +2398,19 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                         if (status == ConfigStatus.Successful)
                         {
+                            // The released lock first, so that it is not taken for another user's,
+                            // and LatestVersion below is the server's, not the discarded one.
+                            SetInternalCheckedOutState(false);
+                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
+                            SetFlowItem(result.Item, null);
+
                             //Since the member is loaded it's still locked in the workspace, but we discarded 
                             //all the changes, so just reset versions.
                             if (loaded)
                             {
-                                // The server's answer holds the versions left after the discard.
-                                Version latestVersion = result.Item.SavedVersion ?? result.Item.CheckedInVersion ?? result.Item.PublishedVersion;
-
                                 // Without any checked-in or published version to fall back to, the
                                 // flow is deleted instead.
-                                if (latestVersion == null)
+                                if (LatestVersion == null)
                                 {
                                     //This means that there are no checkedin or published versions, which means it's brand new.  So just delete it.
                                     var deleteResult = Delete();
@@ -2416,13 +2419,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                                 // The member moves back to the server's latest version and drops
                                 // the loaded object that held the discarded changes.
-                                Version = latestVersion;
+                                Version = LatestVersion;
                                 RevisionedDesignableObject = null;
                             }
 
-                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
-                            SetFlowItem(result.Item, null);
-                            SetInternalCheckedOutState(false);
                             TraceTopics.Workspace.status("Successfully force unlocked flow.");
                             return true;
                         }

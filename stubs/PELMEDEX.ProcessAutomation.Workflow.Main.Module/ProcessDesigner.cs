@@ -1,7 +1,9 @@
 // Stand-in for the designer module that the workspace hosts (loaded by name at run time): a revisioned
 // Process definition (category Process, flow category Flow) with one newable sub-object, the work item;
-// their designable objects (a process holds one list of work items and one of variables; a work item shows
-// variables in its dynamic details) and the module class. The designers are in Designers.cs.
+// their designable objects (a process holds lists of work items, variables and custom data types; a work
+// item shows variables in its dynamic details) and the module class; process templates (flows of the
+// Template category that hold the process they create) and the template builder. The designers are in
+// Designers.cs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,6 +11,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using PELMEDEX.Cafe.Interface.Commands;
 using PELMEDEX.Cafe.Interface.Services;
 using PELMEDEX.ProcessAutomation.Base;
@@ -29,6 +34,20 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public void Load(IProcessAutomationService service)
         {
             Service = service;
+            ServicesManager.Add<ITemplateBuilder>(new TemplateBuilder());
+        }
+    }
+
+    /// <summary>The templates of a definition: the server's flows of its template category; system templates come first.</summary>
+    public class TemplateBuilder : ITemplateBuilder
+    {
+        public IList<ITemplate> GetTemplatesForDefinition(IRevisionedDesignableObjectDefinition definition, out string defaultTemplateId)
+        {
+            defaultTemplateId = null;
+            return ServicesManager.Get<IFlowCache>().GetAllFlowItemsByCategory(definition.TemplateCategory)
+                .Where(item => !item.IsDeleted)
+                .Select(item => (ITemplate)new Template { Id = item.Id, Name = item.DisplayName, Description = item.Description, IsSystem = item.IsSystem, IsTopMost = item.IsSystem })
+                .ToList();
         }
     }
 
@@ -110,11 +129,16 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                PropertyChangedEventHandler handler = PropertyChanged;
-                if (handler != null)
-                {
-                    handler(this, new PropertyChangedEventArgs(propertyName));
-                }
+                OnPropertyChanged(propertyName);
+            }
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
@@ -333,11 +357,13 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
     [DoXmlAttribute("Name", "name")]
     [DoXmlAttribute("Description", "description")]
     [DoXmlAttribute("Revision", "revision")]
+    [DoXmlOtherChildren("DataTypes", "DataTypes")]
     [DoXmlOtherChildren("WorkItems", "WorkItems")]
     [DoXmlOtherChildren("Variables", "Variables")]
     public class Process : DesignableObject, IRevisionedDesignableObject, IRevisionedMetaData, IProvideDataProviders
     {
         private readonly BaseDesignableObjectList _workItems;
+        private readonly BaseDesignableObjectList _dataTypes;
         private readonly VariableList _variables;
         private readonly ICRequirements _requirements = new ICRequirements(null);
         private Version _revision = RevisionedDesignableObject.Versions.GetRevisionForNewFlow();
@@ -346,7 +372,9 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public Process()
         {
             _workItems = new BaseDesignableObjectList(this);
+            _dataTypes = new BaseDesignableObjectList(this);
             _variables = new VariableList(this);
+            _workItems.ListChanged += (sender, e) => OnPropertyChanged("IsValid");
         }
 
         public VariableList Variables
@@ -362,6 +390,12 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public BaseDesignableObjectList WorkItems
         {
             get { return _workItems; }
+        }
+
+        /// <summary>The custom data-type warehouses.</summary>
+        public BaseDesignableObjectList DataTypes
+        {
+            get { return _dataTypes; }
         }
 
         public override IDesignableObjectDefinition Definition
@@ -416,6 +450,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             get { return _requirements; }
         }
 
+        /// <summary>A process declares no inputs or outputs; the caller disposes the snapshot.</summary>
         public IInputOutputMetaDataSnapshot InputOuputMetaDataSnapshot
         {
             get { return new NoInputsOrOutputs(); }
@@ -429,29 +464,6 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         string IRevisionedMetaData.ProcessXmlFormat
         {
             get { return SupportedVersions.Processes.LatestVersion.ToString(); }
-        }
-
-        /// <summary>A process of this designer has no inputs or outputs: both lists are empty.</summary>
-        private sealed class NoInputsOrOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
-        {
-            public IDataTypesAndDefinitions Inputs
-            {
-                get { return this; }
-            }
-
-            public IDataTypesAndDefinitions Outputs
-            {
-                get { return this; }
-            }
-
-            public string DataTypesAndDefinitionsXml
-            {
-                get { return "<DataTypesAndDefinitions />"; }
-            }
-
-            public void Dispose()
-            {
-            }
         }
 
         /// <summary>A work item is used when another work item's description names it.</summary>
@@ -468,41 +480,136 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ReadOnlyCollection<IDesignableObjectListContainer> ObjectListContainers
         {
-            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { WorkItemDefinition.Instance }); }
+            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { WorkItemDefinition.Instance, DataTypesDefinition.Warehouse }); }
         }
 
         public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
         {
-            return list == _workItems ? WorkItemDefinition.Instance : null;
+            return list == _workItems ? WorkItemDefinition.Instance : list == _dataTypes ? DataTypesDefinition.Warehouse : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
         {
-            return definition is WorkItemDefinition ? _workItems : null;
+            return definition.Id == WorkItemDefinition.Instance.Id ? _workItems : definition == DataTypesDefinition.Warehouse ? _dataTypes : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(string containerName)
         {
-            return containerName == WorkItemDefinition.Instance.ContainerName ? _workItems : null;
+            return containerName == WorkItemDefinition.Instance.ContainerName ? _workItems : containerName == DataTypesDefinition.Warehouse.ContainerName ? _dataTypes : null;
         }
 
         public IDesignableObjectList GetObjectListForContainer(IDesignableObject designableObject)
         {
-            return designableObject is WorkItem ? _workItems : null;
+            return designableObject is WorkItem ? _workItems : designableObject is DataTypeWarehouse ? _dataTypes : null;
         }
 
         public void AddSubDesignableObjectToContainer(IDesignableObject designableObject)
         {
-            _workItems.Add(designableObject);
+            (designableObject is DataTypeWarehouse ? _dataTypes : _workItems).Add(designableObject);
         }
 
         public override void Dispose()
         {
-            foreach (IDesignableObject item in _workItems.Concat(_variables).ToList())
+            foreach (IDesignableObject item in _workItems.Concat(_dataTypes).Concat(_variables).ToList())
             {
                 item.Dispose();
             }
             base.Dispose();
+        }
+    }
+
+    /// <summary>A process template: the XML of the process it creates, with the template's own id, name,
+    /// description, revision and required licence.</summary>
+    [DoXmlName("ProcessTemplate")]
+    public class ProcessTemplate : Process, IRevisionedDesignableObject, IXmlSerializable
+    {
+        /// <summary>The RevisionedTemplateObject element holding the process.</summary>
+        public string TemplateXml { get; set; }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        IRevisionedDesignableObjectDefinition IRevisionedDesignableObject.Definition
+        {
+            get { return ProcessTemplateDefinition.Instance; }
+        }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            reader.MoveToContent();
+            Id = reader.GetAttribute("id");
+            Name = reader.GetAttribute("name");
+            Description = reader.GetAttribute("description") ?? String.Empty;
+            Revision = new Version(reader.GetAttribute("revision"));
+            bool empty = reader.IsEmptyElement;
+            reader.Read();
+            while (!empty && reader.MoveToContent() == XmlNodeType.Element)
+            {
+                if (reader.LocalName == "ICRequirements")
+                {
+                    ICRequirements.RequiredLicenseNoValidation = reader.GetAttribute("requiredLicense");
+                    reader.Skip();
+                }
+                else if (reader.LocalName == "RevisionedTemplateObject")
+                {
+                    TemplateXml = reader.ReadOuterXml();
+                }
+                else
+                {
+                    reader.Skip();
+                }
+            }
+            if (!empty)
+            {
+                reader.ReadEndElement();
+            }
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteAttributeString("id", Id);
+            writer.WriteAttributeString("name", Name);
+            writer.WriteAttributeString("description", Description);
+            writer.WriteAttributeString("revision", Revision.ToString());
+            writer.WriteStartElement("ICRequirements", DoXmlHelper.DefaultNamespace);
+            writer.WriteAttributeString("requiredLicense", ICRequirements.RequiredLicenseNoValidation ?? String.Empty);
+            writer.WriteEndElement();
+            if (!String.IsNullOrEmpty(TemplateXml))
+            {
+                using (XmlReader template = XmlReader.Create(new System.IO.StringReader(TemplateXml)))
+                {
+                    writer.WriteNode(template, true);
+                }
+            }
+        }
+    }
+
+    internal sealed class NoInputsOrOutputs : IInputOutputMetaDataSnapshot, IDataTypesAndDefinitions
+    {
+        public IDataTypesAndDefinitions Inputs
+        {
+            get { return this; }
+        }
+
+        public IDataTypesAndDefinitions Outputs
+        {
+            get { return this; }
+        }
+
+        public string DataTypesAndDefinitionsXml
+        {
+            get { return String.Empty; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 
@@ -585,6 +692,232 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         }
     }
 
+    /// <summary>A custom data type: a definition the user makes, kept in a warehouse of the process.</summary>
+    [DoXmlName("CustomDataType")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    public class CustomDataType : DesignableObject, IDesignableObjectDefinition
+    {
+        /// <summary>Not public, so the designable object service does not take a data type for a definition of the module.</summary>
+        internal CustomDataType()
+        {
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return DataTypesDefinition.DataType; }
+        }
+
+        string IDesignableObjectDefinition.DisplayTypeName
+        {
+            get { return Name; }
+        }
+
+        Type IDesignableObjectDefinition.SourceType
+        {
+            get { return GetType(); }
+        }
+
+        IImageContainer IDesignableObjectDefinition.ImageContainer
+        {
+            get { return Definition.ImageContainer; }
+        }
+
+        IDesignableObject IDesignableObjectDefinition.CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return Definition.CreateInstanceFromDefinition(listContainer, objectList);
+        }
+
+        IDesignableObject IDesignableObjectDefinition.CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            return Definition.CreateInstanceFromDefinitionSuppressUI(listContainer, objectList);
+        }
+
+        IDesignerController IDesignableObjectDefinition.GetController()
+        {
+            return null;
+        }
+
+        void IDesignableObjectDefinition.AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+        }
+    }
+
+    /// <summary>The custom data-type warehouse: a list of custom data types.</summary>
+    [DoXmlName("DataTypeWarehouse")]
+    [DoXmlAttribute("Id", "id")]
+    [DoXmlAttribute("Name", "name")]
+    [DoXmlOtherChildren("Definitions", "Definitions")]
+    public class DataTypeWarehouse : DesignableObject, ICustomDataTypeDefinitionWarehouse, IProvideDesignableObjectListContainers
+    {
+        private readonly BaseDesignableObjectList _definitions;
+
+        public DataTypeWarehouse()
+        {
+            _definitions = new BaseDesignableObjectList(this);
+        }
+
+        public BaseDesignableObjectList Definitions
+        {
+            get { return _definitions; }
+        }
+
+        public override IDesignableObjectDefinition Definition
+        {
+            get { return DataTypesDefinition.Warehouse; }
+        }
+
+        /// <summary>Removes the custom data types the process does not use.</summary>
+        public void RemoveUnusedDefinitions(IRemoveUnusedDefinitionsSettings settings)
+        {
+            foreach (IDesignableObject definition in _definitions.Where(definition => !TopParent.IsUsed(definition)).ToList())
+            {
+                _definitions.Remove(definition, true, true);
+            }
+        }
+
+        public override bool TryGetChildren(out IDesignableObjectList children)
+        {
+            children = _definitions;
+            return true;
+        }
+
+        public ReadOnlyCollection<IDesignableObjectListContainer> ObjectListContainers
+        {
+            get { return new ReadOnlyCollection<IDesignableObjectListContainer>(new IDesignableObjectListContainer[] { DataTypesDefinition.DataType }); }
+        }
+
+        public IDesignableObjectListContainer GetContainerForObjectList(IDesignableObjectList list)
+        {
+            return list == _definitions ? DataTypesDefinition.DataType : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObjectDefinition definition)
+        {
+            return definition == DataTypesDefinition.DataType ? _definitions : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(string containerName)
+        {
+            return containerName == DataTypesDefinition.DataType.ContainerName ? _definitions : null;
+        }
+
+        public IDesignableObjectList GetObjectListForContainer(IDesignableObject designableObject)
+        {
+            return designableObject is CustomDataType ? _definitions : null;
+        }
+
+        public void AddSubDesignableObjectToContainer(IDesignableObject designableObject)
+        {
+            _definitions.Add(designableObject);
+        }
+
+        public override void Dispose()
+        {
+            foreach (IDesignableObject definition in _definitions.ToList())
+            {
+                definition.Dispose();
+            }
+            base.Dispose();
+        }
+    }
+
+    /// <summary>The base of the definitions of the warehouse and of the custom data types in it.</summary>
+    public abstract class DataTypesDefinition : INavPaneDesignableObjectDefinitionWithNewableSubObjects, IDesignableObjectListContainer
+    {
+        protected DataTypesDefinition(string name, string displayTypeName, Type sourceType)
+        {
+            Id = "PELMEDEX.ProcessAutomation.Workflow." + name;
+            ContainerName = name;
+            DisplayTypeName = displayTypeName;
+            SourceType = sourceType;
+        }
+
+        /// <summary>The instances the designable object service made (the last ones made).</summary>
+        public static DataTypesDefinition Warehouse { get; protected set; }
+        public static DataTypesDefinition DataType { get; protected set; }
+
+        public string Id { get; private set; }
+        public string ContainerName { get; private set; }
+        public string DisplayTypeName { get; private set; }
+        public Type SourceType { get; private set; }
+
+        public string NewShortcut
+        {
+            get { return null; }
+        }
+
+        public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
+        {
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(this is WarehouseDefinition ? new INavPaneDesignableObjectDefinition[] { DataType } : new INavPaneDesignableObjectDefinition[0]); }
+        }
+
+        IDesignableObjectDefinition IDesignableObjectListContainer.Definition
+        {
+            get { return this; }
+        }
+
+        public IImageContainer ImageContainer
+        {
+            get { return new ImageImageContainer(PELMEDEX.Client.Resources.ProcessAutomation.General.Data.Icon.ToBitmap()); }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            using (NewDesignableObjectDialog dialog = new NewDesignableObjectDialog(this, objectList))
+            {
+                if (dialog.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow) != DialogResult.OK)
+                {
+                    return null;
+                }
+                IDesignableObject designableObject = (IDesignableObject)Activator.CreateInstance(SourceType, true);
+                designableObject.Name = dialog.DisplayName;
+                return designableObject;
+            }
+        }
+
+        public IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
+        {
+            int number = 1;
+            NameValidationError error;
+            string message;
+            while (objectList != null && !objectList.IsValidName(DisplayTypeName + " " + number, out error, out message))
+            {
+                number++;
+            }
+            IDesignableObject designableObject = (IDesignableObject)Activator.CreateInstance(SourceType, true);
+            designableObject.Name = DisplayTypeName + " " + number;
+            return designableObject;
+        }
+
+        public IDesignerController GetController()
+        {
+            return null;
+        }
+
+        public void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
+        {
+        }
+    }
+
+    public sealed class WarehouseDefinition : DataTypesDefinition
+    {
+        public WarehouseDefinition()
+            : base("DataTypeWarehouse", "Data Types", typeof(DataTypeWarehouse))
+        {
+            Warehouse = this;
+        }
+    }
+
+    public sealed class CustomDataTypeDefinition : DataTypesDefinition
+    {
+        public CustomDataTypeDefinition()
+            : base("CustomDataType", "Custom Data Type", typeof(CustomDataType))
+        {
+            DataType = this;
+        }
+    }
+
     /// <summary>The Process definition: flows of the Flow category, with work items.</summary>
     [DesignableObjectCategory(DesignableObjectCategories.Process)]
     public class ProcessDefinition : RevisionedDesignableObjectDefinition, IRevisionedDesignableObjectDefinition
@@ -593,7 +926,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ProcessDefinition()
         {
-            _instance = this;
+            if (GetType() == typeof(ProcessDefinition))
+            {
+                _instance = this;
+            }
         }
 
         public static ProcessDefinition Instance
@@ -648,7 +984,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
 
         public ReadOnlyCollection<INavPaneDesignableObjectDefinition> NewableSubDesignableObjectDefinitions
         {
-            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[] { WorkItemDefinition.Instance }); }
+            get { return new ReadOnlyCollection<INavPaneDesignableObjectDefinition>(new INavPaneDesignableObjectDefinition[] { WorkItemDefinition.Instance, DataTypesDefinition.Warehouse }); }
         }
 
         /// <summary>The designer's own command: validate the active flow.</summary>
@@ -707,9 +1043,23 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             return error == NameValidationError.None;
         }
 
+        /// <summary>The new-flow dialog: a blank process, or the one made from the chosen template.</summary>
         public override IDesignableObject CreateInstanceFromDefinition(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
         {
-            throw new NotImplementedException();
+            NewVersionedObjectViewModel model = new NewVersionedObjectViewModel(this, objectList);
+            model.IsNameValidDelegate = name =>
+            {
+                NameValidationError error;
+                string message;
+                return IsValidName(name, out error, out message) ? null : message;
+            };
+            NewVersionedObject dialog = new NewVersionedObject { DataContext = model };
+            new System.Windows.Interop.WindowInteropHelper(dialog).Owner = ProcessAutomationEnvironment.NativeParentWindow == null ? IntPtr.Zero : ProcessAutomationEnvironment.NativeParentWindow.Handle;
+            if (dialog.ShowDialog() != true)
+            {
+                return null;
+            }
+            return model.ImportedTemplate ?? new Process { Name = model.Name, Description = model.Description };
         }
 
         public override IDesignableObject CreateInstanceFromDefinitionSuppressUI(IProvideDesignableObjectListContainers listContainer, IDesignableObjectList objectList)
@@ -725,6 +1075,42 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public override void AddContextMenuCommands(ICommandManagerService commandManager, IMenuBarSiteItem parentMenu)
         {
             parentMenu.Items.CreateMenuItem(commandManager.Commands[Id + ".Validate"], SitePosition.After(), SiteSeparator.None);
+        }
+    }
+
+    /// <summary>The process template definition: flows of the Template category.</summary>
+    public class ProcessTemplateDefinition : ProcessDefinition
+    {
+        private static ProcessTemplateDefinition _templateInstance;
+
+        public ProcessTemplateDefinition()
+        {
+            _templateInstance = this;
+        }
+
+        public new static ProcessTemplateDefinition Instance
+        {
+            get { return _templateInstance ?? (_templateInstance = new ProcessTemplateDefinition()); }
+        }
+
+        public override string Id
+        {
+            get { return "PELMEDEX.ProcessAutomation.Workflow.ProcessTemplate"; }
+        }
+
+        public override string DisplayTypeName
+        {
+            get { return "Process Template"; }
+        }
+
+        public override FlowItemCategory Category
+        {
+            get { return FlowItemCategory.Template; }
+        }
+
+        public override Type SourceType
+        {
+            get { return typeof(ProcessTemplate); }
         }
     }
 }

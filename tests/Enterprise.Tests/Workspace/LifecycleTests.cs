@@ -45,7 +45,7 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal(member.Name, row.Title);
             Assert.Equal(member.Tooltip, row.Description);
             Assert.NotNull(row.Image);
-            Assert.Equal(1, row.Items.Count);
+            Assert.Equal(2, row.Items.Count);
         }
 
         [Fact]
@@ -66,7 +66,25 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal("Approves the order", ((WorkItem)process.WorkItems[0]).Description);
             INavTreeItem list = Row(member.Id).Items.Items[0];
             Assert.Equal(new[] { "Approve" }, list.Items.Items.Select(row => row.Title));
+
+            _host.OnUi(() => process.WorkItems[0].Name = "Approved");
+            _host.WaitFor(() => list.Items.Items[0].Title == "Approved");
+            _host.OnUi(() => process.WorkItems.Remove(process.WorkItems[0], true, true));
+            _host.WaitFor(() => list.Items.Count == 0);
             _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+        }
+
+        [Fact]
+        public void NewWithoutUi_NeedsAKnownDefinitionAndASubObjectAParent()
+        {
+            WorkspaceMember member = NewFlow();
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+            Assert.Null(_host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI("No.Such.Definition", null)));
+            Assert.Null(_host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, null)));
+
+            IDesignableObject workItem = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, member.RevisionedDesignableObject));
+            Assert.Equal("Work Item 1", workItem.Name);
+            Assert.Same(workItem, ((Process)member.RevisionedDesignableObject).WorkItems.Single());
         }
 
         [Fact]
@@ -106,12 +124,44 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void Load_ListsTheMembersThatFailInOneErrorBox()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            string key = ((System.Xml.XmlElement)Server.LoadXml("flowcatalog.xml").DocumentElement.SelectSingleNode("item[@id='" + member.Id + "']")).GetAttribute("key");
+            string blob = Server.PathOf("flowcatalog", key + "-" + member.Version + ".blob");
+            byte[] stored = System.IO.File.ReadAllBytes(blob);
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                _host.OnUi(() => _host.Session.Disconnect());
+                _host.WaitFor(() => !_host.Workspace.IsLoaded);
+                System.IO.File.WriteAllBytes(blob, Encoding.UTF8.GetBytes("no package"));
+                Reconnect();
+                _host.WaitFor(() => message != null);
+            }
+            finally
+            {
+                System.IO.File.WriteAllBytes(blob, stored);
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.StartsWith(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Loading_Workspace_Members.Split('{')[0], message);
+            Assert.Contains(member.Name, message);
+            IWorkspaceMember failed = _host.Workspace.GetWorkspaceMemberById(member.Id);
+            Assert.False(failed.IsLoaded);
+            _host.OnUi(() => _host.Workspace.Remove(failed));
+            _host.WaitFor(() => _host.Workspace.GetWorkspaceMemberById(member.Id) == null && !_host.Workspace.IsBusy);
+        }
+
+        [Fact]
         public void Save_Online_SendsTheFlowToTheServer()
         {
             WorkspaceMember member = NewFlow();
             AddWorkItem(member, "Online step");
-            _host.OnUi(() => _host.Workspace.Save(member));
+            Invoke(Constants.Menus.Save, Row(member.Id));
             _host.WaitFor(() => ServerXml(member).Contains("Online step"));
+            _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.StatusBar_Item_Saved, member.Name));
             Assert.False(LocalPersistence.DoesLocalMemberExist(member));
         }
 
@@ -193,11 +243,7 @@ namespace Enterprise.Tests.Workspace
             Assert.Equal("jdoe", ServerItem(member.Id).LockedUser);
             CheckIn(member);
 
-            Session other = new Session("asmith", "M2");
-            other.Connect();
-            var request = new LockFlowItemsRequest();
-            request.AddFlowItem(FlowItemCategory.Flow, member.Id, LockOperation.Lock);
-            new FlowCatalog(ConfigLayerManager.GetInstance(other)).LockFlowItems(request);
+            LockAsOtherUser(member, LockOperation.Lock);
             _host.WaitFor(() => member.IsLockedByOther);
 
             MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.Yes;
@@ -214,6 +260,33 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void LockTakenByAnotherUser_TellsTheUserAndMovesTheMemberToTheCheckedInVersion()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            Version checkedIn = member.Version;
+            CheckOut(member);
+            AddWorkItem(member, "Lost step");
+            Assert.True(member.Save());
+
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                LockAsOtherUser(member, LockOperation.UnlockAndDiscard);
+                LockAsOtherUser(member, LockOperation.Lock);
+                _host.WaitFor(() => message != null && member.Version == checkedIn && member.IsLoaded && !_host.Workspace.IsBusy);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal(string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Flow_Locked, member.Name, "asmith"), message);
+            Assert.False(member.IsCheckedOut);
+            Assert.Empty(((Process)member.RevisionedDesignableObject).WorkItems);
+        }
+
+        [Fact]
         public void GetLatestVersion_LoadsTheLatestCheckedInVersion()
         {
             WorkspaceMember member = NewFlow();
@@ -225,7 +298,7 @@ namespace Enterprise.Tests.Workspace
             Assert.True((bool)typeof(PELMEDEX.ProcessAutomation.Workspace.Workspace).GetMethod("ChangeMemberToVersion", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_host.Workspace, new object[] { member, first }));
             Assert.False(member.IsLatestVersion);
 
-            _host.OnUi(() => _host.Workspace.GetLatestVersion(member));
+            Invoke(Constants.Menus.GetLatestVersion, Row(member.Id));
             _host.WaitFor(() => member.IsLatestVersion && member.IsLoaded && !_host.Workspace.IsBusy);
             Assert.Equal(ServerItem(member.Id).CheckedInVersion, member.Version);
             Assert.Contains("Latest step", ((Process)member.RevisionedDesignableObject).WorkItems.Select(item => item.Name));
@@ -245,7 +318,7 @@ namespace Enterprise.Tests.Workspace
             MessageBoxHelper.Answer = (text, buttons, icon) => { messages.Add(text); return DialogResult.Yes; };
             try
             {
-                _host.OnUi(() => _host.Workspace.Revert(member));
+                Invoke(Constants.Menus.Revert, Row(member.Id));
                 _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
             }
             finally
@@ -348,14 +421,30 @@ namespace Enterprise.Tests.Workspace
 
         private void CheckIn(WorkspaceMember member)
         {
-            _host.OnUi(() => _host.Workspace.CheckIn(member));
+            Invoke(Constants.Menus.CheckIn, Row(member.Id));
             _host.WaitFor(() => !member.IsCheckedOut && !_host.Workspace.IsBusy);
         }
 
         private void CheckOut(WorkspaceMember member)
         {
-            _host.OnUi(() => _host.Workspace.CheckOut(member));
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(member));
+            Invoke(Constants.Menus.CheckOut, null);
             _host.WaitFor(() => member.IsCheckedOut && member.IsLoaded && !_host.Workspace.IsBusy);
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+        }
+
+        private static void LockAsOtherUser(WorkspaceMember member, LockOperation operation)
+        {
+            Session other = new Session("asmith", "M2");
+            other.Connect();
+            var request = new LockFlowItemsRequest();
+            request.AddFlowItem(FlowItemCategory.Flow, member.Id, operation);
+            Assert.Equal(ConfigStatus.Successful, new FlowCatalog(ConfigLayerManager.GetInstance(other)).LockFlowItems(request).GetResultStatus(member.Id).Status);
+        }
+
+        private void Invoke(string command, INavTreeItem row)
+        {
+            _host.OnUi(() => _host.Host.CommandManager.Commands[command].Invoke(row));
         }
 
         private void Reconnect()
