@@ -38,7 +38,7 @@ namespace Enterprise.Tests.Workspace
                 Assert.Equal(new[] { member.Name }, ListedMembers(form));
                 ((IButtonControl)form.AcceptButton).PerformClick();
             });
-            _host.WaitFor(() => member.IsPublished && !member.IsCheckedOut);
+            _host.WaitFor(() => member.IsPublished && !member.IsCheckedOut && !PromptOpen());
             Assert.Equal(member.Version, member.PublishedVersion);
             Assert.True(member.IsActive);
             _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(Resources.StatusBar_Item_Published, member.Name));
