@@ -179,12 +179,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         }
 
         /// <summary>
-        /// This handler only toggles the license controls and does not re-run UpdateOkButton.
+        /// Toggles the license controls and re-checks the OK button.
         /// </summary>
         private void licenseCheckbox_CheckStateChanged(object sender, EventArgs e)
         {
             this.licenseTextBox.Enabled = this.licenseCheckbox.Checked;
             this.licenseLabel.Enabled = this.licenseCheckbox.Checked;
+            UpdateOkButton();
         }
 
         private void licenseTextBox_TextChanged(object sender, EventArgs e)

@@ -2398,6 +2398,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                         if (status == ConfigStatus.Successful)
                         {
+                            // The released lock first, so that it is not taken for another user's,
+                            // and LatestVersion below is the server's, not the discarded one.
+                            SetInternalCheckedOutState(false);
+                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
+                            SetFlowItem(result.Item, null);
+
                             //Since the member is loaded it's still locked in the workspace, but we discarded 
                             //all the changes, so just reset versions.
                             if (loaded)
@@ -2417,9 +2423,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 RevisionedDesignableObject = null;
                             }
 
-                            //Either the member is loaded or its not.  If its not loaded, SetHeaderRevisionFlowItem will trigger fetching
-                            SetFlowItem(result.Item, null);
-                            SetInternalCheckedOutState(false);
                             TraceTopics.Workspace.status("Successfully force unlocked flow.");
                             return true;
                         }
@@ -2788,7 +2791,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // Warns about handlers added outside the weak event managers or WPF elements,
                 // since a strong subscriber keeps this member reachable.
                 if (value.Target == null ||
-                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) && !IsWpfListener(value.Target))
+                    value.Target.GetType() != typeof(PropertyChangedWeakEventManager) &&
+                    value.Target.GetType() != typeof(PropertyChangedEventManager) &&
+                    !(Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")?.IsInstanceOfType(value.Target) ?? false))
                 {
                     TraceTopics.Workspace.warning("Someone just added an event handler to PropertyChanged that didn't come from PropertyChangedWeakEventManager!");
                 }
@@ -2799,13 +2804,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 _propertyChangedEvent -= value;
             }
-        }
-
-        // Apart, so that a run without WPF (Mono) loads the WPF types only for other subscribers.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsWpfListener(object target)
-        {
-            return target.GetType() == typeof(PropertyChangedEventManager) || target is System.Windows.FrameworkElement;
         }
         #endregion
 

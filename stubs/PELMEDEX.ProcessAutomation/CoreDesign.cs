@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -30,11 +31,14 @@ namespace PELMEDEX.ProcessAutomation.Core
 
         public static explicit operator RevisionedDesignableObjectDefinition(Type designableObjectType)
         {
-            foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(DesignableObjectCategories.Process))
+            foreach (DesignableObjectCategories category in Enum.GetValues(typeof(DesignableObjectCategories)))
             {
-                if (definition.SourceType == designableObjectType)
+                foreach (IRevisionedDesignableObjectDefinition definition in ProcessAutomationEnvironment.GetInstance().DesignableObjectService.GetRevisionedDefinitionByCategory(category))
                 {
-                    return definition as RevisionedDesignableObjectDefinition;
+                    if (definition.SourceType == designableObjectType)
+                    {
+                        return definition as RevisionedDesignableObjectDefinition;
+                    }
                 }
             }
             return null;
@@ -114,13 +118,20 @@ namespace PELMEDEX.ProcessAutomation.Core
             return new XmlTextReader(new StringReader(xml)) { WhitespaceHandling = WhitespaceHandling.None };
         }
 
+        /// <summary>Reads the target's attributes and children from the element the reader is on, leaving the
+        /// reader on the element's end tag (the caller reads it).</summary>
         public static void ReadXml(XmlReader reader, object target)
         {
-            ReadXml(reader, target, DefaultNamespace);
+            ReadXml(reader, target, DefaultNamespace, false);
         }
 
         /// <summary>Reads the target's attributes and children from the element the reader is on, and moves past it.</summary>
         public static void ReadXml(XmlReader reader, object target, string xmlNamespace)
+        {
+            ReadXml(reader, target, xmlNamespace, true);
+        }
+
+        private static void ReadXml(XmlReader reader, object target, string xmlNamespace, bool readEndElement)
         {
             reader.MoveToContent();
             Type type = target.GetType();
@@ -173,10 +184,14 @@ namespace PELMEDEX.ProcessAutomation.Core
                 }
                 reader.ReadEndElement();
             }
-            reader.ReadEndElement();
+            if (readEndElement)
+            {
+                reader.ReadEndElement();
+            }
         }
 
-        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element.</summary>
+        /// <summary>Writes the source's attributes and children; unless contentOnly, inside its own element
+        /// (with an end tag of its own).</summary>
         public static void WriteXml(XmlWriter writer, object source, bool contentOnly, string xmlNamespace, object context)
         {
             Type type = source.GetType();
@@ -208,13 +223,13 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             if (!contentOnly)
             {
-                writer.WriteEndElement();
+                writer.WriteFullEndElement();
             }
         }
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static void WriteElement(XmlWriter writer, object item, string xmlNamespace)
+        internal static void WriteElement(XmlWriter writer, object item, string xmlNamespace)
         {
             IXmlSerializable serializable = item as IXmlSerializable;
             if (serializable == null)
@@ -227,7 +242,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             writer.WriteEndElement();
         }
 
-        private static object ReadElement(XmlReader reader, Type type)
+        internal static object ReadElement(XmlReader reader, Type type)
         {
             object item = Activator.CreateInstance(type, true);
             IXmlSerializable serializable = item as IXmlSerializable;
@@ -237,7 +252,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
             else
             {
-                ReadXml(reader, item);
+                ReadXml(reader, item, DefaultNamespace);
             }
             return item;
         }
@@ -249,7 +264,7 @@ namespace PELMEDEX.ProcessAutomation.Core
         }
 
         /// <summary>The class named by a DoXmlName in the loaded assemblies.</summary>
-        private static Type FindType(string elementName)
+        internal static Type FindType(string elementName)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -345,39 +360,127 @@ namespace PELMEDEX.ProcessAutomation.Core
         }
     }
 
-    /// <summary>Cut, copy, paste and clone of designable objects through the clipboard.</summary>
+    /// <summary>Cut, copy, paste and clone of designable objects through the clipboard: the objects' XML
+    /// (DoXmlHelper) inside a Clipboard element, under a clipboard format named after their definition id.</summary>
     public static class ClipboardOperations
     {
+        private const string RootName = "Clipboard";
+
         public static void Cut(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects)
         {
-            throw new NotImplementedException();
+            Copy(format, objects);
+            foreach (IDesignableObject designableObject in objects)
+            {
+                if (designableObject.Parent != null)
+                {
+                    designableObject.Parent.Remove(designableObject, true, true);
+                }
+            }
         }
 
         public static void Copy(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects)
         {
-            throw new NotImplementedException();
+            Clipboard.SetData(format.Name, Encoding.UTF8.GetString(Serialize(objects)));
         }
 
+        /// <summary>Inserts the clipboard's objects, with new ids, into the list at the index (-1: at the end);
+        /// a name the list already has gets a number.</summary>
         public static void Paste(IpaDataFormat format, IDesignableObjectList targetList, int index, ref ReadOnlyCollection<IDesignableObject> pastedObjects)
         {
-            throw new NotImplementedException();
+            string xml = Clipboard.GetData(format.Name) as string;
+            if (xml != null)
+            {
+                pastedObjects = Insert(Encoding.UTF8.GetBytes(xml), targetList, index);
+            }
         }
 
         public static void Clone(IpaDataFormat format, ReadOnlyCollection<IDesignableObject> objects, IDesignableObjectList targetList, int index)
         {
-            throw new NotImplementedException();
+            Insert(Serialize(objects), targetList, index);
         }
 
         public static bool IsClipboardDataAvailable(IpaDataFormat format)
         {
-            throw new NotImplementedException();
+            return Clipboard.ContainsData(format.Name);
+        }
+
+        private static byte[] Serialize(ReadOnlyCollection<IDesignableObject> objects)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+                {
+                    writer.WriteStartElement(RootName, DoXmlHelper.DefaultNamespace);
+                    foreach (IDesignableObject designableObject in objects)
+                    {
+                        DoXmlHelper.WriteElement(writer, designableObject, DoXmlHelper.DefaultNamespace);
+                    }
+                    writer.WriteEndElement();
+                }
+                return stream.ToArray();
+            }
+        }
+
+        private static ReadOnlyCollection<IDesignableObject> Insert(byte[] data, IDesignableObjectList targetList, int index)
+        {
+            List<IDesignableObject> inserted = new List<IDesignableObject>();
+            using (XmlTextReader reader = DoXmlHelper.GetXmlTextReader(new MemoryStream(ClipboardContentsCache.UpdateIds(new MemoryStream(data)))))
+            {
+                reader.MoveToContent();
+                reader.Read();
+                while (reader.MoveToContent() == XmlNodeType.Element)
+                {
+                    IDesignableObject designableObject = (IDesignableObject)DoXmlHelper.ReadElement(reader, DoXmlHelper.FindType(reader.LocalName));
+                    NameValidationError error;
+                    string message;
+                    string name = designableObject.Name;
+                    for (int number = 2; !targetList.IsValidName(designableObject.Name, out error, out message) && error == NameValidationError.Duplicate; number++)
+                    {
+                        designableObject.Name = name + " " + number;
+                    }
+                    inserted.Add(designableObject);
+                }
+            }
+            PELMEDEX.ProcessAutomation.Base.BaseDesignableObjectList list = (PELMEDEX.ProcessAutomation.Base.BaseDesignableObjectList)targetList;
+            foreach (IDesignableObject designableObject in inserted)
+            {
+                list.Insert(index < 0 ? list.Count : index++, designableObject);
+            }
+            return inserted.AsReadOnly();
         }
 
         public static class ClipboardContentsCache
         {
+            /// <summary>The XML of designable objects with a new id for each object; attributes that refer to one
+            /// of those ids are changed with it.</summary>
             public static byte[] UpdateIds(Stream stream)
             {
-                throw new NotImplementedException();
+                XmlDocument document = new XmlDocument();
+                using (XmlTextReader reader = DoXmlHelper.GetXmlTextReader(stream))
+                {
+                    document.Load(reader);
+                }
+                Dictionary<string, string> newIds = new Dictionary<string, string>();
+                foreach (XmlAttribute id in document.SelectNodes("//@id"))
+                {
+                    newIds[id.Value] = Guid.NewGuid().ToString();
+                }
+                foreach (XmlAttribute attribute in document.SelectNodes("//@*"))
+                {
+                    string newId;
+                    if (newIds.TryGetValue(attribute.Value, out newId))
+                    {
+                        attribute.Value = newId;
+                    }
+                }
+                using (MemoryStream result = new MemoryStream())
+                {
+                    using (XmlWriter writer = XmlWriter.Create(result, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                    {
+                        document.Save(writer);
+                    }
+                    return result.ToArray();
+                }
             }
         }
 
@@ -405,6 +508,11 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
 
             public string DefinitionId { get; private set; }
+
+            internal string Name
+            {
+                get { return "PELMEDEX.ProcessAutomation:" + DefinitionId; }
+            }
         }
     }
 
@@ -413,6 +521,7 @@ namespace PELMEDEX.ProcessAutomation.Core
     {
         private readonly TreeView _tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly ToolStripDropDown _addMenuDropDown = new ToolStripDropDownMenu();
+        private bool _selectingExternally;
 
         public DesignableObjectTreeView()
         {
@@ -453,25 +562,55 @@ namespace PELMEDEX.ProcessAutomation.Core
             }
         }
 
+        /// <summary>The nodes of the tree.</summary>
+        public TreeNodeCollection Nodes
+        {
+            get { return _tree.Nodes; }
+        }
+
+        /// <summary>One node for each data item that the data providers of the info's context offer.</summary>
         public void LoadTree()
         {
-            throw new NotImplementedException();
+            _tree.BeginUpdate();
+            _tree.Nodes.Clear();
+            IProvideDataProviders providers = TreeViewInfo == null ? null : TreeViewInfo.Context as IProvideDataProviders;
+            if (providers != null && providers.DataProviders != null)
+            {
+                foreach (IDataProvider provider in providers.DataProviders)
+                {
+                    foreach (IDataType dataType in provider.DataList.ExpandedList.OfType<IDataType>())
+                    {
+                        _tree.Nodes.Add(new TreeNode(dataType.PathName) { Tag = dataType });
+                    }
+                }
+            }
+            _tree.EndUpdate();
         }
 
         public void SelectObject(IDesignableObject designableObject)
         {
-            throw new NotImplementedException();
+            TreeNode node = _tree.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Tag == designableObject);
+            if (node != null)
+            {
+                _selectingExternally = true;
+                _tree.SelectedNode = node;
+                _selectingExternally = false;
+            }
         }
 
+        /// <summary>Follows a selection made in another view; it is not passed on again.</summary>
         public void OnObjectsSelectedExternally(object sender, DesignableObjectsSelectedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (sender != this && e.SelectedDesignableObjects.Count == 1)
+            {
+                SelectObject(e.SelectedDesignableObjects[0]);
+            }
         }
 
         private void OnObjectsSelected()
         {
             EventHandler<DesignableObjectsSelectedEventArgs> handler = ObjectsSelected;
-            if (handler != null)
+            if (handler != null && !_selectingExternally)
             {
                 handler(this, new DesignableObjectsSelectedEventArgs(SelectedDesignableObjects));
             }
