@@ -20,6 +20,7 @@ using PELMEDEX.ProcessAutomation.Base;
 using PELMEDEX.ProcessAutomation.Base.Services;
 using PELMEDEX.ProcessAutomation.ConfigLayer;
 using PELMEDEX.ProcessAutomation.Core;
+using PELMEDEX.ProcessAutomation.DataTypes;
 using PELMEDEX.ProcessAutomation.Interface;
 using PELMEDEX.ProcessAutomation.Workspace;
 using PELMEDEX.ResourcesCommon;
@@ -35,6 +36,16 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         {
             Service = service;
             ServicesManager.Add<ITemplateBuilder>(new TemplateBuilder());
+            ServicesManager.Add<INativeDataTypeDefinitionInitializer>(new NativeDataTypes());
+        }
+    }
+
+    /// <summary>The native data types of this designer: its variables hold text, the native string type.</summary>
+    public class NativeDataTypes : INativeDataTypeDefinitionInitializer
+    {
+        public void InitializeNativeDataTypes()
+        {
+            StringDataType.DESIGNABLE_OBJECT_DEFINITION = VariableDefinition.Instance;
         }
     }
 

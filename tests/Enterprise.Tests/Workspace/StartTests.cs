@@ -50,6 +50,7 @@ namespace Enterprise.Tests.Workspace
             Assert.Same(ServicesManager.Get<IStatusReportingService>(), service.StatusReportingService);
             Assert.NotNull(service.DesignableObjectService.GetRevisionedDefinitionById(ProcessId));
             Assert.NotNull(ServicesManager.Get<IFlowCache>());
+            Assert.NotNull(PELMEDEX.ProcessAutomation.DataTypes.StringDataType.DESIGNABLE_OBJECT_DEFINITION);
             Assert.False(service.IsTemplateDeveloper);
             Assert.Null(_host.Host.CommandManager.MenuBar.SiteItems.FindDeep(Constants.Menus.Export_Template));
         }
