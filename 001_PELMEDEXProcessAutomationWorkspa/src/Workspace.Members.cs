@@ -391,15 +391,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 }
                                 else
                                 {
-                                    StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Checking_Out_Failed, member.Name), Cms.Commands[Constants.Menus.CheckOut].Icon);
-                                    MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_CheckOut_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                    ReportVersionControlFailure(member, Resources.StatusBar_Item_Checking_Out_Failed, Resources.Error_CheckOut_Failed, Constants.Menus.CheckOut);
                                 }
                             }
                             catch (Exception ex)
                             {
                                 TraceTopics.Workspace.exception(ex);
-                                StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Checking_Out_Failed, member.Name), Cms.Commands[Constants.Menus.CheckOut].Icon);
-                                MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_CheckOut_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                ReportVersionControlFailure(member, Resources.StatusBar_Item_Checking_Out_Failed, Resources.Error_CheckOut_Failed, Constants.Menus.CheckOut);
                             }
                         }
                     },
@@ -443,15 +441,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 }
                                 else
                                 {
-                                    StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Checking_In_Failed, member.Name), Cms.Commands[Constants.Menus.CheckIn].Icon);
-                                    MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_CheckIn_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                    ReportVersionControlFailure(member, Resources.StatusBar_Item_Checking_In_Failed, Resources.Error_CheckIn_Failed, Constants.Menus.CheckIn);
                                 }
                             }
                             catch (Exception ex)
                             {
                                 TraceTopics.Workspace.exception(ex);
-                                StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Checking_In_Failed, member.Name), Cms.Commands[Constants.Menus.CheckIn].Icon);
-                                MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_CheckIn_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                ReportVersionControlFailure(member, Resources.StatusBar_Item_Checking_In_Failed, Resources.Error_CheckIn_Failed, Constants.Menus.CheckIn);
                             }
                         }
                     },
@@ -493,21 +489,28 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                 }
                                 else
                                 {
-                                    StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Getting_Latest_Version_Failed, member.Name), Cms.Commands[Constants.Menus.GetLatestVersion].Icon);
-                                    MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_GetLatestVersion_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                    ReportVersionControlFailure(member, Resources.StatusBar_Item_Getting_Latest_Version_Failed, Resources.Error_GetLatestVersion_Failed, Constants.Menus.GetLatestVersion);
                                 }
                             }
                             catch (Exception ex)
                             {
                                 TraceTopics.Workspace.exception(ex);
-                                StatusMessageHelper.ShowSimpleMessage(string.Format(Resources.StatusBar_Item_Getting_Latest_Version_Failed, member.Name), Cms.Commands[Constants.Menus.GetLatestVersion].Icon);
-                                MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_GetLatestVersion_Failed, ProcessAutomationEnvironment.NativeParentWindow);
+                                ReportVersionControlFailure(member, Resources.StatusBar_Item_Getting_Latest_Version_Failed, Resources.Error_GetLatestVersion_Failed, Constants.Menus.GetLatestVersion);
                             }
                         }
                     },
                     null
                 );
             }
+        }
+
+        /// <summary>
+        /// Shows a failed version-control step of the member in the status bar and its error box.
+        /// </summary>
+        private static void ReportVersionControlFailure(IWorkspaceMember member, string failedFormat, string error, string commandId)
+        {
+            StatusMessageHelper.ShowSimpleMessage(string.Format(failedFormat, member.Name), Cms.Commands[commandId].Icon);
+            MessageBoxHelper.SafeShowErrorMessageBox(error, ProcessAutomationEnvironment.NativeParentWindow);
         }
 
         /// <summary>
