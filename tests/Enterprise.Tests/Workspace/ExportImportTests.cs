@@ -32,6 +32,11 @@ namespace Enterprise.Tests.Workspace
         public ExportImportTests(HostFixture host)
         {
             _host = host;
+            // Mono's file dialog opens the folder it remembers in ~/.mono/mwf_config, and stalls when that
+            // folder is gone (an earlier run's): it starts in this run's data folder instead.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")
+                .GetMethod("SetValue", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", _host.DataFolder });
             _host.WaitFor(() => !_host.Workspace.IsBusy);
             _before = new HashSet<string>(_host.OnUi(() => _host.Workspace.Members.Select(m => m.Id).ToList()));
         }
