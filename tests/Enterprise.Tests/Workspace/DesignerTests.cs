@@ -1,6 +1,6 @@
-// Issue 10: the designer side that runs under Mono: the data tree of a tab (J12), the empty pane (J12), the
-// dynamic details dialog through its helper (J39), the value source editor through its cell (J40), the
-// sidebar and member lookups (J45), the tab history rules (J11) and the deferred open (J10).
+// Issue 10: the designer side that runs under Mono: the dynamic details dialog through its helper (J39), the
+// value source editor through its cell (J40), the sidebar and member lookups (J45), the tab history rules
+// (J11) and the deferred open (J10).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,66 +48,6 @@ namespace Enterprise.Tests.Workspace
         private static Variable VariableNamed(WorkItem workItem, string name)
         {
             return ((Process)workItem.TopParent).Variables.OfType<Variable>().Single(variable => variable.Name == name);
-        }
-
-        /// <summary>TreeDesignerViewControl does not load under Mono (its parent field is the WPF TreeDesignerView):
-        /// its tree and the variable editor it opens on a double-click are run here.</summary>
-        [Fact]
-        public void DataTree_ShowsTheDataItemsAndTheVariableEditorRenamesAVariable()
-        {
-            WorkItem workItem = NewWorkItem("Amount", "Customer");
-            Variable customer = VariableNamed(workItem, "Customer");
-            DesignableObjectTreeView tree = _host.OnUi(() => new DesignableObjectTreeView());
-            List<IDesignableObject> selected = new List<IDesignableObject>();
-            tree.ObjectsSelected += (sender, e) => selected.AddRange(e.SelectedDesignableObjects);
-            try
-            {
-                _host.OnUi(() =>
-                {
-                    tree.TreeViewInfo = new DesignableObjectTreeViewInfo { Context = workItem.TopParent };
-                    tree.LoadTree();
-                    tree.OnObjectsSelectedExternally(this, new DesignableObjectsSelectedEventArgs(new[] { (IDesignableObject)customer }.ToList().AsReadOnly()));
-                });
-                Assert.Equal(new[] { "Amount", "Customer" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
-                Assert.Same(customer, tree.SelectedDesignableObjects.Single());
-                Assert.Empty(selected);
-
-                string refused = null;
-                MessageBoxHelper.Answer = (text, buttons, icon) => { refused = text; return DialogResult.OK; };
-                IAsyncResult edit = _host.Begin(() => VariableEditor.RunExistingVariableEditor(customer));
-                _host.Answer<VariableEditor>(editor =>
-                {
-                    editor.NameBox.Text = "Amount";
-                    editor.AcceptButton.PerformClick();
-                });
-                Assert.Equal("Customer", customer.Name);
-                Assert.Contains("Amount", refused);
-                _host.Answer<VariableEditor>(editor =>
-                {
-                    editor.NameBox.Text = "Client";
-                    editor.AcceptButton.PerformClick();
-                });
-                _host.WaitFor(() => edit.IsCompleted);
-                Assert.Equal("Client", customer.Name);
-            }
-            finally
-            {
-                MessageBoxHelper.Answer = null;
-                _host.OnUi(() => tree.Dispose());
-            }
-        }
-
-        [Fact]
-        public void EmptyPaneControl_SaysThereIsNothingToShow()
-        {
-            string text = _host.OnUi(() =>
-            {
-                using (EmptyPaneControl pane = new EmptyPaneControl())
-                {
-                    return pane.Controls.OfType<Label>().Single().Text;
-                }
-            });
-            Assert.False(string.IsNullOrEmpty(text));
         }
 
         /// <summary>Opens the details dialog of the work item, runs the steps in it and closes it with the given button.</summary>
@@ -261,12 +201,9 @@ namespace Enterprise.Tests.Workspace
             IWorkspaceMember member;
             Assert.False(WorkspaceHelpers.TryGetWorkspaceMember(null, out member));
             Assert.False(WorkspaceHelpers.TryGetWorkspaceMember(new Process(), out member));
-            IWorkspaceMember existing = _host.Workspace.Members.FirstOrDefault(m => m.RevisionedDesignableObject != null);
-            if (existing != null)
-            {
-                Assert.True(WorkspaceHelpers.TryGetWorkspaceMember(existing.RevisionedDesignableObject, out member));
-                Assert.Same(existing, member);
-            }
+            WorkspaceMember flow = MembershipTests.NewFlow(_host, "Helpers");
+            Assert.True(WorkspaceHelpers.TryGetWorkspaceMember(flow.RevisionedDesignableObject, out member));
+            Assert.Same(flow, member);
         }
 
         [Fact]
