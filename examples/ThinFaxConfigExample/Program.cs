@@ -1,6 +1,7 @@
 // 002's example: connects to the stand-in server as the fax client does, prints the fax settings and the
 // user's attributes, shows the Advanced Options dialog and saves its values on OK.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using PELMEDEX.ThinFax.Config;
 using PELMEDEX.ThinFax.Desktop;
@@ -9,6 +10,9 @@ namespace ThinFaxConfigExample
 {
     internal static class Program
     {
+        /// <summary>The server's name of the default fax group (the dialog shows it localised).</summary>
+        private const string DefaultFaxGroupName = "<Default Fax Group>";
+
         [STAThread]
         private static int Main()
         {
@@ -43,7 +47,9 @@ namespace ThinFaxConfigExample
                 {
                     config.PageHeader = dialog.PageHeader;
                     config.StationId = dialog.StationId;
-                    config.DefaultFaxGroup = dialog.DeviceGroup;
+                    // The dialog shows the default group under its localised text: the server's name is stored.
+                    config.DefaultFaxGroup = config.FaxGroups.FirstOrDefault(group => String.Equals(group, dialog.DeviceGroup, StringComparison.OrdinalIgnoreCase))
+                        ?? DefaultFaxGroupName;
                     config.TransmissionSpeed = dialog.MaxTransmissionRate;
                     config.RetryAttempts = dialog.Retries;
                     config.RetryDelay = dialog.RetryDelay;
