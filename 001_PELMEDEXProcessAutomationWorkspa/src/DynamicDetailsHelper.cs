@@ -396,6 +396,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
         public void Initialize()
         {
+            ModifyManifestEventHandlers();
             UpdateData();
         }
 
@@ -601,7 +602,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if (emptyParamsToCheckBuilder == null)
             {
                 emptyParamsToCheckBuilder = new StringBuilder();
-                emptyParamsToCheckBuilder.AppendFormat(string.Format("!IsNotSetOrEmpty({0})", dataType.PathName));
+                emptyParamsToCheckBuilder.AppendFormat("!IsNotSetOrEmpty({0})", dataType.PathName);
             }
             else
             {

@@ -107,10 +107,10 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             Mode = DesignableObjectMode.Design;
         }
 
-        public bool TryGetAncestorWithInterface<T>(bool includeSelf, out T ancestor) where T : class
+        public bool TryGetAncestorWithInterface<T>(bool searchAllAncestors, out T ancestor) where T : class
         {
-            IDesignableObject current = includeSelf ? this : (Parent == null ? null : Parent.Parent);
-            while (current != null && !(current is T))
+            IDesignableObject current = Parent == null ? null : Parent.Parent;
+            while (searchAllAncestors && current != null && !(current is T))
             {
                 current = current.Parent == null ? null : current.Parent.Parent;
             }
@@ -385,7 +385,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
             _workItems = new BaseDesignableObjectList(this);
             _dataTypes = new BaseDesignableObjectList(this);
             _variables = new VariableList(this);
-            _workItems.ListChanged += (sender, e) => OnPropertyChanged("IsValid");
+            _workItems.ListChanged += WorkItemsChanged;
         }
 
         public VariableList Variables
@@ -439,6 +439,28 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public bool HasWarning
         {
             get { return false; }
+        }
+
+        /// <summary>A work item's name decides the validity, so the work items in the list are watched too.</summary>
+        private void WorkItemsChanged(object sender, DesignableObjectListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemAdded)
+            {
+                e.DesignableObject.PropertyChanged += WorkItemPropertyChanged;
+            }
+            else if (e.ListChangedType == ListChangedType.ItemDeleted)
+            {
+                e.DesignableObject.PropertyChanged -= WorkItemPropertyChanged;
+            }
+            OnPropertyChanged("IsValid");
+        }
+
+        private void WorkItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                OnPropertyChanged("IsValid");
+            }
         }
 
         /// <summary>Valid when every work item has a name.</summary>

@@ -61,7 +61,8 @@ namespace PELMEDEX.ProcessAutomation.Base
             OnListChanged(ListChangedType.ItemAdded, index, designableObject);
         }
 
-        /// <summary>The user's delete: the objects of the args that belong to this list are removed.</summary>
+        /// <summary>The user's delete: the objects of the args that belong to this list are removed; the
+        /// list's owner is told of those already taken out without notice.</summary>
         public void UserDelete(DeleteArgs args)
         {
             if (args.Stage == DeleteStage.Delete)
@@ -71,6 +72,10 @@ namespace PELMEDEX.ProcessAutomation.Base
                     if (_items.Contains(designableObject))
                     {
                         Remove(designableObject, true, true);
+                    }
+                    else if (designableObject.Parent == this)
+                    {
+                        OnListChanged(ListChangedType.ItemDeleted, -1, designableObject);
                     }
                 }
             }
@@ -177,7 +182,7 @@ namespace PELMEDEX.ProcessAutomation.Base
         {
         }
 
-        bool IDesignableObject.TryGetAncestorWithInterface<T>(bool includeSelf, out T ancestor)
+        bool IDesignableObject.TryGetAncestorWithInterface<T>(bool searchAllAncestors, out T ancestor)
         {
             ancestor = null;
             return false;

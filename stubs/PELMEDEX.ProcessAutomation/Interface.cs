@@ -223,7 +223,8 @@ namespace PELMEDEX.ProcessAutomation.Interface
         bool IsDisposed { get; }
         bool IsDisposing { get; }
         void InitializeDesignTime();
-        bool TryGetAncestorWithInterface<T>(bool includeSelf, out T ancestor) where T : class;
+        /// <summary>The nearest ancestor that is a T: the parent only, or the first of all the ancestors.</summary>
+        bool TryGetAncestorWithInterface<T>(bool searchAllAncestors, out T ancestor) where T : class;
         bool TryGetChildren(out IDesignableObjectList children);
     }
 

@@ -130,6 +130,19 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void JumpFromMember_ToAnObjectWithoutARow_OpensItsNearestAncestorWithOne()
+        {
+            AnotherGroupActive();
+            WorkspaceMember member = NewFlow(_host, "Jump to variable");
+            Process process = (Process)member.RevisionedDesignableObject;
+            Variable variable = new Variable { Name = "Total" };
+            _host.OnUi(() => process.Variables.Add(variable));
+            _host.OnUi(() => _host.Workspace.JumpToDesignableObjectFromMember(variable, member));
+            _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.StatusBar_Item_Jumped, "Variable")
+                && Deferred(_host).Contains(process) && !_host.Workspace.IsBusy);
+        }
+
+        [Fact]
         public void JumpFromId_AtTheCurrentAnotherAndAnUnknownVersion()
         {
             AnotherGroupActive();

@@ -136,6 +136,26 @@ namespace Enterprise.Tests.Workspace
             }
         }
 
+        /// <summary>The designer's helper on a work item whose details already name a variable (J39).</summary>
+        [Fact]
+        public void DetailsHelper_OnExistingDetails_AllowsBracesInNamesAndFollowsARenamedVariable()
+        {
+            WorkItem workItem = NewWorkItem("Total {net}", "Amount");
+            Variable total = VariableNamed(workItem, "Total {net}");
+            workItem.DetailsManifest.AddDetailsItem(new DetailsItem(total.Id, false, true));
+            workItem.DetailsManifest.AddDetailsItem(new DetailsItem(VariableNamed(workItem, "Amount").Id, false, true));
+            using (DynamicDetailsHelper helper = new DynamicDetailsHelper(workItem))
+            {
+                helper.Initialize();
+                Assert.StartsWith("If(!IsNotSetOrEmpty(Total {net}) or !IsNotSetOrEmpty(Amount),", workItem.DetailsExpression.ExpressionText);
+
+                total.Name = "Net";
+                Assert.StartsWith("If(!IsNotSetOrEmpty(Net) or !IsNotSetOrEmpty(Amount),", workItem.DetailsExpression.ExpressionText);
+                Assert.DoesNotContain("{net}", workItem.DetailsExpression.ExpressionText);
+                Assert.Equal("Net", workItem.DetailsManifest[0].Name);
+            }
+        }
+
         [Fact]
         public void ValueSourceCell_OpensTheEditorForItsValueSource()
         {

@@ -154,12 +154,13 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
-        public void ExportCommand_AsksForTheFileAndWritesThePackage()
+        public void ExportCommand_ProposesAPackageNameAndWritesThePackage()
         {
             IWorkspaceMember member = NewFlow();
-            string file = TempFile(".paa");
             _host.Begin(() => _host.Host.CommandManager.Commands[Constants.Menus.Export].Invoke(NavItemOf(member)));
-            AnswerFileDialog(file);
+            string proposed = AnswerFileDialog(null);
+            Assert.Equal(member.Name + "-1.paa", proposed);
+            string file = Path.Combine(_host.DataFolder, proposed);
             _host.WaitFor(() => !_host.Workspace.IsBusy && File.Exists(file));
             using (ExportManifest manifest = ExportImport.ExtractManifest(file, ExportType.Full))
             {
@@ -282,17 +283,21 @@ namespace Enterprise.Tests.Workspace
             return _host.OnUi(() => (INavItem)find.Invoke(_host.Workspace, new object[] { member }));
         }
 
-        /// <summary>Types the file name into the open file dialog and presses its open or save button.</summary>
-        private void AnswerFileDialog(string fileName)
+        /// <summary>Types the file name, unless null, into the open file dialog and presses its open or save
+        /// button; returns the name the dialog proposed.</summary>
+        private string AnswerFileDialog(string fileName)
         {
             Form form = null;
             _host.WaitFor(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm")) != null);
-            _host.OnUi(() =>
+            return _host.OnUi(() =>
             {
                 object dialog = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
                 Func<string, object> field = name => typeof(FileDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-                ((ComboBox)field("fileNameComboBox")).Text = fileName;
+                ComboBox name = (ComboBox)field("fileNameComboBox");
+                string proposed = name.Text;
+                name.Text = fileName ?? proposed;
                 ((Button)field("openSaveButton")).PerformClick();
+                return proposed;
             });
         }
 

@@ -94,6 +94,33 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void UnnamedWorkItem_KeepsTheFlowInErrorUntilItIsNamedOrDeletedFromItsRow()
+        {
+            WorkspaceMember member = NewFlow(_host);
+            WorkItem item = new WorkItem();
+            _host.OnUi(() => ((Process)member.RevisionedDesignableObject).WorkItems.Add(item));
+            Assert.True(member.IsInError);
+            _host.OnUi(() => item.Name = "Review");
+            Assert.False(member.IsInError);
+            _host.OnUi(() => item.Name = string.Empty);
+            Assert.True(member.IsInError);
+
+            _host.WaitFor(() => NavItem(_host, item) != null);
+            MessageBoxHelper.Answer = (text, buttons, icon) => DialogResult.OK;
+            try
+            {
+                Run(_host, Constants.Menus.Delete, NavItem(_host, item));
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.True(item.IsDisposed);
+            Assert.False(member.IsInError);
+            Assert.Equal(string.Empty, member.Errors);
+        }
+
+        [Fact]
         public void Deactivate_AfterTheConfirmation_ClearsTheActiveFlagOnTheServer()
         {
             WorkspaceMember member = Published(NewFlow(_host));
