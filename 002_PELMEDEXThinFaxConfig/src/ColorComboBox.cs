@@ -141,6 +141,10 @@ namespace PELMEDEX.ThinFax.Config
 		{
 			base.OnHandleCreated (e);
 
+			// a recreated handle keeps the items and the selection of the old one
+			if ( this.RecreatingHandle )
+				return;
+
 			if (_Colors != DisplayColors.None)
 			{
 				if ( !this.DesignMode )

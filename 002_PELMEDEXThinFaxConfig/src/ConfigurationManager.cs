@@ -1221,6 +1221,11 @@ namespace PELMEDEX.ThinFax.Config
 	                        {
 		                        SaveToLocalStore(FaxUserConfigurationKey, faxUserConfigurationMessage);
 	                        }
+	                        else
+	                        {
+		                        // The server holds these values now, so an older refused copy is dropped.
+		                        LocalSettings.SetValue(MessageKeyPrefix + "." + FaxUserConfigurationKey, String.Empty);
+	                        }
 	                        
 	                        // The merged preferences replace the cached ones and the change flags
 	                        // are cleared whether the server accepted them or they only went to
@@ -1298,9 +1303,9 @@ namespace PELMEDEX.ThinFax.Config
 			            faxUserConfigurationMessage = ConnManager.IceLibSession.SendMessage(faxUserConfigurationMessage);
 			            StreamErrorInformation.ReadLastError(faxUserConfigurationMessage.Payload.Reader, out result, out problemMessage, false, out groups);
 			            
-			            // When the server reports an error, the last copy saved by a failed flush
-			            // is used instead. If nothing was ever saved, LoadFromLocalStore returns
-			            // null and defaults are used.
+			            // When the server reports an error, the copy saved by a failed flush is
+			            // used instead, unless a later flush was accepted. If nothing is saved,
+			            // LoadFromLocalStore returns null and defaults are used.
 			            if (result < 0)
 			            {                
 				            faxUserConfigurationMessage = LoadFromLocalStore(FaxUserConfigurationKey);
@@ -1450,7 +1455,7 @@ namespace PELMEDEX.ThinFax.Config
 				
 				try
 				{
-					_UserSettings.StopWatchingAsync(new AsyncCompletedEventHandler(UserSettingsStopWatchingCompleted), null);
+					_UserSettings.StopWatchingAsync(new AsyncCompletedEventHandler(UserSettingsStopWatchingCompleted), _UserSettings);
 				}
 				catch(Exception ex)
 				{
@@ -1467,8 +1472,11 @@ namespace PELMEDEX.ThinFax.Config
 			}
 			
 			// After this, the User* properties have no settings object until the next
-			// StartWatching.
-			_UserSettings = null;
+			// StartWatching. A newer connection's settings object is kept.
+			if(e.UserState == _UserSettings)
+			{
+				_UserSettings = null;
+			}
 		}
 		
 		private void UserSettingsChanged(object sender, WatchedAttributesEventArgs e)

@@ -67,8 +67,12 @@ namespace PELMEDEX.ThinFax.Config
 			pe.Graphics.FillRegion(this._bgBrush, reg);
 			pe.Graphics.SmoothingMode = oldSmoothingMode;
 
-			// set the region
-			this.Region = reg;
+			// set the region only when its shape changed: a new region redraws the window, which
+			// would paint again
+			if ( this.Region == null || !reg.Equals(this.Region, pe.Graphics) )
+				this.Region = reg;
+			else
+				reg.Dispose();
 		}
 
 		private Region GetRoundedRect(RectangleF baseRect, float radius)
@@ -119,7 +123,8 @@ namespace PELMEDEX.ThinFax.Config
 			path.AddArc(arc, 90, 90);
 			path.CloseFigure();
 
-			return new Region(path);
+			using (path)
+				return new Region(path);
 		}
 
 		/// <summary>
@@ -182,7 +187,8 @@ namespace PELMEDEX.ThinFax.Config
 				// end close figure makes sure the top part of the rectangle is closed 
 				path.CloseFigure();
 			}
-			return new Region(path);
+			using (path)
+				return new Region(path);
 		}
 	}
 }

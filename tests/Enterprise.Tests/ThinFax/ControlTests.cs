@@ -106,6 +106,28 @@ namespace Enterprise.Tests.ThinFax
             }
         }
 
+        [Fact]
+        public void EdgePanelShownInAFormSetsItsRegionOnlyWhenItsShapeChanges()
+        {
+            using (Form form = new Form())
+            using (EdgePanel panel = new EdgePanel { Size = new Size(100, 40) })
+            {
+                int changes = 0;
+                panel.RegionChanged += delegate { changes++; };
+                form.Controls.Add(panel);
+                Action pump = () => { for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); } };
+                form.Show();
+                pump();
+                panel.Invalidate();
+                pump();
+                Assert.Equal(1, changes);
+                panel.Size = new Size(60, 40);
+                pump();
+                Assert.Equal(2, changes);
+                Assert.False(panel.Region.IsVisible(59, 39));
+            }
+        }
+
         [Theory]
         [InlineData(Border3DSide.All)]
         [InlineData(Border3DSide.Top)]
