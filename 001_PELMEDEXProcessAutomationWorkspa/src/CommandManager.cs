@@ -581,6 +581,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                 // Show the prompt
                 promptForm.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow);
+                promptForm.Dispose();
             };
 
             // Deactivate Item.

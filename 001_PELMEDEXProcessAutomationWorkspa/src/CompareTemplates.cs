@@ -14,10 +14,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if ((null == xTemplate) || (null == yTemplate)) return 0;
             if (ReferenceEquals(xTemplate, yTemplate)) return 0;
 
-            // Top-most templates sort ahead of all others; the rest go by name, ignoring case.
-            // Non-templates compare as equal.
-            if (xTemplate.IsTopMost) return -1;
-            if (yTemplate.IsTopMost) return 1;
+            // Top-most templates sort ahead of all others; within each group they go by name,
+            // ignoring case. Non-templates compare as equal.
+            if (xTemplate.IsTopMost != yTemplate.IsTopMost) return xTemplate.IsTopMost ? -1 : 1;
 
             return String.Compare(xTemplate.Name, yTemplate.Name, true);
         }

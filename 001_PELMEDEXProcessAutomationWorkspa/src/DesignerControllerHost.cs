@@ -297,7 +297,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // If we already have above max, stop and dispose of the first one to open and remove from our list
                 if (this.openControllersList.Count > 3)
                 {
-                    IDesignerController removeController = this.openControllersList[0];
+                    // The oldest controller goes, unless it is the one being shown again.
+                    IDesignerController removeController = this.openControllersList[0] == designerController ? this.openControllersList[1] : this.openControllersList[0];
                     if (removeController != null)
                     {
                         // Stop runs before Dispose, and a Dispose failure is only logged so that
@@ -321,7 +322,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             this.OnPropertyChanged(PropertyNames.CurrentView);
                         }
 
-                        this.openControllersList.RemoveAt(0);
+                        this.openControllersList.Remove(removeController);
                         // Purging drops weak-event entries whose targets were released together
                         // with the evicted controller.
                         PELMEDEX.WeakEvents.WeakEventManager.Purge();
@@ -525,8 +526,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 if (locatedController.DesignableObject != null)
                 {
-                    // The walk advances by Parent.Parent, so it compares every second ancestor;
-                    // the check below stops it when no parent follows.
+                    // An object's Parent is the list that holds it, so the walk advances by
+                    // Parent.Parent from each object to the object that owns its list; the check
+                    // below stops it when no list follows.
                     for (IDesignableObject parentObject = locatedController.DesignableObject; parentObject != null; parentObject = parentObject.Parent.Parent)
                     {
                         // If parent's match, add the object to the close controllers

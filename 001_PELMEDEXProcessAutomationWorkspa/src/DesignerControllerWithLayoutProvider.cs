@@ -255,6 +255,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // CreateViewId reads Data.Name, so Data must be assigned before this line. The
                 // appended Guid keeps two tabs on the same object and label apart in trace output.
                 _viewId = CreateViewId();
+                // A view left from before a Stop is replaced, so it is disposed.
+                if (_View != null)
+                {
+                    _View.Dispose();
+                }
                 _View = new TLayoutTypeProvider().GetLayoutType(Data);
 
                 // The controller is attached before OnViewCreated so the view can reach it while

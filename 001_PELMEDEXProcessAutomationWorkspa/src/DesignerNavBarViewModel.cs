@@ -154,9 +154,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 //No Parent in the PastHistory List
                 PastHistory.Insert(0, CurrentItem);
-                // The new home item gets no listener and no controller type, so it opens with the
-                // default controller.
+                // The new home item gets no controller type, so it opens with the default
+                // controller.
                 _homeItem = CurrentItem.GetParent();
+                PropertyChangedWeakEventManager.AddListener(_homeItem.GetDesignableObject(), this);
                 CurrentItem = _homeItem;
             }
             else
@@ -471,9 +472,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         private void DesignableObject_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var obj = sender as IDesignableObject;
-            // The lookup runs immediately, before any posted work, while the item is still in the
-            // lists.
-            MenuItemViewModel menuItem = FindMenuItem(obj);
+            // The lookup runs in the posted work, on the UI thread that changes the lists.
             if (e.PropertyName == "IsDisposing")
             {
                 // The listener is removed at once, while the list change is deferred to the UI
@@ -484,7 +483,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // need to do the operation in the required thread.
                 UISyncContextResolver.Post(param =>
                 {
-                    RemoveItem(menuItem);
+                    RemoveItem(FindMenuItem(obj));
+                    // A disposed home is given up; Home then starts again from the current item.
+                    if (_homeItem != null && _homeItem.Equals(obj))
+                    {
+                        _homeItem = null;
+                    }
                 }, null);
             }
 
@@ -492,6 +496,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 UISyncContextResolver.Post(param =>
                 {
+                    MenuItemViewModel menuItem = FindMenuItem(obj);
                     if (PastHistory.Contains(menuItem))
                     {
                         // Removing and reinserting at the same index makes the observable

@@ -1257,16 +1257,15 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         byte[] imageBytes = FindImageBufferForExportedFlow(package, id);
                         if (imageBytes != null)
                         {
-                            using (var imageMemoryStream = new MemoryStream(imageBytes))
+                            // The stream stays open, as the image reads from it for as long as it lives.
+                            var imageMemoryStream = new MemoryStream(imageBytes);
+                            try
                             {
-                                try
-                                {
-                                    versionedObject.CustomImage = Image.FromStream(imageMemoryStream);
-                                }
-                                catch (Exception ex)
-                                {
-                                    TraceTopics.Workspace.exception(ex);
-                                }
+                                versionedObject.CustomImage = Image.FromStream(imageMemoryStream);
+                            }
+                            catch (Exception ex)
+                            {
+                                TraceTopics.Workspace.exception(ex);
                             }
                         }
                        

@@ -99,7 +99,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             // Asks for the 32x32 variant of the resource icon; ToBitmap gives a fresh bitmap owned
             // by the form.
-            this._customImage = new Icon(PELMEDEX.Client.Resources.ProcessAutomation.General.Template.Icon32, 32, 32).ToBitmap();
+            using (Icon icon = new Icon(PELMEDEX.Client.Resources.ProcessAutomation.General.Template.Icon32, 32, 32))
+                this._customImage = icon.ToBitmap();
             this.imagePictureBox.Image = this._customImage;
         }
 

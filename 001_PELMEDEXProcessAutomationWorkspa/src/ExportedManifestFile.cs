@@ -147,9 +147,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
                     default:
                         TraceTopics.Workspace.warning("Unknown element when reading manifest file: {}", reader.Name);
-                        // Steps into an unknown element without reading it through, so the loop
-                        // continues with its contents.
-                        reader.ReadStartElement();
+                        // Skips an unknown element with its contents, or any other node, so the
+                        // loop continues with the next element.
+                        reader.Skip();
                         break;
                 }
             }

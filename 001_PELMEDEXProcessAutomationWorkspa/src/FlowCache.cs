@@ -74,8 +74,18 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 _FlowCatalog.StartWatching();
                 _FlowCatalog.FlowItemChanged += OnFlowItemChanged;
 
-                // Populate the cache with the flows from the flow catalog.
-                GetFlowItemListResults flowItems = _FlowCatalog.GetFlowItemList();
+                // Populate the cache with the flows from the flow catalog. A failed fetch stops
+                // the watch again, so the next Load tries again.
+                GetFlowItemListResults flowItems;
+                try
+                {
+                    flowItems = _FlowCatalog.GetFlowItemList();
+                }
+                catch
+                {
+                    UnLoad();
+                    throw;
+                }
 
                 // Fill our local cache.
                 _FlowItemDict.Clear();
@@ -296,9 +306,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         _FlowItemDict.Add(flowItem.Category, new Dictionary<string, FlowItem>());
                     }
 
-                    // Add throws if the id is already cached, which stops the rest of the notice
-                    // and the event from being raised.
-                    _FlowItemDict[flowItem.Category].Add(flowItem.Id, flowItem);
+                    // An id already cached, e.g. fetched by a Load that ran while the notice was
+                    // on its way, is replaced.
+                    _FlowItemDict[flowItem.Category][flowItem.Id] = flowItem;
                 }
                 TraceTopics.Workspace.note("Added flow item {}", flowItem.ToString());
             }

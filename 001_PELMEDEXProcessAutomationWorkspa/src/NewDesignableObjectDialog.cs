@@ -257,7 +257,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 			string errorMessage = null;
 
 			// Basic validation name is handled by parent list
-			if (_nameCheck == null && _parentList != null)
+			if (_parentList != null)
 			{
 				NameValidationError nameValidationError;
 				_parentList.IsValidName(DisplayName, out nameValidationError, out errorMessage);

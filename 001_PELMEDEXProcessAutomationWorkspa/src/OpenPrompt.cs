@@ -289,7 +289,11 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             listView.ListViewItemSorter = new ListViewItemComparer(e.Column, listView.Sorting);
 
-            ShowHeaderIcon(e.Column, listView.Sorting);
+            // Only the sorted column shows an arrow.
+            for (int column = 0; column < listView.Columns.Count; column++)
+            {
+                ShowHeaderIcon(column, column == e.Column ? listView.Sorting : SortOrder.None);
+            }
         }
 
         private void OnOpenRevisionClick(object sender, EventArgs e)
@@ -336,6 +340,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     _SelectedObjects[0] = member;
                 }
             }
+            dlg.Dispose();
         }
 
         /// <summary>
@@ -458,12 +463,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         }
                     }
 
+                    // Every typed name must agree with the selected rows.
+                    selectionValidated = true;
                     foreach (string current in strList)
                     {
                         if (!String.IsNullOrEmpty(current))
                         {
-                            selectionValidated = true;
-
                             bool validated = false;
                             foreach (FlowItem flowItem in _flowItems)
                             {

@@ -52,11 +52,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         private bool disposed = false;
 
         /// <summary>
-        /// Reached only when Dispose was never called, since Dispose suppresses finalization.
+        /// Reached only when Dispose was never called, since Dispose suppresses finalization. The
+        /// finalizer thread does not own the lock, so it cannot release it.
         /// </summary>
         ~TraceLock()
         {
-            Dispose();
+            TraceTopics.Workspace.warning("The lock scope for {} was never disposed", _objName);
         }
     }
 

@@ -116,6 +116,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             _treeDesignerViewControl.Dispose(); // Dispose resources used by the tree view.
             _treeDesignerViewControl = null;
             _winFormsHost.Child = null; // Remove control from hosting control and dispose it.
+            _winFormsHost.Dispose();
             _winFormsHost = null;
             this.Content = null; // Remove hosting control
         }

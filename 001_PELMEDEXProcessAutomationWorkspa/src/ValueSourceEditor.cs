@@ -36,6 +36,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // Modal, owned by the native parent window. OnClick returns only after the dialog
                 // closes.
                 vsEditor.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow);
+                vsEditor.Dispose();
             }
         }
     }

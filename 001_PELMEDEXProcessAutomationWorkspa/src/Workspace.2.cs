@@ -516,8 +516,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             // warning.
             if (activeObject is IDesignableObjectDefinition && activeObject.TopParent.IsUsed(activeObject))
             {
-                // The dialog only offers to search for usages; whether the user answers Yes or No,
-                // and even if the search fails, the cut below still happens.
+                // The cut is refused; the dialog only offers to search for usages.
                 if (MessageBoxHelper.SafeShowMessageBox(
                         Properties.Resources.Unable_To_Cut_Consumers_Present,
                         MessageBoxButtons.YesNo, // Yes --> search usage, No --> ignore.
@@ -529,12 +528,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     }
                     catch (Exception ex)
                     {
-                        // A failed usage search only gets an info box; the cut is not cancelled.
+                        // A failed usage search only gets an info box.
                         TraceTopics.Workspace.exception(ex, "Exception while showing usage.");
-                        // The show failed we only send a notice, we do *not* cancel the operation.
+                        // The show failed we only send a notice.
                         MessageBoxHelper.SafeShowInfoMessageBox(Properties.Resources.Error_ShowUsage_Failed, ProcessAutomationEnvironment.NativeParentWindow);
                     }
                 }
+                return;
             }
 
             // Perform the copy/cut.

@@ -356,10 +356,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 					}
 					catch (Exception ex)
 					{
-						// Failures inside the delete stages are traced but not rethrown, so the
-						// status bar is still cleared in the finally block and the caller sees no
-						// error.
+						// Failures inside the delete stages are traced and shown, not rethrown, so
+						// the status bar is still cleared in the finally block.
 						TraceTopics.Workspace.exception(ex);
+						MessageBoxHelper.SafeShowErrorMessageBox(Resources.Error_Delete_Failed, ProcessAutomationEnvironment.NativeParentWindow);
 					}
 					finally
 					{

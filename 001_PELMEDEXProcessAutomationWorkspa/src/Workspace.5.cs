@@ -558,6 +558,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 					throw;
 				}
 			}
+			cop.Dispose();
 		}
 	}
 }

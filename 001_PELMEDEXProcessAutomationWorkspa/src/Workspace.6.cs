@@ -429,8 +429,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 else
                 {
                     // When the object has no ancestor, the search continues from the member's root
-                    // object.
-                    designableObject = member.RevisionedDesignableObject;
+                    // object, and ends after the root.
+                    designableObject = designableObject == member.RevisionedDesignableObject ? null : member.RevisionedDesignableObject;
                 }
             }
 

@@ -375,12 +375,14 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         // Passing None makes Save use the member's own category.
                         if (!Save(FlowItemCategory.None, stubSaveObject))
                         {
+                            FlowCache.FlowItemChanged -= FlowCacheFlowItemChanged;
                             throw new Exception(String.Format("There was an error saving the following member to the server.  Member={0}", ToString()));
                         }
                     }
                     else
                     {
                         TraceTopics.Workspace.error("Unable to create the save stub object!");
+                        FlowCache.FlowItemChanged -= FlowCacheFlowItemChanged;
                         throw new Exception("Unable to create the save stub object!");
                     }
                 }
@@ -1204,7 +1206,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 {
                     //Only check out information if someone locked/unlocked.  This is so that if someone changes the name, we don't
                     //unlock the member.  (DE26850)
-                    if (LockedUserId != _item.LockedUser && LockedComputerName != _item.LockedComputer)
+                    if (LockedUserId != _item.LockedUser || LockedComputerName != _item.LockedComputer)
                     {
                         CheckCheckedOut(_item.LockedUser, _item.LockedComputer);
                     }

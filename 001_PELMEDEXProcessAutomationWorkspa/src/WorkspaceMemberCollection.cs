@@ -74,9 +74,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 return -1;
             }
 
-            // After the sort, Count - 1 is only the index of the last slot, not necessarily where
-            // the member ended up; on a replace it is also not the member's position.
-            return this.InternalAddMember(member) ? this.Count - 1 : -1;
+            // The index where the member ended up after the sort.
+            return this.InternalAddMember(member) ? this.IndexOf(member) : -1;
         }
 
         private void Add(ReadOnlyCollection<IWorkspaceMember> members)
@@ -99,10 +98,12 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 }
                 else if (this[i].Id == member.Id)
                 {
-                    // An entry with the same id is swapped in place without re-sorting and without
-                    // registering the new instance for property changes, so its later renames do
-                    // not re-sort the list.
+                    // An entry with the same id is swapped, and the new instance is listened to and
+                    // sorted in instead of the old one.
+                    PropertyChangedWeakEventManager.RemoveListener((INotifyPropertyChanged)this[i], this);
+                    PropertyChangedWeakEventManager.AddListener((INotifyPropertyChanged)member, this);
                     this[i] = member;
+                    base.Sort(new WorkspaceMemberComparer());
                     return true;
                 }
             }

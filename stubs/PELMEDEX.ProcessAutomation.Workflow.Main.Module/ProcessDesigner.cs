@@ -127,6 +127,7 @@ namespace PELMEDEX.ProcessAutomation.Workflow.Main
         public virtual void Dispose()
         {
             IsDisposing = true;
+            OnPropertyChanged("IsDisposing");
             IsDisposed = true;
         }
 

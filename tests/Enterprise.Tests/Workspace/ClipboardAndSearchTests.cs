@@ -79,7 +79,7 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
-        public void Cut_WithConsumers_WarnsOffersTheUsageSearchAndCutsAnyway()
+        public void Cut_WithConsumers_IsRefusedAndOffersTheUsageSearch()
         {
             WorkspaceMember member = NewFlow(_host, "Cut used");
             CustomDataType type = AddDataType(member, "Money");
@@ -87,7 +87,7 @@ namespace Enterprise.Tests.Workspace
             List<string> messages = Answering(DialogResult.Yes, () => Run(Constants.Menus.Cut, member.Id + "-" + type.Id));
             Assert.Equal(new[] { PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Unable_To_Cut_Consumers_Present }, messages);
             Assert.Contains(member.RevisionedDesignableObject, SearchResults());
-            Assert.DoesNotContain(type, Warehouse(member).Definitions);
+            Assert.Contains(type, Warehouse(member).Definitions);
         }
 
         [Fact]
@@ -140,6 +140,28 @@ namespace Enterprise.Tests.Workspace
             _host.OnUi(() => _host.Workspace.JumpToDesignableObjectFromMember(variable, member));
             _host.WaitFor(() => _host.Host.StatusReporting.StatusText == string.Format(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.StatusBar_Item_Jumped, "Variable")
                 && Deferred(_host).Contains(process) && !_host.Workspace.IsBusy);
+        }
+
+        [Fact]
+        public void JumpFromMember_WhoseRootHasNoRow_FailsWithTheMessage()
+        {
+            AnotherGroupActive();
+            WorkspaceMember member = NewFlow(_host, "Jump without a row");
+            WorkItem step = AddWorkItem(member, "Target");
+            _host.OnUi(() => _host.Workspace.RemoveMember(member, false));
+            string message = null;
+            MessageBoxHelper.Answer = (text, buttons, icon) => { message = text; return DialogResult.OK; };
+            try
+            {
+                _host.OnUi(() => _host.Workspace.JumpToDesignableObjectFromMember(step, member));
+                _host.WaitFor(() => message != null && WorkspaceTask.TaskCount == 0);
+            }
+            finally
+            {
+                MessageBoxHelper.Answer = null;
+            }
+            Assert.Equal(PELMEDEX.ProcessAutomation.Workspace.Properties.Resources.Error_Jump_Object_Unknown, message);
+            _host.OnUi(() => member.Dispose());
         }
 
         [Fact]

@@ -264,6 +264,14 @@ namespace Enterprise.Tests.Workspace
                 model.HomeCommand.Execute(null);
                 Assert.Same(process, model.CurrentItem.GetDesignableObject());
                 Assert.Equal(new object[] { first, second, process, process }, selected.ToArray());
+
+                // A disposed home (its flow was reloaded) is given up: Home goes to the top of the current object.
+                Process reloaded = (Process)NewWorkItem().TopParent;
+                model.SetCurrentItem(reloaded.WorkItems[0], null);
+                _host.OnUi(() => process.Dispose());
+                _host.WaitFor(() => !model.PastHistory.Any(item => item.GetDesignableObject() == process));
+                model.HomeCommand.Execute(null);
+                Assert.Same(reloaded, model.CurrentItem.GetDesignableObject());
             }
         }
 

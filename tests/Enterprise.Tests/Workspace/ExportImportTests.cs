@@ -154,6 +154,30 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void Manifest_SkipsAnElementItDoesNotKnow()
+        {
+            string xml = "<ExportManifest><ExportedFiles><ExportedManifestFile><Hash>abc</Hash><Extra><Part>1</Part>text</Extra>"
+                + "<Name>Flow</Name><Category>Flow</Category></ExportedManifestFile></ExportedFiles><Version>3</Version></ExportManifest>";
+            ExportManifest manifest = (ExportManifest)new System.Xml.Serialization.XmlSerializer(typeof(ExportManifest)).Deserialize(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+            ExportedManifestFile entry = manifest.ExportedFiles.Single();
+            Assert.Equal(new[] { "abc", "Flow" }, new[] { entry.Hash, entry.Name });
+            Assert.Equal(FlowItemCategory.Flow, entry.Category);
+            Assert.Equal(3, manifest.Version);
+        }
+
+        [Fact]
+        public void Templates_SortTheTopMostOnesFirstAndEachGroupByName()
+        {
+            var templates = new List<ITemplate>
+            {
+                new Template { Name = "Zeta", IsTopMost = true }, new Template { Name = "beta" },
+                new Template { Name = "Alpha", IsTopMost = true }, new Template { Name = "Gamma" }, new Template { Name = "Delta", IsTopMost = true },
+            };
+            templates.Sort(new CompareTemplates().Compare);
+            Assert.Equal(new[] { "Alpha", "Delta", "Zeta", "beta", "Gamma" }, templates.Select(t => t.Name));
+        }
+
+        [Fact]
         public void ExportCommand_ProposesAPackageNameAndWritesThePackage()
         {
             IWorkspaceMember member = NewFlow();

@@ -100,6 +100,8 @@ namespace Enterprise.Tests.Workspace
                 {
                     using (var dialog = new NewDesignableObjectDialog(WorkItemDefinition.Instance, list))
                     {
+                        // An extra name check of the caller's comes on top of the list's own.
+                        dialog.IsNameValidDelegate = name => null;
                         dialog.ShowDialog();
                     }
                 });
@@ -287,6 +289,18 @@ namespace Enterprise.Tests.Workspace
         }
 
         [Fact]
+        public void LockTakenOnThisComputer_AfterThisUsersOtherClientDroppedIt_ShowsTheMemberLockedByTheOther()
+        {
+            WorkspaceMember member = NewFlow();
+            CheckIn(member);
+            CheckOut(member);
+            // The workspace takes the notice of this user's other client on this computer as its own.
+            LockAsOtherUser(member, LockOperation.UnlockAndDiscard, "jdoe", "M1");
+            LockAsOtherUser(member, LockOperation.Lock, "asmith", "M1");
+            _host.WaitFor(() => member.IsLockedByOther && !member.IsCheckedOut);
+        }
+
+        [Fact]
         public void GetLatestVersion_LoadsTheLatestCheckedInVersion()
         {
             WorkspaceMember member = NewFlow();
@@ -392,6 +406,72 @@ namespace Enterprise.Tests.Workspace
             _host.WaitFor(() => cache.GetPublicallyVisibleFlowItemsByCategory(FlowItemCategory.Flow).Any(item => item.Id == member.Id));
         }
 
+        [Fact]
+        public void FlowCache_LoadsAgainAfterAFailedFetchAndTakesANoticeOfAnItemItAlreadyHolds()
+        {
+            OtherClient other = OtherClient.Open("asmith", "M2");
+            string first = SaveNewFlow(other);
+            FlowCache cache = new FlowCache(_host.Session, _host.Service);
+            string index = Server.PathOf("flowcatalog.xml");
+            byte[] catalog;
+            lock (Server.SyncRoot)
+            {
+                catalog = System.IO.File.ReadAllBytes(index);
+                System.IO.File.WriteAllText(index, "<flowCatalog");
+            }
+            try
+            {
+                Assert.ThrowsAny<System.Xml.XmlException>(() => cache.Load());
+            }
+            finally
+            {
+                lock (Server.SyncRoot)
+                {
+                    System.IO.File.WriteAllBytes(index, catalog);
+                }
+            }
+
+            // The server's notices go out one after another: a watcher that holds up the notice of the
+            // next flow keeps it from the cache until the cache has loaded that flow itself.
+            var gate = new System.Threading.ManualResetEvent(false);
+            FlowCatalog blocker = new FlowCatalog(ConfigLayerManager.GetInstance(_host.Session));
+            blocker.FlowItemChanged += delegate { gate.WaitOne(); };
+            blocker.StartWatching();
+            string second = null;
+            var added = new System.Collections.Concurrent.ConcurrentBag<string>();
+            try
+            {
+                cache.Load();
+                Assert.NotNull(cache.GetFlowItemById(FlowItemCategory.Flow, first));
+                second = SaveNewFlow(other);
+                cache.UnLoad();
+                cache.Load();
+                Assert.NotNull(cache.GetFlowItemById(FlowItemCategory.Flow, second));
+                cache.FlowItemChanged += (sender, e) => { foreach (FlowItem item in e.Added) added.Add(item.Id); };
+                gate.Set();
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => added.Contains(second), 5000));
+            }
+            finally
+            {
+                gate.Set();
+                blocker.StopWatching();
+                cache.UnLoad();
+                var delete = new DeleteFlowItemsRequest();
+                delete.AddFlowItem(FlowItemCategory.Flow, first, DeleteOperation.Permanent);
+                delete.AddFlowItem(FlowItemCategory.Flow, second ?? first, DeleteOperation.Permanent);
+                other.Catalog.DeleteFlowItems(delete);
+            }
+        }
+
+        private static string SaveNewFlow(OtherClient other)
+        {
+            string id = Guid.NewGuid().ToString();
+            var save = new SaveFlowItemsRequest();
+            save.AddFlowItem(FlowItemCategory.Flow, id, new UpdatableFlowItemData { DisplayName = "Cache " + id, Blob = Encoding.UTF8.GetBytes("<Process/>") });
+            Assert.Equal(ConfigStatus.Success, other.Catalog.SaveFlowItems(save).GetResultStatus(id).Status);
+            return id;
+        }
+
         private WorkspaceMember NewFlow()
         {
             IDesignableObject process = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(ProcessId, null));
@@ -433,9 +513,9 @@ namespace Enterprise.Tests.Workspace
             _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
         }
 
-        private static void LockAsOtherUser(WorkspaceMember member, LockOperation operation)
+        private static void LockAsOtherUser(WorkspaceMember member, LockOperation operation, string user = "asmith", string machine = "M2")
         {
-            Session other = new Session("asmith", "M2");
+            Session other = new Session(user, machine);
             other.Connect();
             var request = new LockFlowItemsRequest();
             request.AddFlowItem(FlowItemCategory.Flow, member.Id, operation);

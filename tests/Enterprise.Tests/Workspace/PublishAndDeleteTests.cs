@@ -37,6 +37,10 @@ namespace Enterprise.Tests.Workspace
         {
             WorkspaceMember member = NewFlow(_host);
             _host.WaitFor(() => WorkspaceTask.TaskCount == 0);
+            // Without a row and without an active member (the shortcut) there is nothing to publish.
+            _host.OnUi(() => _host.Workspace.ChangeActiveObject(null));
+            Run(_host, Constants.Menus.PublishItem, null);
+            Assert.False(_host.OnUi(() => PromptOpen()));
             _host.Begin(() => _host.Host.CommandManager.Commands[Constants.Menus.PublishItem].Invoke(NavItem(_host, member)));
             _host.Answer<Form>(form =>
             {
