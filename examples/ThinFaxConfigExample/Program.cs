@@ -1,5 +1,5 @@
-// 002's example: connects to the stand-in server as the fax client does, prints the fax settings and the
-// user's attributes, shows the Advanced Options dialog and saves its values on OK.
+// The fax configuration library's example: connects to the stand-in server as the fax client does, prints
+// the fax settings and the user's attributes, shows the Advanced Options dialog and saves its values on OK.
 using System;
 using System.Linq;
 using System.Windows.Forms;

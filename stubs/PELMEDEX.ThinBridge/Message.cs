@@ -156,6 +156,6 @@ namespace PELMEDEX.ThinBridge
 
 namespace PELMEDEX.ThinBridge.Types
 {
-    /// <summary>Holds the namespace that 002 imports and takes nothing from.</summary>
+    /// <summary>Holds the namespace that the fax configuration library imports and takes nothing from.</summary>
     internal static class NamespaceMarker { }
 }

@@ -182,6 +182,6 @@ public sealed class ScopeTrace : IDisposable
 
 namespace PELMEDEX.Logging
 {
-    /// <summary>Holds the namespace that 002 imports.</summary>
+    /// <summary>Holds the namespace that the fax configuration library imports.</summary>
     internal static class NamespaceMarker { }
 }
