@@ -149,8 +149,7 @@ namespace PELMEDEX.ThinFax.Config
 			{
 				if ( !this.DesignMode )
 				{
-					KnownColor kc = 0;
-					Array arrE = Enum.GetValues(kc.GetType());
+					Array arrE = Enum.GetValues(typeof(KnownColor));
 					IEnumerator myEnum = arrE.GetEnumerator();
 
 					while ( myEnum.MoveNext() )
@@ -207,12 +206,12 @@ namespace PELMEDEX.ThinFax.Config
 				SolidBrush b = new SolidBrush(itemColor);
 
 				// get a square that fits in the bounds of the item
-				int newHeight = rect.Height % 2;
+				int oddPixel = rect.Height % 2;
 				// Odd heights are trimmed by one pixel before the inflate. For example, a 17-pixel
 				// row becomes 16, then 14 after the inflate, giving a 28-pixel-wide swatch.
-				if ( newHeight != 0 )
+				if ( oddPixel != 0 )
 				{
-					rect.Height -= newHeight;
+					rect.Height -= oddPixel;
 				}
 
 				// draw inside a border so nothing gets clipped when the text follows

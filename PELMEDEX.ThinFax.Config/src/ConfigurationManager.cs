@@ -1207,7 +1207,7 @@ namespace PELMEDEX.ThinFax.Config
                         
 	                        // The numeric argument is the message id the server expects for saving
 	                        // user preferences. The preferences are serialized into the payload.
-	                        faxUserConfigurationMessage = ConnManager.IceLibSession.CreateMessage(Convert.ToInt64(333));
+	                        faxUserConfigurationMessage = ConnManager.IceLibSession.CreateMessage(333);
 	                        userPreferences.Write(faxUserConfigurationMessage.Payload.Writer);
 	                        
 	                        IAsyncResult asyncResult = ConnManager.IceLibSession.BeginSendMessage(faxUserConfigurationMessage, null, null);
@@ -1254,11 +1254,11 @@ namespace PELMEDEX.ThinFax.Config
         {
 			using(ScopeTrace trace = TraceTopics.Config.scope("Flush"))
 			{
-				Thread _thread;
+				Thread thread;
 			    
-				_thread = new Thread(new ThreadStart(FlushCacheThreadOperation));
-				_thread.CurrentUICulture = new CultureInfo(ConnManager.DocSettings.Language);
-				_thread.Start();
+				thread = new Thread(new ThreadStart(FlushCacheThreadOperation));
+				thread.CurrentUICulture = new CultureInfo(ConnManager.DocSettings.Language);
+				thread.Start();
 			}
 		}
     #endregion
@@ -1299,7 +1299,7 @@ namespace PELMEDEX.ThinFax.Config
 			            
 			            // The message id used to request the user preferences. The reply replaces
 			            // the request message.
-			            faxUserConfigurationMessage = ConnManager.IceLibSession.CreateMessage(Convert.ToInt64(332));
+			            faxUserConfigurationMessage = ConnManager.IceLibSession.CreateMessage(332);
 			            faxUserConfigurationMessage = ConnManager.IceLibSession.SendMessage(faxUserConfigurationMessage);
 			            StreamErrorInformation.ReadLastError(faxUserConfigurationMessage.Payload.Reader, out result, out problemMessage, false, out groups);
 			            
@@ -1356,7 +1356,7 @@ namespace PELMEDEX.ThinFax.Config
         /// </summary>
         private void RefreshCache()
         {
-            Thread _thread;
+            Thread thread;
             
             using(ScopeTrace trace = TraceTopics.Config.scope("RefreshCache"))
             {
@@ -1365,9 +1365,9 @@ namespace PELMEDEX.ThinFax.Config
 				// previous completed state and read stale data.
 				_DataSyncCompleteEvent.Reset();
 				
-		        _thread = new Thread(new ThreadStart(RefreshCacheThreadOperation));
-		        _thread.CurrentUICulture = new CultureInfo(ConnManager.DocSettings.Language);
-		        _thread.Start();
+		        thread = new Thread(new ThreadStart(RefreshCacheThreadOperation));
+		        thread.CurrentUICulture = new CultureInfo(ConnManager.DocSettings.Language);
+		        thread.Start();
 		    }
         }
     #endregion

@@ -24,9 +24,7 @@ namespace PELMEDEX.ThinFax.Config
 		{
 			// GetString uses the current UI culture and returns null when the key is missing, so
 			// callers must handle a null result.
-			string strResource = _instance._resman.GetString(p_strResourceID);
-
-			return strResource;
+			return _instance._resman.GetString(p_strResourceID);
 		}
 
 		#endregion
