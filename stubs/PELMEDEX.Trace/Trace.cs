@@ -81,7 +81,7 @@ namespace i3trace_net
 }
 
 /// <summary>
-/// 001 calls I3Trace.initialize_topic without the namespace.
+/// The workspace module calls I3Trace.initialize_topic without the namespace.
 /// </summary>
 public static class I3Trace
 {
