@@ -1,4 +1,4 @@
-// Sub-namespaces of this module that Workspace.4.cs imports; they hold no types in this part of the module.
+// Sub-namespaces of this module that Workspace.AddRemove.cs imports; they hold no types in this part of the module.
 namespace PELMEDEX.ProcessAutomation.Workspace.Commands
 {
 }
