@@ -1,5 +1,5 @@
-// Issue 9: clone (J22), cut, copy and paste through the clipboard (J23), show usage in the Search sidebar (J27),
-// remove unused custom data-type definitions (J28) and the jump-to API (J33).
+// Clone, cut, copy and paste through the clipboard, show usage in the Search sidebar, remove unused custom
+// data-type definitions and the jump-to API.
 using System;
 using System.Collections.Generic;
 using System.Linq;

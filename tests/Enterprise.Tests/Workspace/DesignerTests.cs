@@ -1,6 +1,5 @@
-// Issue 10: the designer side that runs under Mono: the dynamic details dialog through its helper (J39), the
-// value source editor through its cell (J40), the sidebar and member lookups (J45), the tab history rules
-// (J11) and the deferred open (J10).
+// The designer side that runs under Mono: the dynamic details dialog through its helper, the value source
+// editor through its cell, the sidebar and member lookups, the tab history rules and the deferred open.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,7 +135,7 @@ namespace Enterprise.Tests.Workspace
             }
         }
 
-        /// <summary>The designer's helper on a work item whose details already name a variable (J39).</summary>
+        /// <summary>The designer's helper on a work item whose details already name a variable.</summary>
         [Fact]
         public void DetailsHelper_OnExistingDetails_AllowsBracesInNamesAndFollowsARenamedVariable()
         {

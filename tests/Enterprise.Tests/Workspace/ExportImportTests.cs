@@ -1,6 +1,6 @@
-// Issue 8: export (J29), export as template (J30), import (J31), a new flow from a template (J37) and the
-// package and manifest helpers (J43). Under Mono a file dialog is a form (CommonDialog+DialogForm) and is
-// answered like one; the round trips call the ExportImport steps behind the dialogs.
+// Export, export as template, import, a new flow from a template and the package and manifest helpers. Under
+// Mono a file dialog is a form (CommonDialog+DialogForm) and is answered like one; the round trips call the
+// ExportImport steps behind the dialogs.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,6 +1,5 @@
-// Issue 5: the flow lifecycle (J7 new flow and sub-object, J38 the name dialog, J9 load into the workspace and
-// its tree, J14 save and save all, J15 check out, J16 check in, J17 get latest, J18 revert, J35 the layout,
-// J36 idle save, J41 the flow cache).
+// The flow lifecycle: new flow and sub-object, the name dialog, load into the workspace and its tree, save and
+// save all, check out, check in, get latest, revert, the layout, idle save and the flow cache.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -1,6 +1,5 @@
-// Issue 6: add existing flows (J8), remove from the workspace (J25), rename (J26), the explorer tree's context
-// menu and double-click (J32). The Workflow group stays unavailable (licence), so an Open is deferred: the tests
-// check the deferred request.
+// Add existing flows, remove from the workspace, rename, the explorer tree's context menu and double-click.
+// The Workflow group stays unavailable (licence), so an Open is deferred: the tests check the deferred request.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 7: publish (J19, the PublishPrompt), deactivate (J20), debug launch (J21) and delete (J24).
+// Publish (the PublishPrompt), deactivate, debug launch and delete.
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

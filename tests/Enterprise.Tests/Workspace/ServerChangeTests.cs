@@ -1,5 +1,5 @@
-// Issue 11: shutting down on connection loss, exit and logout (J4), releasing the workspace to another
-// computer (J5), and following changes that other clients make on the server (J34, icons and tooltips J44).
+// Shutting down on connection loss, exit and logout, releasing the workspace to another computer, and
+// following changes that other clients make on the server (with their icons and tooltips).
 // Each test that unloads the workspace connects and loads it again before it ends.
 using System;
 using System.Threading;

@@ -1,5 +1,5 @@
-// Issue 4: the module starts as its host starts it (J1 register, J2 service and design environment, J3 connect,
-// lock and load, J6 menus, tool bars and command states, J42 the service API).
+// The module starts as its host starts it: register, service and design environment, connect, lock and load,
+// menus, tool bars and command states, and the service API.
 using System.Linq;
 using System.Xml;
 using PELMEDEX.Cafe.Host;
