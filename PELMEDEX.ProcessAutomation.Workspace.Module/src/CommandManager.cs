@@ -157,7 +157,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         private static void UpdateSubObjectEnabled(bool enable, INavPaneDesignableObjectDefinitionWithNewableSubObjects definition,
                                                    IDesignableObject activeObject)
         {
-            bool revDefEnable;
+            bool subDefEnable;
             IDesignableObjectList parentList;
             IProvideDesignableObjectListContainers parentContainer;
 
@@ -166,17 +166,17 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 // When disabling, every sub-object "new" command is turned off without asking the
                 // container tree. When enabling, each one is turned on only if the definition can
                 // be placed somewhere under activeObject.
-                revDefEnable = enable;
+                subDefEnable = enable;
                 if (enable)
                 {
                     // Only the boolean result is used here. The parent list and container that are
                     // found are ignored.
-                    revDefEnable =
+                    subDefEnable =
                         Workspace.IsDefinitionInContainerListTree(subDef, activeObject, out parentList, out parentContainer);
                 }
 
-                _CMS.Commands[Constants.Menus.New_Prefix + subDef.Id].State = revDefEnable ? CommandState.Enabled : CommandState.Disabled;
-                _CMS.Commands[Constants.Menus.New_Prefix_With_New_Text + subDef.Id].State = revDefEnable ? CommandState.Enabled : CommandState.Disabled;
+                _CMS.Commands[Constants.Menus.New_Prefix + subDef.Id].State = subDefEnable ? CommandState.Enabled : CommandState.Disabled;
+                _CMS.Commands[Constants.Menus.New_Prefix_With_New_Text + subDef.Id].State = subDefEnable ? CommandState.Enabled : CommandState.Disabled;
 
                 // Recursion happens only for sub-definitions that themselves expose newable
                 // sub-definitions. Leaf definitions stop the descent.
@@ -541,7 +541,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     if (navTreeItem.Tag is IWorkspaceMember)
                     {
                         // A workspace member is opened through its revisioned object.
-                        _ProcessAutomationService.Workspace.Open((navTreeItem.Tag as IWorkspaceMember).RevisionedDesignableObject as IDesignableObject);
+                        _ProcessAutomationService.Workspace.Open((navTreeItem.Tag as IWorkspaceMember).RevisionedDesignableObject);
                     }
                     else if (navTreeItem.Tag is IDesignableObject)
                     {
@@ -692,7 +692,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         {
                             // A sub-object cannot be saved by itself. The workspace member of its
                             // top-level parent, found by id, is saved instead.
-                            _ProcessAutomationService.Workspace.Save(_ProcessAutomationService.Workspace.GetWorkspaceMemberById(((navTreeItem.Tag as IDesignableObject).TopParent as IDesignableObject).Id));
+                            _ProcessAutomationService.Workspace.Save(_ProcessAutomationService.Workspace.GetWorkspaceMemberById((navTreeItem.Tag as IDesignableObject).TopParent.Id));
                         }
                     }
                     else

@@ -275,8 +275,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     // The content view is created once per host and reused for every later object;
                     // its id combines the member Id and Name, so two hosts for the same member
                     // would share an id.
-                    var flowWorkflow = this.contentSpaceService.ContentGroups[MyContentGroups.Workflow];
-                    this.contentView = flowWorkflow.Views.AddNew<DesignerControllerHostView>(this.workspaceMember.Id + "-" + this.workspaceMember.Name, this.workspaceMember.Name, this.workspaceMember.Description, null, null, this.view);
+                    var workflowGroup = this.contentSpaceService.ContentGroups[MyContentGroups.Workflow];
+                    this.contentView = workflowGroup.Views.AddNew<DesignerControllerHostView>(this.workspaceMember.Id + "-" + this.workspaceMember.Name, this.workspaceMember.Name, this.workspaceMember.Description, null, null, this.view);
                     this.contentView.HelpTopic = HelpIds.PreparingTOUseIpaDesigner;
                     // Marks the first call so the weak listener and the view events below are
                     // subscribed exactly once.

@@ -356,17 +356,17 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         public override void Deactivate()
         {
             TraceTopics.Workspace.verbose("View Deactivated: {}", _viewId);
-            DesignerControllerHost view = ContentSpaceService.ActiveContentGroup.ActiveView == null ? null : ContentSpaceService.ActiveContentGroup.ActiveView.GetView<DesignerControllerHostView>()?.DataContext as DesignerControllerHost;
-            if (view != null && view.ActiveDesignerController != null)
+            DesignerControllerHost activeHost = ContentSpaceService.ActiveContentGroup.ActiveView == null ? null : ContentSpaceService.ActiveContentGroup.ActiveView.GetView<DesignerControllerHostView>()?.DataContext as DesignerControllerHost;
+            if (activeHost != null && activeHost.ActiveDesignerController != null)
             {
                 // If this controller's tab type is different than the currently shown one, hide the toolbox
-                if (view.ActiveDesignerController.TabDataType != TabDataType)
+                if (activeHost.ActiveDesignerController.TabDataType != TabDataType)
                 {
                     this.HideToolbox();
                 }
                 // The data pane is kept when the newly active tab has the same view id, which
                 // avoids hiding a pane that is about to be shown again.
-                if (view.ActiveDesignerController.TabDataViewId != TabDataViewId)
+                if (activeHost.ActiveDesignerController.TabDataViewId != TabDataViewId)
                 {
                     this.HideData();
                 }

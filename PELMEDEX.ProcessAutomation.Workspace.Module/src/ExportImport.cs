@@ -149,8 +149,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
                         if (showUi)
                         {
-                            ImportOptionsPrompt optionsPrompt = null;
-                            optionsPrompt = new ImportOptionsPrompt(itemByName);
+                            ImportOptionsPrompt optionsPrompt = new ImportOptionsPrompt(itemByName);
 
                             optionsPrompt.ShowDialog(PELMEDEX.ProcessAutomation.Core.ProcessAutomationEnvironment.NativeParentWindow);
                             
@@ -535,15 +534,15 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 }
             }
     
-            string xmlId;
+            string processXmlVersion;
             Version version;
             string name;
             IICRequirements icRequirements;
 
             using (var ms = new MemoryStream(flowBuffer))
             {
-                string processXmlVersion;
-                ExtractManifestInfoFromRawBuffer(ms, exportType, out xmlId, out processXmlVersion, out version, out name, out icRequirements);
+                string xmlId;
+                ExtractManifestInfoFromRawBuffer(ms, exportType, out processXmlVersion, out xmlId, out version, out name, out icRequirements);
             }
 
             try
@@ -553,7 +552,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     InternalExport(flowItem.DisplayName, 
                                     versionKey.Version, 
                                     versionKey.Id,
-                                    xmlId, 
+                                    processXmlVersion, 
                                     flowBuffer, 
                                     image, 
                                     icRequirements, 

@@ -39,13 +39,13 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             using (Bitmap canvas = new Bitmap(16, 16))
             {
-                using (Icon imageStateIcon = new Icon(definition.ImageContainer.Icon, 16, 16))
+                using (Icon definitionIcon = new Icon(definition.ImageContainer.Icon, 16, 16))
                 {
-                    using (Bitmap overlay = imageStateIcon.ToBitmap())
+                    using (Bitmap baseImage = definitionIcon.ToBitmap())
                     {
                         // The base image is drawn first so the badges below are drawn on top of
                         // it.
-                        DrawDecoration(canvas, overlay, new Point(0, 0));
+                        DrawDecoration(canvas, baseImage, new Point(0, 0));
 
                         if ((decorations & IconDecoration.Error) == IconDecoration.Error)
                         {

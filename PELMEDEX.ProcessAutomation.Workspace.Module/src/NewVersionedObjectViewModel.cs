@@ -101,9 +101,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         }
                 };
 
-            var ts = ServicesManager.Get<ITemplateBuilder>(true);
+            var templateBuilder = ServicesManager.Get<ITemplateBuilder>(true);
             string defaultTemplateId;
-            var templates = ts.GetTemplatesForDefinition(definition, out defaultTemplateId);
+            var templates = templateBuilder.GetTemplatesForDefinition(definition, out defaultTemplateId);
 
             foreach (var template in templates)
             {
@@ -645,15 +645,15 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                                     // reselected, or the previous one if it was last; e.g.
                                     // deleting index 4 of 5 selects the new index 3. If the list
                                     // becomes empty nothing is selected.
-                                    var curItem = _templateList.IndexOf(templateToDelete);
+                                    var index = _templateList.IndexOf(templateToDelete);
                                     _templateList.Remove(templateToDelete);
-                                    if (curItem >= _templateList.Count)
+                                    if (index >= _templateList.Count)
                                     {
-                                        curItem--;
+                                        index--;
                                     }
-                                    if (curItem >= 0)
+                                    if (index >= 0)
                                     {
-                                        SelectedTemplate = _templateList[curItem];
+                                        SelectedTemplate = _templateList[index];
                                     }
                                 }, null, true);
                         }
@@ -681,8 +681,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
         private void BrowseForTemplate()
         {
-            Microsoft.Win32.OpenFileDialog fd;
-            fd = new Microsoft.Win32.OpenFileDialog
+            Microsoft.Win32.OpenFileDialog fd = new Microsoft.Win32.OpenFileDialog
             {
                 AddExtension = true,
                 CheckPathExists = true,
@@ -720,9 +719,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 using (var manifest = ExportImport.ExtractManifest(filename, ExportType.Full))
                 {
-                    bool rem;
-                    string oldMachine;
-                    if (!ExportImport.PreImportFile(filename, false, manifest, out rem, out oldMachine))
+                    bool replace;
+                    string noReplaceName;
+                    if (!ExportImport.PreImportFile(filename, false, manifest, out replace, out noReplaceName))
                     {
                         throw new InvalidOperationException("False retunred from PreImportFile!");
                     }
@@ -873,8 +872,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             // decides validity.
             if (IsNameValidDelegate == null && _parentList != null) 
             {
-                var rt = default(NameValidationError);
-                _parentList.IsValidName(Name, out rt, out error);
+                var validationError = default(NameValidationError);
+                _parentList.IsValidName(Name, out validationError, out error);
             }
 
             if (String.IsNullOrEmpty(error) && IsNameValidDelegate != null)

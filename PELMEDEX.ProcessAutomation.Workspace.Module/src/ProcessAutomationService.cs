@@ -602,8 +602,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             // returned when none exists.
             foreach (string appPath in appPaths)
             {
-                var attendantAppPath = System.IO.Path.Combine(appPath, filename );
-                var fullPath = PELMEDEX.Cafe.Library.PathUtilities.GetFullPathRelativeToMainAppDomain(attendantAppPath);
+                var candidatePath = System.IO.Path.Combine(appPath, filename );
+                var fullPath = PELMEDEX.Cafe.Library.PathUtilities.GetFullPathRelativeToMainAppDomain(candidatePath);
                 
                 if(System.IO.File.Exists(fullPath))
                 {

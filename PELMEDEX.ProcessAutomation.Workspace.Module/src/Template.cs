@@ -12,7 +12,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         /// Guards only the image reference, so the getter and setter can run on different threads.
         /// </summary>
         private readonly object _lockObj = new object();
-        private IImageContainer _imageImageContainer;
+        private IImageContainer _image;
 
         public string Id { get; set; }
         public bool IsTopMost { get; set; }
@@ -26,14 +26,14 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 lock (_lockObj)
                 {
-                    return _imageImageContainer;
+                    return _image;
                 }
             }
             set
             {
                 lock (_lockObj)
                 {
-                    _imageImageContainer = value;
+                    _image = value;
                 }
 
                 // Raised after the lock is released, so handlers run without holding it.

@@ -137,10 +137,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 			}
 			else if (obj is IDesignableObjectList)
 			{
-				IDesignableObjectList myObj = (obj as IDesignableObjectList);
-				IRevisionedDesignableObject workingTopParent = (topParent ?? myObj.TopParent);
+				IDesignableObjectList list = (obj as IDesignableObjectList);
+				IRevisionedDesignableObject workingTopParent = (topParent ?? list.TopParent);
 				IProvideDesignableObjectListContainers parentProvider = workingTopParent as IProvideDesignableObjectListContainers;
-				IDesignableObjectListContainer container = parentProvider.GetContainerForObjectList(myObj);
+				IDesignableObjectListContainer container = parentProvider.GetContainerForObjectList(list);
 				// The list's id is the container's source type followed by the top parent's id
 				// with no separator; source type "Steps" and top parent "P1" give "StepsP1". This
 				// branch assumes the top parent provides list containers.
@@ -178,8 +178,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 			}
 			else if (obj is IDesignableObjectList)
 			{
-				IDesignableObjectList myObj = (obj as IDesignableObjectList);
-				IRevisionedDesignableObject topParent = myObj.TopParent;
+				IDesignableObjectList list = (obj as IDesignableObjectList);
+				IRevisionedDesignableObject topParent = list.TopParent;
 				returnVal = GetNavItemIdFromObjectWithTopParent(obj, topParent);
 			}
 			else
@@ -538,8 +538,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
 		internal void PromptToOpen(IRevisionedDesignableObjectDefinition definition)
 		{
-			OpenPrompt cop = new OpenPrompt(definition);
-			if (cop.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow) == DialogResult.OK)
+			OpenPrompt prompt = new OpenPrompt(definition);
+			if (prompt.ShowDialog(ProcessAutomationEnvironment.NativeParentWindow) == DialogResult.OK)
 			{
 				try
 				{
@@ -547,7 +547,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 					{
 						// When exactly one member was picked it is passed as the second argument;
 						// with several or none, null is passed.
-						Add(cop.NewWorkspaceMembers, cop.NewWorkspaceMembers.Count == 1 ? cop.NewWorkspaceMembers[0] : null);
+						Add(prompt.NewWorkspaceMembers, prompt.NewWorkspaceMembers.Count == 1 ? prompt.NewWorkspaceMembers[0] : null);
 					}
 				}
 				catch (Exception ex)
@@ -558,7 +558,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 					throw;
 				}
 			}
-			cop.Dispose();
+			prompt.Dispose();
 		}
 	}
 }

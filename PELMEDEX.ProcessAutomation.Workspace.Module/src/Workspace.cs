@@ -326,7 +326,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     {
 
                         //	Cut, Copy, Delete and Rename enabled if our selection is in a List. Cut, Delete and Rename also need the workspace member to be checked out.
-                        IProvideDesignableObjectListContainers revisedProvider = null;
+                        IProvideDesignableObjectListContainers parentProvider = null;
                         IProvideDesignableObjectListContainers objectsProvider = null;
 
                         // A nested object is only in a list when its grandparent provides list
@@ -334,7 +334,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         // Copy and Rename.
                         if (ActiveObject.Parent != null && ActiveObject.Parent.Parent != null && ActiveObject.Parent.Parent is IProvideDesignableObjectListContainers)
                         {
-                            revisedProvider = ActiveObject.Parent.Parent as IProvideDesignableObjectListContainers;
+                            parentProvider = ActiveObject.Parent.Parent as IProvideDesignableObjectListContainers;
                         }
 
                         objectsProvider = ActiveObject as IProvideDesignableObjectListContainers;
@@ -343,7 +343,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         // take the clipboard data, not its grandparent.
                         bool isDataAvailable = IsClipboardDataAvailableOnDesignableObjectListContainers(objectsProvider, out ClipboardOperations.IpaDataFormat dataFormat, out IDesignableObjectList nextAvailable);
 
-                        IDesignableObjectList objectList = (revisedProvider != null) ? revisedProvider.GetObjectListForContainer(ActiveObject) : null;
+                        IDesignableObjectList objectList = (parentProvider != null) ? parentProvider.GetObjectListForContainer(ActiveObject) : null;
 
                         Cms.Commands[Interface.Constants.Menus.Delete].State =
                             (objectList == null) ? CommandState.Disabled :

@@ -71,21 +71,21 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         {
             sidebarView = null;
 
-            IContentSidebar searchSidebar;
-            if (!TryGetSidebar(sidebarName, out searchSidebar))
+            IContentSidebar sidebar;
+            if (!TryGetSidebar(sidebarName, out sidebar))
                 return false;
 
             // A sidebar without views, or with an empty view list, fails the lookup rather than
             // returning a default.
-            if (searchSidebar.Views != null && searchSidebar.Views.Items != null && searchSidebar.Views.Items.Count > 0)
+            if (sidebar.Views != null && sidebar.Views.Items != null && sidebar.Views.Items.Count > 0)
             {
                 // Null or empty id means "first view", which is how the search sidebar view is
                 // picked.
                 if(String.IsNullOrEmpty(sidebarViewId))
-                    sidebarView = searchSidebar.Views.Items[0];
+                    sidebarView = sidebar.Views.Items[0];
                 else
                 {
-                    foreach (ISidebarView sidebarViewItem in searchSidebar.Views.Items)
+                    foreach (ISidebarView sidebarViewItem in sidebar.Views.Items)
                     {
                         // Ids are compared with ordinal string equality, so case must match; the
                         // first matching view wins if ids repeat.
@@ -152,9 +152,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 throw new InvalidOperationException("The workspace is not available off of the process automation service.");
             }
 
-            // The cast assumes every revisioned object is also an IDesignableObject; otherwise it
-            // throws InvalidCastException.
-            workspaceMember = processAutomationService.Workspace.GetWorkspaceMemberByRevisionedDesignableObjectId(((IDesignableObject)revisionedDesignableObject).Id);
+            workspaceMember = processAutomationService.Workspace.GetWorkspaceMemberByRevisionedDesignableObjectId(revisionedDesignableObject.Id);
 
             return workspaceMember != null;
         }

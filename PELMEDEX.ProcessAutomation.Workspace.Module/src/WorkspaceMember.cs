@@ -551,8 +551,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 else if (HeadRevisionFlowItem != null)
                 {
                     // This is an explicit conversion from the FlowItemCategory to its definition.
-                    RevisionedDesignableObjectDefinition forDesignableObjectDef = (RevisionedDesignableObjectDefinition)HeadRevisionFlowItem.Category;
-                    definition = forDesignableObjectDef;
+                    definition = (RevisionedDesignableObjectDefinition)HeadRevisionFlowItem.Category;
                 }
 
                 if (definition == null)
@@ -710,8 +709,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 if (value != DesignableObjectIdType.Reference)
                 {
-                    var invalidOperationException = new InvalidOperationException("Cannot change the IdType to anything except Reference.");
-                    throw invalidOperationException;
+                    throw new InvalidOperationException("Cannot change the IdType to anything except Reference.");
                 }
             }
         }
@@ -1840,8 +1838,8 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             }
                         }
 
-                        var istock = versionedObject.Definition as IRevisionedDesignableObjectDefinition;
-                        if (istock == null)
+                        var revisionedDefinition = versionedObject.Definition as IRevisionedDesignableObjectDefinition;
+                        if (revisionedDefinition == null)
                         {
                             TraceTopics.Workspace.error("The designable object '{}' is not a revisioned object.  It cannot be saved.", versionedObject.ToString());
                             return false;
@@ -2151,9 +2149,9 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                             return false;
                         }
 
-                        var istock = RevisionedDesignableObject.Definition as IRevisionedDesignableObjectDefinition;
+                        var revisionedDefinition = RevisionedDesignableObject.Definition as IRevisionedDesignableObjectDefinition;
 
-                        if (istock == null)
+                        if (revisionedDefinition == null)
                         {
                             TraceTopics.Workspace.error("The designable object '{}' is not a revisioned object.  It cannot be saved.", RevisionedDesignableObject.ToString());
                             return false;
