@@ -157,11 +157,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
         private Icon ImageToIcon(Bitmap image)
         {
-            Icon _icon;
-
-            _icon = Icon.FromHandle(image.GetHicon());
-
-            return _icon;
+            return Icon.FromHandle(image.GetHicon());
         }
 
         /// <summary>

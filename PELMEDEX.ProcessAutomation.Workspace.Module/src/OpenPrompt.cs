@@ -576,7 +576,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         public const int HDF_STRING = 0x4000;
 
         public const int LVM_FIRST = 0x1000;
-        public const int LVM_GETHEADER = 0x1000 + 31;
+        public const int LVM_GETHEADER = LVM_FIRST + 31;
         public const int HDM_FIRST = 0x1200;
         public const int HDM_SETITEM = HDM_FIRST + 12;
 
@@ -588,8 +588,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             if (iColumnIndex < 0 || iColumnIndex >= listView.Columns.Count) return;
             ColumnHeader objColumn = listView.Columns[iColumnIndex];
 
-            const int LVM_FIRST = 0x1000;
-            const int LVM_GETHEADER = LVM_FIRST + 31;
             HDITEM lvi = new HDITEM();
             // The mask limits HDM_SETITEM to fmt and iImage; other fields are ignored.
             lvi.mask = HDI_FORMAT | HDI_IMAGE;
@@ -642,9 +640,6 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             using (Graphics g = Graphics.FromImage(bitmap))
             {
-                var pen1 = SystemPens.ControlLightLight;
-                var pen2 = SystemPens.ControlDark;
-
                 g.FillRectangle(Brushes.Transparent, 0, 0, 16, 16);
 
                 var points = new Point[4];

@@ -52,7 +52,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
             {
                 // The spinner value is at most the latest major, which is expected to fit in a
                 // UInt16. A larger value would throw here.
-                Version versionNumber = new Version((UInt16) (Decimal.ToUInt16(numericUpDown.Value)), 0, 0, 0);
+                Version versionNumber = new Version(Decimal.ToUInt16(numericUpDown.Value), 0, 0, 0);
                 VersionKey flowKey = new VersionKey(_selectedMember.Category, _selectedMember.Id, versionNumber);
                 if (_FlowCache.DoesFlowItemExistByVersion(flowKey))
                 {

@@ -57,7 +57,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
           // The reader lock covers both reading the expansion state and serializing Members, so no
           // member is added or removed midway. It is released before the server round trip.
-          TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, -1, "Workspace.Save");
+          TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, Timeout.Infinite, "Workspace.Save");
           try
           {
             foreach (WorkspaceMember member in Members)
@@ -182,8 +182,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
     static string GetServerPath()
     {
-      string serverPath = WorkspaceServerFolder;
-      return serverPath;
+      return WorkspaceServerFolder;
     }
 
     #region IWorkspace Members
@@ -281,7 +280,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
               //Remove this flow from the workspace in case it's already in there (two users are on different versions of the same flow).
               RemoveMember(membersCollection[i], false);
             }
-            TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, -1, "Workspace.AddMembers");
+            TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, Timeout.Infinite, "Workspace.AddMembers");
             try
             {
               InternalMembers.Add(membersCollection);
@@ -540,7 +539,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
           pane.Group.Remove(pane.Id);
         }
 
-        TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, -1, "Workspace.RemoveMember");
+        TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, Timeout.Infinite, "Workspace.RemoveMember");
         try
         {
           InternalMembers.Remove(member);
@@ -617,8 +616,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
         //Unhook from children
         foreach (var subDef in definition.NewableSubDesignableObjectDefinitions)
         {
-          var container = designableObjectListContainers;
-          var subList = container.GetObjectListForContainer(subDef);
+          var subList = designableObjectListContainers.GetObjectListForContainer(subDef);
           if (subList != null)
           {
             ListChangedWeakEventManager.RemoveListener(subList, this);

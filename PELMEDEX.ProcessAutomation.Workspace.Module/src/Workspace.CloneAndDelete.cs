@@ -228,8 +228,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 		{
 			GuardTrace.ArgumentNotNull(listContainer, "listContainer", TraceTopics.Workspace);
 			GuardTrace.ArgumentNotNull(listContainer.Definition, "listContainer.Definition", TraceTopics.Workspace);
-			ClipboardOperations.IpaDataFormat dataFormat = new ClipboardOperations.IpaDataFormat(listContainer.Definition.Id);
-			return dataFormat;
+			return new ClipboardOperations.IpaDataFormat(listContainer.Definition.Id);
 		}
 
 		public void Delete(IDesignableObject designableObject)

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using PELMEDEX.Cafe.Interface.Navigation;
@@ -132,7 +133,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                         var workspaceItem = Pas.ConfigWorkspace.GetWorkspaceItem();
                         if (workspaceItem != null && !string.IsNullOrEmpty(workspaceItem.XmlBlob))
                         {
-                            TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, -1, "Workspace.Load");
+                            TraceReaderWriterLock.TraceAcquireWriterLock(_memberLock, Timeout.Infinite, "Workspace.Load");
                             try
                             {
                                 using (var reader = DoXmlHelper.GetXmlStringReader(workspaceItem.XmlBlob))
@@ -215,7 +216,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
         private IWorkspaceMember FindMember(Func<IWorkspaceMember, bool> predicate)
         {
-            TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, -1, "Workspace.FindMember");
+            TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, Timeout.Infinite, "Workspace.FindMember");
             try
             {
                 return _members.FirstOrDefault(predicate);
@@ -266,7 +267,7 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                 using (new WorkspaceTask("Workspace.SaveAll"))
                 {
                     List<IWorkspaceMember> membersToSave;
-                    TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, -1, "Workspace.SaveAll");
+                    TraceReaderWriterLock.TraceAcquireReaderLock(_memberLock, Timeout.Infinite, "Workspace.SaveAll");
                     try
                     {
                         membersToSave = _members.Where(member => member.IsCheckedOut && member.IsLoaded).ToList();

@@ -101,16 +101,15 @@ namespace PELMEDEX.ProcessAutomation.Workspace
                     // An entry with the same id is swapped, and the new instance is listened to and
                     // sorted in instead of the old one.
                     PropertyChangedWeakEventManager.RemoveListener((INotifyPropertyChanged)this[i], this);
-                    PropertyChangedWeakEventManager.AddListener((INotifyPropertyChanged)member, this);
+                    PropertyChangedWeakEventManager.AddListener(member, this);
                     this[i] = member;
                     base.Sort(new WorkspaceMemberComparer());
                     return true;
                 }
             }
 
-            // A weak listener lets the collection hear renames without keeping members alive; the
-            // cast throws if the member does not implement INotifyPropertyChanged.
-            PropertyChangedWeakEventManager.AddListener((INotifyPropertyChanged)member, this);
+            // A weak listener lets the collection hear renames without keeping members alive.
+            PropertyChangedWeakEventManager.AddListener(member, this);
 
             base.Add(member);
             // The whole list is re-sorted on every add, which keeps name order but costs a full

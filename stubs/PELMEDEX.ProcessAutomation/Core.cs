@@ -77,7 +77,7 @@ namespace PELMEDEX.ProcessAutomation.Core
             {
                 if (!_stopped)
                 {
-                    _timer.Change(_idleTime, TimeSpan.FromMilliseconds(-1));
+                    _timer.Change(_idleTime, Timeout.InfiniteTimeSpan);
                 }
             }
         }

@@ -203,7 +203,7 @@ namespace PELMEDEX.Cafe.Host
         {
             if (ActiveContentGroup == null)
             {
-                ContentGroup first = (ContentGroup)_groups.Snapshot().FirstOrDefault(group => group.IsAvailable);
+                ContentGroup first = _groups.Snapshot().FirstOrDefault(group => group.IsAvailable);
                 if (first != null)
                 {
                     Activate(first);

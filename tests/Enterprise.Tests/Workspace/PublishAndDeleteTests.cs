@@ -231,7 +231,7 @@ namespace Enterprise.Tests.Workspace
             Process process = (Process)member.RevisionedDesignableObject;
             IDesignableObject first = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, process));
             IDesignableObject second = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, process));
-            IDesignableObject elsewhere = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, otherFlow.RevisionedDesignableObject as IDesignableObject));
+            IDesignableObject elsewhere = _host.OnUi(() => _host.Workspace.CreateNewWorkspaceItemSupressUI(WorkItemId, otherFlow.RevisionedDesignableObject));
             _host.WaitFor(() => NavItem(_host, second) != null && NavItem(_host, elsewhere) != null);
 
             _host.OnUi(() => _host.Workspace.Delete(new ReadOnlyCollection<IDesignableObject>(new[] { first, elsewhere })));
