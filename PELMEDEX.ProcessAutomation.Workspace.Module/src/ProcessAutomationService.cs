@@ -246,10 +246,10 @@ namespace PELMEDEX.ProcessAutomation.Workspace
 
             if (workspace != null && command != null)
             {
-                string[] objType = command.Name.Split('-');
-                // The command name is expected as prefix-type. A name without '-' makes objType[1]
+                string[] nameParts = command.Name.Split('-');
+                // The command name is expected as prefix-type. A name without '-' makes nameParts[1]
                 // throw, and only the text between the first and second '-' is used.
-                workspace.CreateNewWorkspaceItem(objType[1], null, true);
+                workspace.CreateNewWorkspaceItem(nameParts[1], null, true);
             }
         }
 
